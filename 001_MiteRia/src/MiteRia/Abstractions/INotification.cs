@@ -1,0 +1,9 @@
+using MiteRia.Data.Interface;
+
+namespace MiteRia.Abstractions
+{
+    public interface INotification
+    {
+        void ShowAlertNotification(IAlert alert);
+    }
+}

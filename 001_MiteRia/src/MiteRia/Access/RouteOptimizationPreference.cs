@@ -1,0 +1,9 @@
+namespace MiteRia.Access
+{
+    public enum RouteOptimizationPreference
+    {
+        Distance,
+        Time,
+        TimeWithTraffic
+    }
+}

@@ -1,0 +1,8 @@
+using MiteRia.Data;
+
+namespace MiteRia.Data.Interface {
+    public enum AlertType {
+        DEFAULT = 0,
+        NON_EMERGENCY_ALERT
+    }
+}

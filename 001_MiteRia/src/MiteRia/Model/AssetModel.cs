@@ -1,0 +1,9 @@
+namespace MiteRia.Model
+{
+    public class AssetModel : Interface.IAssetModel
+    {
+        public AssetModel()
+        {
+        }
+    }
+}

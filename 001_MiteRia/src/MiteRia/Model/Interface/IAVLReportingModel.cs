@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace MiteRia.Model.Interface
+{
+    public interface IAVLReportingModel
+    {
+        Task StartReportingPositions();
+    }
+}

@@ -1,0 +1,173 @@
+using MiteRia.Access.Interface;
+using MiteRia.Data.Interface;
+using MiteRia.Model.Interface;
+using MiteRia.NavigationService.Interface;
+using MiteRia.Resources.Interface;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+using static MiteRia.Data.ServerResponse;
+using Newtonsoft.Json.Linq;
+using Util.Extensions;
+using Util.Configuration;
+using Util.Dispatcher;
+using Util.Ioc;
+using Util.Logger;
+using Util.StatusResponse;
+using System.Reflection;
+using System;
+
+namespace MiteRia.Model
+{
+    public static class StartupModel
+    {
+        #region Public Static Methods
+
+        public static void InitializeAllComponents(PlatformType platform, Assembly assembly, string client_version, Action callback)
+        {
+            INavigationService navigationService = Ioc.Container.GetInstance<INavigationService>();
+            navigationService.RegisterViewModels(assembly);
+
+            IApiAccess apiAccess = Ioc.Container.GetInstance<IApiAccess>();
+            switch (platform)
+            {
+                case PlatformType.Phone:
+                    apiAccess.SetApiKey((string)ConfigSettings.Instance["PhoneAPIKey"]);
+                    break;
+                case PlatformType.Tablet:
+                    apiAccess.SetApiKey((string)ConfigSettings.Instance["TabletAPIKey"]);
+                    break;
+                default:
+                    apiAccess.SetApiKey((string)ConfigSettings.Instance["DesktopAPIKey"]);
+                    break;
+            }
+
+            ITranslationModel translationModel = Ioc.Container.GetInstance<ITranslationModel>();
+            translationModel.Initialize();
+
+            IStorageAccess storageAccess = Ioc.Container.GetInstance<IStorageAccess>();
+            Action cacheLoadCallback = () =>
+            {
+                ICyvatiaModel cyvatiaModel = Ioc.Container.GetInstance<ICyvatiaModel>();
+                A91Logger.WriteLine($"Storage File: {cyvatiaModel.StorageFilePath}");
+
+                IPositionModel _positionModel = Ioc.Container.GetInstance<IPositionModel>();
+                IAgencyModel _agencyModel = Ioc.Container.GetInstance<IAgencyModel>();
+                IAlertModel _alertModel = Ioc.Container.GetInstance<IAlertModel>();
+                IDeviceSettingsModel _deviceSettingsModel = Ioc.Container.GetInstance<IDeviceSettingsModel>();
+                INotificationModel _notificationModel = Ioc.Container.GetInstance<INotificationModel>();
+                _positionModel.UpdateDefaultCoordinate(_deviceSettingsModel.SelectUseDefaultCoordinate(), _deviceSettingsModel.SelectDefaultCoordinate());
+
+                _deviceSettingsModel.SetClientVersion((bool)ConfigSettings.Instance["Beta"] ?
+                    "BETA " + client_version : client_version);
+
+
+                if (callback != null)
+                {
+                    callback();
+                }
+                _positionModel.GetCurrentCoordinates();
+
+
+                _alertModel.DeleteOldAlerts();
+
+                _agencyModel.onAgencyCacheDataChange();
+
+            };
+            storageAccess.LoadCacheDataWithCallback(cacheLoadCallback);
+
+        }
+
+        public static async Task<bool> IsDeviceCodeAuthorized(Func<Task<bool>> registerCallback,
+            Func<JObject, Task> progressCallback = null)
+        {
+
+            bool deviceAuthorized = false;
+            Action DelegateOne = null;
+            Action DelegateTwo = null;
+            Action DelegateThree = null;
+
+            IDeviceSettingsModel _deviceSettingsModel = Ioc.Container.GetInstance<IDeviceSettingsModel>();
+            IAgencyModel _agencyModel = Ioc.Container.GetInstance<IAgencyModel>();
+            IChatModel _chatModel = Ioc.Container.GetInstance<IChatModel>();
+            IAlertModel _alertModel = Ioc.Container.GetInstance<IAlertModel>();
+            ICyvatiaModel _cyvatiaModel = Ioc.Container.GetInstance<ICyvatiaModel>();
+            ITranslationModel _translationModel = Ioc.Container.GetInstance<ITranslationModel>();
+            ICommunicationModel _communicationModel = Ioc.Container.GetInstance<ICommunicationModel>();
+            IPositionModel _positionModel = Ioc.Container.GetInstance<IPositionModel>();
+            IDispatchHelper _dispatchHelper = Ioc.Container.GetInstance<IDispatchHelper>();
+
+
+            A91Logger.WriteLine("Check for an existing device code registration");
+            if (!string.IsNullOrEmpty(_deviceSettingsModel.GetDeviceCode()))
+            {
+                string eqLetters = _deviceSettingsModel.GetDeviceCode().GetDeviceKey();
+                if (eqLetters.Length > 5 && eqLetters.IndexOf("ES") == 4)
+                {
+                    JObject estack = (JObject)(JObject.Parse(ConfigSettings.Instance["Stacks"] as string)).SelectToken("ES");
+                    ConfigSettings.Instance["AccessServer"] = estack.TryGetValue("AccessServer", out JToken val) ? val.Value<string>() : ConfigSettings.Instance["AccessServer"];
+                    ConfigSettings.Instance["XMPPLoginServerName"] = estack.TryGetValue("XMPPLoginServerName", out val) ? val.Value<string>() : ConfigSettings.Instance["XMPPLoginServerName"];
+                }
+                else if (eqLetters.Length > 5 && eqLetters.IndexOf("EU") == 4)
+                {
+                    JObject estack = (JObject)(JObject.Parse(ConfigSettings.Instance["Stacks"] as string)).SelectToken("EU");
+                    ConfigSettings.Instance["AccessServer"] = estack.TryGetValue("AccessServer", out JToken val) ? val.Value<string>() : ConfigSettings.Instance["AccessServer"];
+                    ConfigSettings.Instance["XMPPLoginServerName"] = estack.TryGetValue("XMPPLoginServerName", out val) ? val.Value<string>() : ConfigSettings.Instance["XMPPLoginServerName"];
+                }
+
+                if (ConfigSettings.Instance.IsSandbox())
+                {
+                    string url = ConfigSettings.Instance["AccessServer"] as string;
+                    string xmppUrl = ConfigSettings.Instance["XMPPLoginServerName"] as string;
+                    string endpoint = _deviceSettingsModel.GetEndpointPrefix();
+                    if (!string.IsNullOrEmpty(endpoint))
+                    {
+                        ConfigSettings.Instance["AccessServer"] = endpoint + url;
+                        ConfigSettings.Instance["XMPPLoginServerName"] = endpoint + xmppUrl;
+                    }
+                }
+                A91Logger.WriteLine("Register with WNS if applicable");
+                deviceAuthorized = await registerCallback();
+                if (deviceAuthorized)
+                {
+                    Task.Factory.StartNew(async () =>
+                    {
+                        Task.Factory.StartNew(DelegateOne ?? (DelegateOne = () =>
+                        {
+                            foreach (IAgency agency in _agencyModel.GetAgencies())
+                            {
+                                _dispatchHelper.DispatchUIThread(() =>
+                                {
+                                    _chatModel.GetChatHistory(agency.Id);
+                                });
+                            }
+                        }));
+
+                        A91Logger.WriteLine("Device is registered");
+                        A91Logger.WriteLine("Clean alerts");
+                        _alertModel.DeleteOldAlerts();
+                        A91Logger.WriteLine("Get All Volatile Data");
+
+                        _dispatchHelper.DispatchUIThread(DelegateTwo ?? (DelegateTwo = async () =>
+                        {
+                            await _cyvatiaModel.GetVolatileData(progressCallback, false);
+                        }));
+
+                        _dispatchHelper.DispatchUIThread(DelegateThree ?? (DelegateThree = async () =>
+                        {
+                            await _communicationModel.Connect();
+                        }));
+
+                        _positionModel.PostCoordinateUpdate();
+                    });
+                }
+            }
+            else
+            {
+                deviceAuthorized = false;
+            }
+            return deviceAuthorized;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,91 @@
+using MiteRia.NavigationService.Interface;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+using Util.MVVM.Interface;
+
+namespace MiteRia.NavigationService
+{
+	public class NavigationService : INavigationService
+	{
+		private INavUtil _navUtil;
+
+		private readonly Dictionary<Type, Type> _viewModelViewDictionary = new Dictionary<Type, Type>();
+
+		public NavigationService(INavUtil navUtil)
+		{
+			_navUtil = navUtil;
+		}
+
+		public void RegisterViewModels(Assembly asm)
+		{
+			var viewModelViews = asm.GetTypes()
+									.Where(dt => !dt.IsAbstract && dt.GetInterfaces().ToList().FirstOrDefault(x => x == typeof(IViewFor)) != null)
+									.ToList();
+			foreach (var vmv in viewModelViews)
+			{
+				var vfftype = vmv.GetInterfaces().FirstOrDefault(ii => ii.IsGenericType && ii.GetGenericTypeDefinition() == typeof(IViewFor<>));
+				var viewtype = vfftype.GetGenericArguments();
+				if (viewtype.Length > 0) {
+					Register(viewtype[0], vmv);
+				}
+			}
+		}
+
+		public void Register(Type viewModelType, Type viewType)
+		{
+			_viewModelViewDictionary.Add(viewModelType, viewType);
+		}
+
+		public async Task PushDesktopPage(IViewModelBase viewModel)
+		{
+			var view = InstantiateView(viewModel);
+			_navUtil.PushPage((Page)view, null);
+		}
+
+		public async Task PushMobilePage(IViewModelBase viewModel)
+		{
+			// do nothing
+		}
+
+		public async Task PushPage(IViewModelBase viewModel)
+		{
+			PushDesktopPage(viewModel);
+		}
+
+		private IViewFor InstantiateView(IViewModelBase viewModel)
+		{
+			var viewModelType = viewModel.GetType();
+			var view = (IViewFor)Activator.CreateInstance(_viewModelViewDictionary[viewModelType]);
+			if (view is Page page)
+			{
+				page.DataContext = viewModel;
+			}
+
+			return view;
+		}
+
+		public void GoBack()
+		{
+			DesktopGoBack();
+		}
+
+		public object CurrentPage()
+		{
+			return _navUtil.CurrentPage();
+		}
+
+		public void MobileGoBack()
+		{
+
+		}
+
+		public void DesktopGoBack()
+		{
+			_navUtil.GoBack();
+		}
+	}
+}

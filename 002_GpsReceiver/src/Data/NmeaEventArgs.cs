@@ -1,0 +1,9 @@
+using System;
+
+namespace GpsReceiver.Data
+{
+    public class NmeaEventArgs : EventArgs
+    {
+        public string Sentence { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GpsReceiver.Struct
+{
+    public enum NmeaSentenceType
+    {
+        GGA = 0,
+        GSA,
+        GSV,
+        RMC
+    }
+}

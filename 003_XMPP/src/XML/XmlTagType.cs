@@ -1,0 +1,38 @@
+namespace XMPP.XML
+{
+    /// <summary>
+    /// Type of XML tag.
+    /// </summary>
+    public enum XmlTagType
+    {
+        /// <summary>
+        /// Type of XML declaration.
+        /// </summary>
+        Declaration,
+
+        /// <summary>
+        /// Type of open XML tag.
+        /// </summary>
+        Open,
+
+        /// <summary>
+        /// Type of close XML tag.
+        /// </summary>
+        Close,
+
+        /// <summary>
+        /// Type of empty XML tag.
+        /// </summary>
+        Empty,
+
+        /// <summary>
+        /// Type of XML content.
+        /// </summary>
+        Content,
+
+        /// <summary>
+        /// Type of unknow XML.
+        /// </summary>
+        Unknown
+    }
+}

@@ -1,0 +1,8 @@
+namespace Util.Extensions
+{
+	public enum CyvatiaMapRoutingMode
+	{
+		Ground,
+		Aircraft
+	}
+}

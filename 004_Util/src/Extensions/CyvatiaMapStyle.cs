@@ -1,0 +1,12 @@
+namespace Util.Extensions
+{
+	public enum CyvatiaMapStyle
+	{
+		Aerial,
+		AerialWithRoads,
+		None,
+		Road,
+		Terrain,
+		HighContrast,
+	}
+}

@@ -1,0 +1,9 @@
+namespace Util.Logger
+{
+	public enum LogMessageOrigin
+	{
+		App,
+		GpsReceiver,
+		Xmpp,
+	}
+}

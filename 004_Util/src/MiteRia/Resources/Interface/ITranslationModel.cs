@@ -1,0 +1,14 @@
+using System.Collections.Concurrent;
+using System.Threading.Tasks;
+
+namespace MiteRia.Resources.Interface
+{
+	public interface ITranslationModel
+	{
+		ConcurrentDictionary<string, string> TranslationDictionary { get; set; }
+
+		Task Initialize();
+
+		object this[string key] { get; }
+	}
+}

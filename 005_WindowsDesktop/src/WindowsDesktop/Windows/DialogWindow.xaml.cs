@@ -1,0 +1,38 @@
+using System.Windows;
+
+namespace WindowsDesktop.Windows
+{
+    public partial class DialogWindow : Window
+    {
+        public string DialogTitle
+        {
+            get
+            {
+                return Subject.Text;
+            }
+            set
+            {
+                Title = value;
+                Subject.Text = value;
+            }
+        }
+
+        public string DialogMessage
+        {
+            get
+            {
+                return Message.Text;
+            }
+            set
+            {
+                Message.Text = value;
+            }
+        }
+
+        public DialogWindow()
+        {
+            InitializeComponent();
+        }
+    }
+
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace WindowsDesktop.Windows
+{
+    public partial class ForgotPasswordWindow : Window
+    {
+        public ForgotPasswordWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
