@@ -7,7 +7,6 @@ using Util.Logger;
 using System.Threading;
 using Util.TcpSocket;
 using MiteRia.Data;
-using Util.Security;
 
 namespace MiteRia.Model
 {

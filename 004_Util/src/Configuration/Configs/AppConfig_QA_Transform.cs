@@ -1,5 +1,5 @@
 using System;
-using System.Windows;
+using Util.Configuration.Configs.Abstract;
 
 
 namespace Util.Configuration.Configs {
@@ -17,6 +17,14 @@ namespace Util.Configuration.Configs {
 				XMPPLoginServerName: 'qa-push.dispatch.example',
 				XMPPConferenceServerName: 'conference.qa-push.dispatch.example',
 				XMPPPasswordPrefix: 'YOUR_XMPP_PASSWORD_PREFIX',
+				TabletMapServiceToken: 'YOUR_BING_MAPS_KEY',
+				BingMapsServer: 'dev.virtualearth.net',
+				MixpanelServer: 'api.mixpanel.com',
+
+				Stacks: {
+					ES: { AccessServer: 'https://qa-es-access.dispatch.example/windows_api.php', XMPPLoginServerName: 'qa-es-push.dispatch.example' },
+					EU: { AccessServer: 'https://qa-eu-access.dispatch.example/windows_api.php', XMPPLoginServerName: 'qa-eu-push.dispatch.example' }
+				},
 
 				DesktopVersion: {
 					Id: 21,

@@ -17,6 +17,14 @@ namespace Util.Configuration.Configs
 				DesktopAPIKey:  'YOUR_DESKTOP_API_KEY',
 				XMPPLoginServerName: 'push.paging-service.example',
 				XMPPPasswordPrefix: 'YOUR_XMPP_PASSWORD_PREFIX',
+				TabletMapServiceToken: 'YOUR_BING_MAPS_KEY',
+				BingMapsServer: 'dev.virtualearth.net',
+				MixpanelServer: 'api.mixpanel.com',
+
+				Stacks: {
+					ES: { AccessServer: 'es-access.paging-service.example/interface/windows_api.php', XMPPLoginServerName: 'es-push.paging-service.example' },
+					EU: { AccessServer: 'eu-access.paging-service.example/interface/windows_api.php', XMPPLoginServerName: 'eu-push.paging-service.example' }
+				},
 
 				Mixpanel: {
 					RegionPrefix: '',

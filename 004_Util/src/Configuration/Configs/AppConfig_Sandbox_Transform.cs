@@ -9,6 +9,7 @@ namespace Util.Configuration.Configs
 			base(@"
 			{
 				Name: 'Sandbox Config',
+				Beta: true,
 				Debug: true,
 				AccessServer: '-access.paging-sandbox.example/windows_api.php',
 				PhoneAPIKey: 'YOUR_PHONE_API_KEY',
@@ -16,6 +17,14 @@ namespace Util.Configuration.Configs
 				DesktopAPIKey:  'YOUR_DESKTOP_API_KEY',
 				XMPPLoginServerName: '-push.paging-sandbox.example',
 				XMPPPasswordPrefix: 'YOUR_XMPP_PASSWORD_PREFIX',
+				TabletMapServiceToken: 'YOUR_BING_MAPS_KEY',
+				BingMapsServer: 'dev.virtualearth.net',
+				MixpanelServer: 'api.mixpanel.com',
+
+				Stacks: {
+					ES: { AccessServer: '-es-access.paging-sandbox.example/windows_api.php', XMPPLoginServerName: '-es-push.paging-sandbox.example' },
+					EU: { AccessServer: '-eu-access.paging-sandbox.example/windows_api.php', XMPPLoginServerName: '-eu-push.paging-sandbox.example' }
+				},
 
 				Mixpanel: {
 					RegionPrefix: 'sb',

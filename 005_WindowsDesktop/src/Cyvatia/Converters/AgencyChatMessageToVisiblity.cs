@@ -5,7 +5,6 @@ using MiteRia.Data.Interface;
 using MiteRia.Data;
 using MiteRia.Model;
 using Util.Extensions;
-using Util.Assert;
 using MiteRia.Model.Interface;
 
 namespace Cyvatia.Converters

@@ -12,7 +12,6 @@ using System.Windows;
 using Util.Configuration;
 using Util.MVVM;
 using Util.StatusResponse;
-using Util.Time.Interface;
 
 namespace Cyvatia.Controls.ViewModels
 {

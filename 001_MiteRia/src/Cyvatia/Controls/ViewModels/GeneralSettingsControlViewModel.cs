@@ -21,7 +21,6 @@ namespace Cyvatia.Controls.ViewModels
     using System.Diagnostics.Eventing.Reader;
     using System.Threading.Tasks;
     using Util.Dialog;
-    using Util.Extension;
 
     public class GeneralSettingsControlViewModel : ViewModelBase, IGeneralSettingsControlViewModel
     {

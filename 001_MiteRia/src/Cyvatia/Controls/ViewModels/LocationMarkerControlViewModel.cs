@@ -9,10 +9,7 @@ using Util.MVVM;
 
 namespace Cyvatia.Controls.ViewModels
 {
-    using Util.Extension;
     using Util.Dispatcher;
-    using Util.MathHelper;
-    using Util.IOHelper;
     using MiteRia.Data;
     using MiteRia.Data.Interface;
     using MiteRia.Model.Interface;

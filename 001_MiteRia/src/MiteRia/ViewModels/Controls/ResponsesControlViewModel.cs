@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Util.Data;
 using Util.Dispatcher;
 using Util.MVVM;
 

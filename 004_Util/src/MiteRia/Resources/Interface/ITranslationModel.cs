@@ -9,6 +9,6 @@ namespace MiteRia.Resources.Interface
 
 		Task Initialize();
 
-		object this[string key] { get; }
+		string this[string key] { get; }
 	}
 }

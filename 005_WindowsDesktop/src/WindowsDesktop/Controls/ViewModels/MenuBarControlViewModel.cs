@@ -12,7 +12,6 @@ using MiteRia.Notifications.Interface;
 using MiteRia.Data.Interface;
 using MiteRia.Data;
 using System.Collections.ObjectModel;
-using Util.Util;
 using Util.Dispatcher;
 using Util.MVVM;
 using Util.Ioc;

@@ -11,7 +11,6 @@ using Util.Dispatcher;
 using Util.Ioc;
 using Util.Logger;
 using Util.MVVM;
-using Util.REST;
 using WindowsDesktop.Controls.ViewModels.Interface;
 using WindowsDesktop.Helpers;
 using WindowsDesktop.Pages.CustomControls;

@@ -1,0 +1,6 @@
+namespace Util.MVVM.Interface
+{
+	public interface IViewModelBase
+	{
+	}
+}
