@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Util.TcpSocket;
 
 namespace GpsReceiver
 {
@@ -229,6 +230,7 @@ namespace GpsReceiver
                                 message = await _socket.Receive();
 
                             }
+                            _connected = _socket.IsConnected();
                             
                            
                         }

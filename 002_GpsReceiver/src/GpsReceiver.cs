@@ -1,5 +1,6 @@
 using GpsReceiver.Data;
 using GpsReceiver.Data.Nmea;
+using GpsReceiver.Struct;
 using GpsReceiver.Util;
 using System;
 using System.Collections.Generic;
@@ -128,7 +129,7 @@ namespace GpsReceiver
                 GpsLogger.WriteLine("RAW SENTENCE: " + e.Sentence);
 
                 var sentence = NmeaParser.ParseSentence(e.Sentence);
-                if (sentence is GGA && ((GGA)sentence).Quality != Quality.Invalid)
+                if (sentence is GGA && ((GGA)sentence).Quality != FixQuality.Invalid)
                 {
                     if (!Double.IsNaN(((GGA)sentence).Latitude) && !Double.IsNaN(((GGA)sentence).Longitude) && !Double.IsNaN((double)((GGA)sentence).Satallites)) 
                     {
