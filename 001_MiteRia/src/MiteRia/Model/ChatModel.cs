@@ -239,7 +239,7 @@ namespace MiteRia.Model
                 Task<IStatusResponse> sr = _cyvatiaModel.DeleteChatMessage(messages[i]);
                 tasks.Add(sr);
             }
-            await Task.Factory.StartNew(async () =>
+            await Task.Run(async () =>
             {
                 // As tasks finish, add to completedTasks and continue on waiting for other tasks to complete.
                 List<Task<IStatusResponse>> completedTasks = new List<Task<IStatusResponse>>();

@@ -7,7 +7,6 @@ using XMPP.XML;
 using System.Collections.Generic;
 using MiteRia.Model.Interface;
 using MiteRia.Data.Interface;
-using Util;
 using Util.Extensions;
 using Util.Logger;
 using System.Linq;
@@ -165,7 +164,7 @@ namespace MiteRia.Model
         {
             if (e != null)
             {
-                A91Logger.WriteLine(e.Message, Logger.LogMessageOrigin.XMPP);
+                A91Logger.WriteLine(e.Message, LogMessageOrigin.XMPP);
             }
         }
 
@@ -315,6 +314,7 @@ namespace MiteRia.Model
 
         public void HandleConnectionStatusChanged(object sender, XmppEventArgs e)
         {
+            deviceSettingsModel.SetConnectionStatus(e.Status.ToString());
             if(this.XmppConnectionStatusChanged != null)
             {
                 this.XmppConnectionStatusChanged(sender, new A91EventArgs() { XmppConnectionStatus = e.Status });

@@ -28,8 +28,14 @@ namespace MiteRia.Model
         public DeviceSettingsModel(IStorageAccess storageAccess)
         {
             this.storageAccess = storageAccess;
-            ManagementObject wmi = new ManagementObject("Win32_OperatingSystem=@");
-            hardwareId = (string)wmi["SerialNumber"];
+            try
+            {
+                ManagementObject wmi = new ManagementObject("Win32_OperatingSystem=@");
+                hardwareId = (string)wmi["SerialNumber"];
+            }
+            catch (NotImplementedException)
+            {
+            }
         }
 
         public int GetDeviceId()
@@ -423,11 +429,12 @@ namespace MiteRia.Model
 
         public bool SetAvlReportingAddress(string address)
         {
+            bool stored = StoreKeyValuePair(AVL_REPORTING_ADDRESS, address);
             if (AVLReportingChangedEvent != null)
             {
                 AVLReportingChangedEvent(this, new A91EventArgs());
             }
-            return StoreKeyValuePair(AVL_REPORTING_ADDRESS, address);
+            return stored;
         }
 
         public string SelectAvlReportingAddress()
@@ -439,11 +446,12 @@ namespace MiteRia.Model
 
         public bool SetAvlReportingPort(int port)
         {
+            bool stored = StoreKeyValuePair(AVL_REPORTING_PORT, port.ToString());
             if (AVLReportingChangedEvent != null)
             {
                 AVLReportingChangedEvent(this, new A91EventArgs());
             }
-            return StoreKeyValuePair(AVL_REPORTING_PORT, port.ToString());
+            return stored;
         }
         
         public int SelectAvlReportingPort()
@@ -457,11 +465,12 @@ namespace MiteRia.Model
 
         public bool SetAvlReportingEnabled(bool enabled)
         {
+            bool stored = StoreKeyValuePair(AVL_REPORTING_ENABLED, enabled.ToString());
             if (AVLReportingChangedEvent != null)
             {
                 AVLReportingChangedEvent(this, new A91EventArgs { });
             }
-            return StoreKeyValuePair(AVL_REPORTING_ENABLED, enabled.ToString());
+            return stored;
         }
 
         public bool SelectAvlReportingEnabled()

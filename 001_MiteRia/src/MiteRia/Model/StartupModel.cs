@@ -5,7 +5,6 @@ using MiteRia.NavigationService.Interface;
 using MiteRia.Resources.Interface;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using static MiteRia.Data.ServerResponse;
 using Newtonsoft.Json.Linq;
 using Util.Extensions;
 using Util.Configuration;

@@ -1,6 +1,5 @@
 using MiteRia.Data;
 using MiteRia.Data.Interface;
-using MiteRia.ViewModels;
 using Util.Extensions;
 using System;
 using System.Collections.Generic;
