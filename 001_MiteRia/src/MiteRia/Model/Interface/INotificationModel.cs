@@ -1,0 +1,6 @@
+namespace MiteRia.Model.Interface
+{
+    public interface INotificationModel
+    {
+    }
+}
