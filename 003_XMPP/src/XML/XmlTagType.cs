@@ -31,8 +31,18 @@ namespace XMPP.XML
         Content,
 
         /// <summary>
+        /// Type of XML text (same as Content).
+        /// </summary>
+        Text = Content,
+
+        /// <summary>
         /// Type of unknow XML.
         /// </summary>
-        Unknown
+        Unknown,
+
+        /// <summary>
+        /// Type of XML tag with children (written like Open).
+        /// </summary>
+        ContentTag
     }
 }

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using XMPP;
+using XMPP.Data;
+using XMPP.XEP.MUC;
+using XMPP.XML;
+using Xunit;
+
+namespace Cyvatia.Tests
+{
+	// Runs against the local Prosody of stubs/start.sh (accounts device1..device3, password prefix + KEY<n>).
+	public class XmppTests
+	{
+		static XMPPClient Client(int device, string resource = null, string key = null)
+		{
+			return new XMPPClient("device" + device + "@localhost/" + (resource ?? device + "-" + new Random().Next(10000)), "YOUR_XMPP_PASSWORD_PREFIX" + (key ?? "KEY" + device));
+		}
+
+		static string Body(XmlTag message)
+		{
+			return message.Children.FirstOrDefault(x => x.TagName == "body")?.Children.FirstOrDefault(x => x.TagType == XmlTagType.Text)?.Content;
+		}
+
+		[Fact]
+		public async Task XmppLogsInAndRejectsAWrongPassword()
+		{
+			var client = Client(1);
+			var statuses = new List<ConnectionStatus>();
+			client.ConnectionStatusChanged += (s, e) => statuses.Add(e.Status);
+			Assert.True(await client.Connect());
+			Assert.Equal(ConnectionStatus.Connected, client.GetConnectionStatus());
+			Assert.Equal(new[] { ConnectionStatus.Connecting, ConnectionStatus.Connected }, statuses.ToArray());
+			client.Close();
+
+			var wrong = Client(1, key: "WRONG");
+			Assert.False(await wrong.Connect());
+			Assert.NotEqual(ConnectionStatus.Connected, wrong.GetConnectionStatus());
+			wrong.Close();
+		}
+
+		[Fact]
+		public async Task XmppDirectMessageReachesTheListener()
+		{
+			var sender = Client(1);
+			var receiver = Client(2);
+			var received = new List<string>();
+			receiver.SetDirectMessageListener(m => received.Add(Body((XmlTag)m)));
+			Assert.True(await receiver.Connect());
+			Assert.True(await sender.Connect());
+			Assert.True(await sender.CreateChatSession("device2@localhost").SendMessage("message:0:0:alert.mp3:it's <new> & urgent"));
+			Assert.True(SpinWait.SpinUntil(() => received.Contains("message:0:0:alert.mp3:it's <new> & urgent"), 5000));
+			sender.Close();
+			receiver.Close();
+		}
+
+		[Fact]
+		public async Task XmppRoomMembersSeeEachOthersLines()
+		{
+			var room = new Random().Next(100000, 999999) + "@conference.localhost";
+			var clients = new[] { Client(1), Client(2) };
+			var lines = new[] { new List<string>(), new List<string>() };
+			var sessions = new List<ChatRoomSession>();
+			for (int i = 0; i < 2; i++)
+			{
+				Assert.True(await clients[i].Connect());
+				var session = clients[i].CreateChatRoomSession(room);
+				var seen = lines[i];
+				session.ResponseCallback += m => { var body = Body(((Tuple<ChatRoomSession, XmlTag>)m).Item2); if (body != null) lock (seen) seen.Add(body); };
+				Assert.True(await session.EnterChatRoom());
+				sessions.Add(session);
+			}
+			await sessions[0].SendMessageToAll("response:1:CU-ACK:9407767:38");
+			await sessions[1].SendMessageToAll("chat:2:agency:38:hello%20all:7:via Windows ms_pc (direct)");
+			foreach (var seen in lines)
+				Assert.True(SpinWait.SpinUntil(() => { lock (seen) return seen.Contains("response:1:CU-ACK:9407767:38") && seen.Contains("chat:2:agency:38:hello%20all:7:via Windows ms_pc (direct)"); }, 5000));
+			foreach (var client in clients)
+				client.Close();
+		}
+
+		[Fact]
+		public async Task XmppLogsInAgainAfterTheServerDropsTheLink()
+		{
+			var client = Client(3, "3-drop");
+			var reconnected = new ManualResetEventSlim();
+			client.ReconnectedEvent += (s, e) => reconnected.Set();
+			Assert.True(await client.Connect());
+
+			// A second login with the same resource makes Prosody close the first session.
+			var intruder = Client(3, "3-drop");
+			Assert.True(await intruder.Connect());
+			intruder.Close();
+
+			Assert.True(reconnected.Wait(10000));
+			Assert.Equal(ConnectionStatus.Connected, client.GetConnectionStatus());
+			client.Close();
+		}
+
+		[Fact]
+		public void XmppParserJoinsAStreamSplitAcrossReads()
+		{
+			var parser = new XmlParser();
+			var first = parser.Parse("<?xml version='1.0'?><stream:stream xmlns='jabber:client' from='localhost' version='1.0'><stream:features><mechanisms xmlns='urn:ietf:params:xml:ns:xmpp-sasl'><mecha");
+			Assert.Equal("stream:stream", first.Last().TagName);
+			var features = parser.Parse("nism>PLAIN</mechanism></mechanisms></stream:features>").Single();
+			var mechanisms = features.Children.Single();
+			Assert.Equal("urn:ietf:params:xml:ns:xmpp-sasl", mechanisms.Namespace);
+			Assert.Equal("PLAIN", mechanisms.Children.Single().Children.Single().Content);
+		}
+
+		[Fact]
+		public void XmppParserCutsSeveralStanzasOutOfOneRead()
+		{
+			var tags = new XmlParser().Parse("<iq type='result' id='a1'/> <message from=\"r@x/n\" type='groupchat'><body>b</body><x xmlns='muc'/></message><presence><sh");
+			Assert.Equal(new[] { "iq", "message" }, tags.Select(x => x.TagName));
+			Assert.Equal(XmlTagType.Empty, tags[0].TagType);
+			Assert.Equal("a1", tags[0].Attributes["id"]);
+			Assert.Equal("r@x/n", tags[1].Attributes["from"]);
+			Assert.Equal(new[] { "body", "x" }, tags[1].Children.Select(x => x.TagName));
+		}
+
+		[Fact]
+		public void XmppParserDecodesAndWriterEscapesText()
+		{
+			var message = new XmlParser().Parse("<message to='a&amp;b'><body>it&apos;s &lt;ok&gt; &amp; &#233;&#x20AC; &quot;x&quot;</body></message>").Single();
+			Assert.Equal("a&b", message.Attributes["to"]);
+			Assert.Equal("it's <ok> & é€ \"x\"", Body(message));
+			Assert.Equal("<message to='a&amp;b'><body>it&apos;s &lt;ok&gt; &amp; é€ &quot;x&quot;</body></message>", message.ToString());
+		}
+	}
+}
