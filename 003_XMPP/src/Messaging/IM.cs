@@ -468,7 +468,7 @@ namespace XMPP.Messaging
                     else
                         if (result.Attributes.ContainsKey("from")) // handle from part of the presence message
                         {
-                            if (!result.Attributes["from"].Equals(stream.jid)) // not a self presence message
+                            if (!result.Attributes["from"].Equals(stream.jid.Jid)) // not a self presence message
                             {
                                 JID fromJID = new JID(result.Attributes["from"]);
                                 // find the parent if exsisting roster contact

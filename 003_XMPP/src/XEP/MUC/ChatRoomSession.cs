@@ -431,7 +431,7 @@ namespace XMPP.XEP.MUC
                 StanzaType = StanzaTypes.Message,
                 IsClosed = true,
                 From = stream.jid.Jid,
-                Id = Utilities.GenerateStanzaId(20),
+                Id = id,
                 To = chatroom_jid + "/" + recipient,
                 Type = "chat",
                 Children = new List<XmlTag>()
