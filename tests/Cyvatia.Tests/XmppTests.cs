@@ -11,12 +11,14 @@ using Xunit;
 
 namespace Cyvatia.Tests
 {
-	// Runs against the local Prosody of stubs/start.sh (accounts device1..device3, password prefix + KEY<n>).
+	// Runs against the local Prosody of stubs/start.sh (an account for each seeded device, password prefix + device key).
 	public class XmppTests
 	{
+		static readonly Dictionary<int, string> Keys = new Dictionary<int, string> { { 101, "ab12cd" }, { 102, "xy34zw" }, { 103, "mn56pq" } };
+
 		static XMPPClient Client(int device, string resource = null, string key = null)
 		{
-			return new XMPPClient("device" + device + "@localhost/" + (resource ?? device + "-" + new Random().Next(10000)), "YOUR_XMPP_PASSWORD_PREFIX" + (key ?? "KEY" + device));
+			return new XMPPClient("device" + device + "@localhost/" + (resource ?? device + "-" + new Random().Next(10000)), "YOUR_XMPP_PASSWORD_PREFIX" + (key ?? Keys[device]));
 		}
 
 		static string Body(XmlTag message)
@@ -27,7 +29,7 @@ namespace Cyvatia.Tests
 		[Fact]
 		public async Task XmppLogsInAndRejectsAWrongPassword()
 		{
-			var client = Client(1);
+			var client = Client(101);
 			var statuses = new List<ConnectionStatus>();
 			client.ConnectionStatusChanged += (s, e) => statuses.Add(e.Status);
 			Assert.True(await client.Connect());
@@ -35,7 +37,7 @@ namespace Cyvatia.Tests
 			Assert.Equal(new[] { ConnectionStatus.Connecting, ConnectionStatus.Connected }, statuses.ToArray());
 			client.Close();
 
-			var wrong = Client(1, key: "WRONG");
+			var wrong = Client(101, key: "WRONG");
 			Assert.False(await wrong.Connect());
 			Assert.NotEqual(ConnectionStatus.Connected, wrong.GetConnectionStatus());
 			wrong.Close();
@@ -44,13 +46,13 @@ namespace Cyvatia.Tests
 		[Fact]
 		public async Task XmppDirectMessageReachesTheListener()
 		{
-			var sender = Client(1);
-			var receiver = Client(2);
+			var sender = Client(101);
+			var receiver = Client(102);
 			var received = new List<string>();
 			receiver.SetDirectMessageListener(m => received.Add(Body((XmlTag)m)));
 			Assert.True(await receiver.Connect());
 			Assert.True(await sender.Connect());
-			Assert.True(await sender.CreateChatSession("device2@localhost").SendMessage("message:0:0:alert.mp3:it's <new> & urgent"));
+			Assert.True(await sender.CreateChatSession("device102@localhost").SendMessage("message:0:0:alert.mp3:it's <new> & urgent"));
 			Assert.True(SpinWait.SpinUntil(() => received.Contains("message:0:0:alert.mp3:it's <new> & urgent"), 5000));
 			sender.Close();
 			receiver.Close();
@@ -60,7 +62,7 @@ namespace Cyvatia.Tests
 		public async Task XmppRoomMembersSeeEachOthersLines()
 		{
 			var room = new Random().Next(100000, 999999) + "@conference.localhost";
-			var clients = new[] { Client(1), Client(2) };
+			var clients = new[] { Client(101), Client(102) };
 			var lines = new[] { new List<string>(), new List<string>() };
 			var sessions = new List<ChatRoomSession>();
 			for (int i = 0; i < 2; i++)
@@ -83,13 +85,13 @@ namespace Cyvatia.Tests
 		[Fact]
 		public async Task XmppLogsInAgainAfterTheServerDropsTheLink()
 		{
-			var client = Client(3, "3-drop");
+			var client = Client(103, "103-drop");
 			var reconnected = new ManualResetEventSlim();
 			client.ReconnectedEvent += (s, e) => reconnected.Set();
 			Assert.True(await client.Connect());
 
 			// A second login with the same resource makes Prosody close the first session.
-			var intruder = Client(3, "3-drop");
+			var intruder = Client(103, "103-drop");
 			Assert.True(await intruder.Connect());
 			intruder.Close();
 
