@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using MiteRia.Data.Settings;
 using MiteRia.Data.Interface;
 using Util.JSON;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using MiteRia.Util;
 using System;
 using System.ComponentModel;
 using System.Collections.ObjectModel;

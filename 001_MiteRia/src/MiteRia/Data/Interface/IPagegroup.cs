@@ -1,4 +1,3 @@
-using MiteRia.Util;
 using Util.MVVM.Interface;
 
 namespace MiteRia.Data.Interface
