@@ -15,6 +15,16 @@ namespace Cyvatia.Tests
 {
 	public class GpsTests
 	{
+		internal const string Munich = "GNGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,";
+
+		// Applies GPS settings the way the Advanced settings screen does.
+		internal static GpsReceiver.GpsReceiver Apply(GpsConfig config)
+		{
+			var receiver = GpsReceiver.GpsReceiver.GetInstance(config);
+			receiver.SetGpsConfig(config);
+			return receiver;
+		}
+
 		internal static string Nmea(string body)
 		{
 			int sum = 0;
@@ -29,7 +39,7 @@ namespace Cyvatia.Tests
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			var fixes = new BlockingCollection<GpsReceiverEventArgs>();
-			var receiver = GpsReceiver.GpsReceiver.GetInstance(new GpsConfig
+			var receiver = Apply(new GpsConfig
 			{
 				AutoScan = false,
 				BaudRate = 9600,
@@ -49,7 +59,7 @@ namespace Cyvatia.Tests
 				await stream.WriteAsync(rejected, 0, rejected.Length);
 				Assert.False(fixes.TryTake(out _, 2500));
 
-				byte[] good = Encoding.ASCII.GetBytes("7," + Nmea("GNGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,"));
+				byte[] good = Encoding.ASCII.GetBytes("7," + Nmea(Munich));
 				await stream.WriteAsync(good, 0, good.Length);
 				Assert.True(fixes.TryTake(out var fix, 5000));
 				Assert.Equal(48.1173, fix.Latitude, 3);

@@ -290,7 +290,7 @@ namespace MiteRia.Model
                         Task<IStatusResponse<IAlert>> fetchTask = apiAccess.FetchAlert(device_code, id);
                         fetchTasks.Add(fetchTask);
                     }
-                    await Task.Factory.StartNew(async () =>
+                    await Task.Run(async () =>
                     {
                         List<Task<IStatusResponse<IAlert>>> completedTasks = new List<Task<IStatusResponse<IAlert>>>();
                         while (fetchTasks.Count > 0)

@@ -1,0 +1,10 @@
+namespace MiteRia.NavigationService.Interface
+{
+    public interface IViewFor
+    {
+    }
+
+    public interface IViewFor<TViewModel> : IViewFor
+    {
+    }
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using MiteRia.Access;
+using MiteRia.Access.Interface;
+using MiteRia.Data;
+using MiteRia.Data.Interface;
+using MiteRia.Model.Interface;
+using MiteRia.Notifications.Interface;
+using SimpleInjector;
+using Util.Extensions;
+using XMPP;
+using XMPP.XEP.MUC;
+using Xunit;
+
+namespace Cyvatia.Tests
+{
+	public class ModelTests
+	{
+		[Fact]
+		public async Task CacheIsSavedToStorageAndLoadedBack()
+		{
+			Container program = await Models.Program();
+			var alert = program.GetInstance<IAlertModel>().UpsertAlert(new Alert { Id = 77001, Agency = 1, Description = "Kept in storage", Received = DateTime.UtcNow });
+			Assert.NotNull(alert);
+			program.GetInstance<IStorageAccess>().StoreCacheDataWithCallback(null);
+			string path = program.GetInstance<IStorageAccess>().StorageFilePath;
+			Assert.True(SpinWait.SpinUntil(() => File.Exists(path) && File.ReadAllText(path).Contains("Kept in storage"), 20000));
+
+			var loaded = new StorageAccess(new LocalFile());
+			var done = new ManualResetEventSlim();
+			loaded.LoadCacheDataWithCallback(done.Set);
+			Assert.True(done.Wait(5000));
+			IAgency agency = loaded.AgenciesData().Single(a => a.Id == 1);
+			Assert.Contains(agency.Alerts, a => a.Id == 77001 && a.Description == "Kept in storage");
+			Assert.Contains(agency.Pagegroups, p => p.Id == 11 && p.Member);
+			Assert.Contains(loaded.DevicesData(), d => d.Id == 102 && d.Memberships.Any(m => m.AgencyDeviceName == "Chief 2"));
+			Assert.Equal(Models.Code101, loaded.SettingsData()["devicecode"]);
+		}
+
+		[Fact]
+		public async Task DeviceSettingsAreKeptAndSignalledAfterSaving()
+		{
+			Container program = await Models.Program();
+			var settings = program.GetInstance<IDeviceSettingsModel>();
+			settings.SetDefaultMapStyle(CyvatiaMapStyle.Aerial);
+			Assert.Equal(CyvatiaMapStyle.Aerial, settings.SelectDefaultMapStyle());
+
+			string seen = null;
+			EventHandler<A91EventArgs> handler = (s, e) => seen = settings.SelectAvlReportingAddress();
+			settings.AVLReportingChangedEvent += handler;
+			settings.SetAvlReportingAddress("avl.example");
+			settings.AVLReportingChangedEvent -= handler;
+			Assert.Equal("avl.example", seen);
+
+			int changes = 0;
+			settings.SetRoutingMode(CyvatiaMapRoutingMode.Aircraft);
+			settings.MapRoutingModeChangedEvent += (s, e) => changes++;
+			settings.SetRoutingMode(CyvatiaMapRoutingMode.Aircraft);
+			settings.SetRoutingMode(CyvatiaMapRoutingMode.Ground);
+			Assert.Equal(1, changes);
+			Assert.Equal(CyvatiaMapRoutingMode.Ground, settings.SelectRoutingMode());
+		}
+
+		[Fact]
+		public async Task OldAlertsAreDeletedAfterTheAlertDuration()
+		{
+			Container program = await Models.Program();
+			var alerts = program.GetInstance<IAlertModel>();
+			program.GetInstance<IDeviceSettingsModel>().SetAlertDuration(TimeSpan.FromDays(1));
+			alerts.UpsertAlert(new Alert { Id = 77002, Agency = 1, Description = "Yesterday's", Received = DateTime.UtcNow.AddDays(-2) });
+			alerts.UpsertAlert(new Alert { Id = 77003, Agency = 1, Description = "Today's", Received = DateTime.UtcNow.AddHours(-2) });
+			Assert.True(alerts.DeleteOldAlerts());
+			var storage = program.GetInstance<IStorageAccess>();
+			Assert.Null(storage.FirstAlertOrDefault(77002));
+			Assert.NotNull(storage.FirstAlertOrDefault(77003));
+			program.GetInstance<IDeviceSettingsModel>().SetAlertDuration(TimeSpan.FromDays(30));
+		}
+
+		[Fact]
+		public async Task RoomAndDirectLinesBecomeNotificationCenterEvents()
+		{
+			Container program = await Models.Program();
+			var center = program.GetInstance<INotificationCenter>();
+			var events = new BlockingCollection<string>();
+			center.AlertResponseReceivedEvent += (s, e) => events.Add("response " + e.Device.Id + " " + e.Device.MostRecentActionResponse);
+			center.PositionUpdateReceivedEvent += (s, e) => events.Add("position " + e.Device.Id + " " + e.Device.Latitude.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+			center.ChatMessageReceivedEvent += (s, e) => events.Add("chat " + e.ChatMessage.Device.Id + " " + e.ChatMessage.Message + " " + e.ChatMessage.MessageId);
+			center.DeviceAssignmentChangeEvent += (s, e) => events.Add("assignment " + e.Membership.Device + " " + e.Membership.Assignment);
+			center.NotificationReceivedEvent += (s, e) => events.Add("notification " + e.Message + " " + e.Ringtone);
+
+			var peer = new XMPPClient("device102@localhost/102-lines", "YOUR_XMPP_PASSWORD_PREFIX" + Models.Code102.GetDeviceKey());
+			Assert.True(await peer.Connect());
+			ChatRoomSession room = peer.CreateChatRoomSession("1@conference.localhost");
+			room.RestrictAllHistory();
+			Assert.True(await room.EnterChatRoom());
+			await room.SendMessageToAll("response:102:On Scene:99999:1");
+			Models.Next(events, e => e == "response 102 On Scene");
+			await room.SendMessageToAll("response:102:position:45.52,-122.66,12:" + (DateTime.UtcNow.ToUnixTimeStamp() + 300));
+			Models.Next(events, e => e == "position 102 45.52");
+			await room.SendMessageToAll("chat:102:agency:1:hello%20engine%201:4711:via test");
+			Models.Next(events, e => e == "chat 102 hello engine 1 4711");
+			await room.SendMessageToAll("assignment:102:2:1");
+			Models.Next(events, e => e == "assignment 102 0000000000000002");
+
+			var direct = peer.CreateChatSession("device101@localhost");
+			await direct.SendMessage("message:0:0:bell.mp3");
+			await direct.SendMessage("message:0:0:bell.mp3:Station meeting at 7");
+			Models.Next(events, e => e == "notification Station meeting at 7 bell");
+			peer.Close();
+		}
+
+		[Fact]
+		public async Task PositionModelPostsCoordinatesFromNmea()
+		{
+			Container program = await Models.Program();
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var settings = program.GetInstance<IDeviceSettingsModel>();
+			settings.SetCradlePointGpsEnabled(true);
+			settings.SetCradlePointUrl("127.0.0.1");
+			settings.SetCradlePointGpsPort(((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+			var posted = new BlockingCollection<ICyvatiaCoordinate>();
+			program.GetInstance<IPositionModel>().PositionUpdateEvent += (s, e) => posted.Add(e.Coordinate);
+			GpsTests.Apply(new GpsReceiver.GpsConfig
+			{
+				AutoScan = settings.SelectGpsScanEnabled(),
+				BaudRate = settings.SelectGpsBaudRate(),
+				ComPort = settings.SelectGpsComPort(),
+				CradlePointEnabled = settings.SelectCradlePointGpsEnabled(),
+				CradlePointPort = settings.SelectCradlePointGpsPort(),
+				CradlePointURL = settings.SelectCradlePointUrl()
+			});
+
+			using (var router = await listener.AcceptTcpClientAsync())
+			{
+				byte[] line = Encoding.ASCII.GetBytes(GpsTests.Nmea(GpsTests.Munich));
+				await router.GetStream().WriteAsync(line, 0, line.Length);
+				Assert.True(posted.TryTake(out var coordinate, 5000));
+				Assert.Equal(48.1173, coordinate.Latitude, 3);
+				Assert.Equal(11.5167, coordinate.Longitude, 3);
+				Assert.True(program.GetInstance<IPositionModel>().GetCurrentCoordinates().Success);
+			}
+			listener.Stop();
+			settings.SetCradlePointGpsEnabled(false);
+		}
+	}
+}
