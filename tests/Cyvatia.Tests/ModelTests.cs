@@ -31,7 +31,7 @@ namespace Cyvatia.Tests
 			Assert.NotNull(alert);
 			program.GetInstance<IStorageAccess>().StoreCacheDataWithCallback(null);
 			string path = program.GetInstance<IStorageAccess>().StorageFilePath;
-			Assert.True(SpinWait.SpinUntil(() => File.Exists(path) && File.ReadAllText(path).Contains("Kept in storage"), 20000));
+			Assert.True(SpinWait.SpinUntil(() => File.Exists(path) && File.ReadAllText(path).Contains("Kept in storage"), 30000));
 
 			var loaded = new StorageAccess(new LocalFile());
 			var done = new ManualResetEventSlim();

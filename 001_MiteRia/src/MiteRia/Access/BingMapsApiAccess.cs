@@ -7,6 +7,7 @@ using MiteRia.Data.Interface;
 using MiteRia.Data;
 using Newtonsoft.Json.Linq;
 using System.Net;
+using Util.Configuration;
 using Util.Logger;
 
 namespace MiteRia.Access
@@ -35,7 +36,7 @@ namespace MiteRia.Access
         {
             ICyvatiaCoordinate ret = coord;
 
-            string uri = "http://dev.virtualearth.net/REST/V1/Locations/" + coord.Latitude + "," + coord.Longitude + "?include=ciso2&includeNeighborhood=1&key=" + credentials;
+            string uri = "http://" + ConfigSettings.Instance["BingMapsServer"] + "/REST/V1/Locations/" + coord.Latitude + "," + coord.Longitude + "?include=ciso2&includeNeighborhood=1&key=" + credentials;
             JObject jsonResponse = await GetResponse(uri);
 
             JToken statusCodeToken;
@@ -75,7 +76,7 @@ namespace MiteRia.Access
         {
             List<ICyvatiaCoordinate> directionPoints = new List<ICyvatiaCoordinate>();
 
-            string uri = "http://dev.virtualearth.net/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
+            string uri = "http://" + ConfigSettings.Instance["BingMapsServer"] + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
             switch (preferences)
             {
                 case RouteOptimizationPreference.Distance:
@@ -134,7 +135,7 @@ namespace MiteRia.Access
         {
             List<string> directionList = new List<string>();
 
-            string uri = "http://dev.virtualearth.net/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
+            string uri = "http://" + ConfigSettings.Instance["BingMapsServer"] + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
             switch (preferences)
             {
                 case RouteOptimizationPreference.Distance:

@@ -31,10 +31,11 @@ namespace MiteRia.Access
 
         public void SendEvent(string title, Dictionary<string, object> properties, int agencyId)
         {
-            Task.Run(() => Send(title, properties, agencyId));
+            int deviceId = _deviceSettingsModel.GetDeviceId();
+            Task.Run(() => Send(title, properties, agencyId, deviceId));
         }
 
-        private async Task Send(string title, Dictionary<string, object> properties, int agencyId)
+        private async Task Send(string title, Dictionary<string, object> properties, int agencyId, int deviceId)
         {
             try
             {
@@ -50,7 +51,6 @@ namespace MiteRia.Access
                     server = "http://" + server;
                 }
 
-                int deviceId = _deviceSettingsModel.GetDeviceId();
                 JObject eventProperties = new JObject
                 {
                     ["distinct_id"] = deviceId > 0 ? deviceId.ToString() : "",

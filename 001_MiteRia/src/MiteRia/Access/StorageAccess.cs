@@ -161,6 +161,9 @@ namespace MiteRia.Access
 
                     PrepareWithCallback(() =>
                     {
+                        var data = "";
+                        try
+                        {
                         // Attempt to create a copy of the current data.
                         CyvatiaStorage storage = new CyvatiaStorage
                         {
@@ -177,9 +180,6 @@ namespace MiteRia.Access
                             storage.Devices.Add(((Device)_devicesData[i]).DeepClone());
                         }
 
-                        var data = "";
-                        try
-                        {
                             data = JsonConvert.SerializeObject(storage);
                         }
                         catch (Newtonsoft.Json.JsonWriterException)

@@ -594,6 +594,7 @@ namespace MiteRia.Model
                 IStatusResponse resp2 = await apiAccess.GetPagegroups(devicecode, agency);
                 if (resp2.Success)
                 {
+                    resp = resp2;
                     A91Logger.WriteLine("Updating pagegroups in local database");
                 }
                 else
