@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Cyvatia.Controls.ViewModels;
 using MiteRia.Abstractions;
 using MiteRia.Access;
 using MiteRia.Access.Interface;
@@ -17,8 +18,11 @@ using MiteRia.Notifications;
 using MiteRia.Notifications.Interface;
 using MiteRia.Resources;
 using MiteRia.Resources.Interface;
+using MiteRia.ViewModels.Controls;
+using MiteRia.ViewModels.Controls.Interface;
 using SimpleInjector;
 using Util.Configuration;
+using Util.Dialog;
 using Util.Dispatcher;
 using Util.Extensions;
 using Util.Ioc;
@@ -69,6 +73,13 @@ namespace Cyvatia.Tests
 			container.RegisterSingleton<IChatModel, ChatModel>();
 			container.RegisterSingleton<INotificationModel, NotificationModel>();
 			container.RegisterSingleton<IAVLReportingModel, AVLReportingModel>();
+			container.RegisterSingleton<IColorModel, ColorModel>();
+			container.Register<IConfirmationDialog, Stubs.ConfirmationDialog>();
+			container.Register<ICreateAlertControlViewModel, CreateAlertControlViewModel>();
+			container.Register<IDeviceListControlViewModel, DeviceListControlViewModel>();
+			container.Register<IReassignmentControlViewModel, ReassignmentControlViewModel>();
+			container.Register<ICreateMarkerControlViewModel, CreateMarkerControlViewModel>();
+			container.Register<IAgencySettingsControlViewModel, AgencySettingsControlViewModel>();
 			return container;
 		}
 

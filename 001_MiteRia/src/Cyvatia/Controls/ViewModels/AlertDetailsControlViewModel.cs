@@ -39,11 +39,11 @@ namespace Cyvatia.Controls.ViewModels
 
         private IResponsesControlViewModel _responsesControlViewModel;
 
-        public event EventHandler<MiteRia.Data.A91EventArgs> ViewClosed;
-        public event EventHandler<MiteRia.Data.A91EventArgs> EditAlertRequest;
-        public event EventHandler<MiteRia.Data.A91EventArgs> DirectionsButtonClicked;
-        public event EventHandler<MiteRia.Data.A91EventArgs> MapsAppButtonClicked;
-        public event EventHandler<MiteRia.Data.A91EventArgs> ReportSelected;
+        public EventHandler<MiteRia.Data.A91EventArgs> ViewClosed { get; set; }
+        public EventHandler<MiteRia.Data.A91EventArgs> EditAlertRequest { get; set; }
+        public EventHandler<MiteRia.Data.A91EventArgs> DirectionsButtonClicked { get; set; }
+        public EventHandler<MiteRia.Data.A91EventArgs> MapsAppButtonClicked { get; set; }
+        public EventHandler<MiteRia.Data.A91EventArgs> ReportSelected { get; set; }
 
         public AlertDetailsControlViewModel(ICyvatiaModel cyvatiaModel, IAgencyModel agencyModel, IDeviceSettingsModel deviceSettingsModel, IDeviceModel deviceModel, INotificationCenter notificationCenter, ITranslationModel translationModel) : base(translationModel)
         {

@@ -7,7 +7,6 @@ using Util.Ioc;
 using Util.MVVM;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using MiteRia.Data.B2C;
 using Util.Logger;
 using Newtonsoft.Json;
 using MiteRia.ViewModels.Controls.Interface;
@@ -15,7 +14,6 @@ using MiteRia.Resources.Interface;
 using Util.Dispatcher;
 using Util.Configuration;
 using Util.Dialog;
-using MiteRia.ResourceStreams;
 using Util.StatusResponse;
 using System.Threading.Tasks;
 using System.Globalization;
@@ -502,7 +500,7 @@ namespace Cyvatia.Controls.ViewModels
         {
             if (((float)Alert.Coordinate.Latitude) != 0 || ((float)Alert.Coordinate.Longitude) != 0)
             {
-                var locationCoordinate = await BingMapsApiAccess.GetLocationInfo(ConfigSettings.Instance["TabletMapServiceToken"], Alert.Coordinate);
+                var locationCoordinate = await BingMapsApiAccess.GetLocationInfo((string)ConfigSettings.Instance["TabletMapServiceToken"], Alert.Coordinate);
 
                 if (string.IsNullOrEmpty(Alert.Place))
                 {

@@ -1,7 +1,6 @@
 using MiteRia.Access;
 using MiteRia.Data;
 using MiteRia.Data.Interface;
-using MiteRia.Domain.Interface;
 using MiteRia.Model.Interface;
 using MiteRia.Resources.Interface;
 using MiteRia.ViewModels.Controls.Interface;

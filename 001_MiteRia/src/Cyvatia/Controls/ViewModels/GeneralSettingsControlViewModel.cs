@@ -42,7 +42,6 @@ namespace Cyvatia.Controls.ViewModels
         private ICyvatiaModel _cyvatiaModel;
         private IDispatchHelper _dispatchHelper;
         
-        private ITranslationModel TM;
         private Timer _connectionTimer;
         private AutoResetEvent _autoEvent;
 
@@ -74,7 +73,6 @@ namespace Cyvatia.Controls.ViewModels
             _deviceSettingsModel = deviceSettingsModel;
             _dispatchHelper = dispatchHelper;
 
-            TM = translationModel;
 
 
             DeviceCode = _deviceSettingsModel.GetDeviceCode();
@@ -574,6 +572,7 @@ namespace Cyvatia.Controls.ViewModels
             this.UpdateMeasurement(SelectedMeasurement);
             this.UpdateContinuousRepage(ContinuousRepageEnabled);
             await SetTheme(CurrentTheme);
+            if (EditCodeVisible) _deviceSettingsModel.SetDeviceCode(DeviceCode);
 
             if (ServiceStatusEnabled)
             {

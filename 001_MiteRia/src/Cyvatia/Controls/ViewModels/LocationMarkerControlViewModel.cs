@@ -338,7 +338,7 @@ namespace Cyvatia.Controls.ViewModels
             get {
                 if (this._resourceSource == null)
                 {
-                    this._resourceSource = new BitmapImage(new Uri(_iconModel.GetAssetPath("pin-accessory.png", "location", "pack://application:,,,/GalneFen;component/Images/")));
+                    this._resourceSource = new BitmapImage(new Uri(_iconModel.GetAssetPath("pin-accessory.png", "location", "pack://application:,,,/MiteRiaNet4;component/Images/")));
                 }
                 return this._resourceSource;
             }

@@ -11,7 +11,6 @@ namespace Cyvatia.Controls.ViewModels
     using MiteRia.Data.Interface;
     using MiteRia.Model.Interface;
     using MiteRia.NavigationService.Interface;
-    using MiteRia.Resource;
     using MiteRia.Resources.Interface;
     using System.Diagnostics;
     using Util.StatusResponse;

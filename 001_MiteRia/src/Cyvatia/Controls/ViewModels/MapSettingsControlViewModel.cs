@@ -7,7 +7,7 @@ using MiteRia.Model.Interface;
 using MiteRia.Notifications.Interface;
 using MiteRia.ViewModels.Controls.Interface;
 using Util.MVVM;
-using MiteRia.Device;
+using MiteRia.Data.Interface;
 using MiteRia.Resources.Interface;
 using Util.Extensions;
 
@@ -19,7 +19,7 @@ namespace Cyvatia.Controls.ViewModels
         private IPositionModel _positionModel;
         private INotificationCenter _notificationCenter;
 
-        private CyvatiaMapStyle _currentMapStyle = CyvatiaMapStyle.Hybrid;
+        private CyvatiaMapStyle _currentMapStyle = CyvatiaMapStyle.AerialWithRoads;
 
         private bool _densityDenseUrban;
         public bool DensityDenseUrban
@@ -121,8 +121,8 @@ namespace Cyvatia.Controls.ViewModels
             {
                 return new List<CyvatiaMapStyle>()
                 {
-                    CyvatiaMapStyle.Hybrid,
-                    CyvatiaMapStyle.Roadmap,
+                    CyvatiaMapStyle.AerialWithRoads,
+                    CyvatiaMapStyle.Road,
                     CyvatiaMapStyle.Terrain
                 };
             }

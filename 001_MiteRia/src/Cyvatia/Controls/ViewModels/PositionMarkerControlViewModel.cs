@@ -1,6 +1,5 @@
 using MiteRia.Data;
 using MiteRia.Data.Interface;
-using MiteRia.Device;
 using MiteRia.Model.Interface;
 using MiteRia.Notifications.Interface;
 using MiteRia.Resources.Interface;

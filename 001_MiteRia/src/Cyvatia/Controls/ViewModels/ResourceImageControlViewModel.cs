@@ -1,6 +1,5 @@
 using MiteRia.Data;
 using MiteRia.Data.Interface;
-using MiteRia.Device;
 using MiteRia.Model.Interface;
 using MiteRia.Resources.Interface;
 using MiteRia.ViewModels.Controls.Interface;

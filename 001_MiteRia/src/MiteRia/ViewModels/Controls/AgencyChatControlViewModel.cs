@@ -35,7 +35,7 @@ namespace MiteRia.ViewModels.Controls
 
 		private DateTime _lastSentDateTime = DateTime.Now.Subtract(new TimeSpan(1, 0, 0, 0));
 
-		private ConnectionStatus _connectionStatus = ConnectionStatus.NOT_CONNECTED;
+		private ConnectionStatus _connectionStatus = ConnectionStatus.Disconnected;
 
 		private bool _formEnabled = true;
 
@@ -459,7 +459,7 @@ namespace MiteRia.ViewModels.Controls
 		private async void SendCommand_Execute(object param)
 		{
 			this.MessageBoxEnabled = false;
-			if (!string.IsNullOrEmpty(this.CurrentChatMessage) && this._connectionStatus == ConnectionStatus.CONNECTED && (!this.CurrentChatMessage.Equals(this._lastSentMessage) || (DateTime.Now - this._lastSentDateTime).TotalMilliseconds >= 500.0))
+			if (!string.IsNullOrEmpty(this.CurrentChatMessage) && this._connectionStatus == ConnectionStatus.Connected && (!this.CurrentChatMessage.Equals(this._lastSentMessage) || (DateTime.Now - this._lastSentDateTime).TotalMilliseconds >= 500.0))
 			{
 				this._lastSentDateTime = DateTime.Now;
 				this._lastSentMessage = this.CurrentChatMessage;
@@ -501,9 +501,9 @@ namespace MiteRia.ViewModels.Controls
 		{
 			this._connectionStatus = e.XmppConnectionStatus;
 			ConnectionStatus xmppConnectionStatus = e.XmppConnectionStatus;
-			if (xmppConnectionStatus != ConnectionStatus.CONNECTED)
+			if (xmppConnectionStatus != ConnectionStatus.Connected)
 			{
-				if (xmppConnectionStatus - ConnectionStatus.INITIAL_HANDSHAKE > 3)
+				if (xmppConnectionStatus - ConnectionStatus.Connecting > 3)
 				{
 					return;
 				}
@@ -539,7 +539,7 @@ namespace MiteRia.ViewModels.Controls
 			}
 			this.ChatMessages = this._chatModel.GetAllChatMessages();
 			this._connectionStatus = commModel.GetXmppConnectionStatus();
-			if (this._connectionStatus == ConnectionStatus.CONNECTED)
+			if (this._connectionStatus == ConnectionStatus.Connected)
 			{
 				this.MessageBoxEnabled = true;
 			}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using MiteRia.Access.Interface;
+using MiteRia.Data;
+using MiteRia.Data.Interface;
+using MiteRia.Model.Interface;
+using MiteRia.Notifications.Interface;
+using MiteRia.ViewModels.Controls.Interface;
+using SimpleInjector;
+using Xunit;
+
+namespace Cyvatia.Tests
+{
+	// The view models of 001 resolved from the program's container, driven through their commands as the views do.
+	public class ViewModelTests
+	{
+		private static string Run(string text)
+		{
+			return text + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+		}
+
+		[Fact]
+		public async Task AlertCreatedInTheViewModelReachesTheOtherDevice()
+		{
+			Container program = await Models.Program();
+			Container peer = Models.Peer(Models.Code102);
+			var received = new BlockingCollection<IAlert>();
+			peer.GetInstance<INotificationCenter>().AlertReceivedEvent += (s, e) => received.Add(e.Alert);
+			await peer.GetInstance<ICommunicationModel>().Connect();
+
+			var closed = new ManualResetEventSlim();
+			using (var vm = program.GetInstance<ICreateAlertControlViewModel>())
+			{
+				vm.ControlClosed += (s, e) => closed.Set();
+				vm.Configure();
+				string description = Run("Brush fire");
+				vm.Alert.Description = description;
+				vm.CurrentAgency.Pagegroups.Single(p => p.Id == 12).Selected = true;
+				vm.SendCommand.Execute(null);
+				Assert.True(closed.Wait(10000), vm.ErrorMessage);
+				Assert.Equal(1, Models.Next(received, a => a.Description == description).Agency);
+			}
+			peer.GetInstance<ICommunicationModel>().Disconnect();
+		}
+
+		[Fact]
+		public async Task ReassignmentFromTheViewModelIsPushedToTheRoom()
+		{
+			Container program = await Models.Program();
+			var changes = new BlockingCollection<IMembership>();
+			program.GetInstance<INotificationCenter>().DeviceAssignmentChangeEvent += (s, e) => changes.Add(e.Membership);
+			IDevice chief = program.GetInstance<IDeviceModel>().GetDevice(102);
+			string current = chief.Memberships.Single(m => m.Agency == 1).Assignment;
+
+			using (var vm = program.GetInstance<IReassignmentControlViewModel>())
+			{
+				vm.Configure(program.GetInstance<IAgencyModel>().GetAgency(1), new List<IDevice> { chief });
+				vm.CurrentAssignment = vm.Assignments.First(a => a.Id != "0" && a.Id != current);
+				vm.AssignCommand.Execute(null);
+				Models.Next(changes, m => m.Device == 102 && m.Assignment == vm.CurrentAssignment.Id);
+			}
+		}
+
+		[Fact]
+		public async Task MarkerSavedFromTheViewModelComesBackFromGetLocations()
+		{
+			Container program = await Models.Program();
+			var closed = new ManualResetEventSlim();
+			string name = Run("Water tender");
+			using (var vm = program.GetInstance<ICreateMarkerControlViewModel>())
+			{
+				vm.ControlClosed += (s, e) => closed.Set();
+				vm.Configure(new MarkerLocation { Latitude = 45.6100f, Longitude = -122.5900f });
+				vm.MarkerLocation.Name = name;
+				vm.CurrentIcon = vm.MarkerIcons.Single(i => i.Item3 == "pin-hydrant");
+				vm.CreateCommand.Execute(null);
+				Assert.True(closed.Wait(10000), vm.ErrorMessage);
+			}
+			var near = await program.GetInstance<ICyvatiaModel>().GetLocations(45.6100, -122.5900, 500);
+			Assert.Contains(near.Result, l => l.Name == name && l.Agency == 1 && l.Icon_Id == 3 && l.Icon_Color == "red");
+		}
+
+		[Fact]
+		public async Task AgencySettingsAppliedInTheViewModelAreKeptOnTheServer()
+		{
+			Container program = await Models.Program();
+			var cyvatia = program.GetInstance<ICyvatiaModel>();
+			try
+			{
+				var vm = program.GetInstance<IAgencySettingsControlViewModel>();
+				IAgency agency = vm.Agencies.Single(a => a.Id == 1);
+				agency.Shift = "night";
+				agency.Sound = "bell";
+				vm.ApplyCommand.Execute(null);
+				Assert.True(SpinWait.SpinUntil(() => !vm.SavingInProgress, 10000));
+				vm.CancelEditModeOnAgencies();
+				var kept = await program.GetInstance<IApiAccess>().GetAgencyDataById(Models.Code101, 1);
+				Assert.Equal("night", kept.Result.Shift);
+				Assert.Equal("bell", kept.Result.Sound);
+			}
+			finally
+			{
+				await cyvatia.SetShift(1, "day");
+				await cyvatia.SetSound(1, "default");
+			}
+		}
+	}
+}
