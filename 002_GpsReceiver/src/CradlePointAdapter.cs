@@ -79,6 +79,7 @@ namespace GpsReceiver
                 _readTimer.Change(-1, -1);
                 _readTimer = null;
             }
+            _socket?.Close();
             _connected = false;
         }
 

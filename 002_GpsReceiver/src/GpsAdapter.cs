@@ -81,6 +81,7 @@ namespace GpsReceiver
                 _readTimer.Change(-1, -1);
                 _readTimer = null;
             }
+            _serialPort?.Close();
             _connected = false;
         }
 
