@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Cyvatia;
 using Cyvatia.Controls.ViewModels;
 using MiteRia.ViewModels.Controls;
-using MiteRia.Views;
 
 namespace WindowsDesktop.Controls
 {
@@ -18,7 +17,7 @@ namespace WindowsDesktop.Controls
             InitializeComponent();
         }
 
-        private void Grid_TouchUp(object sender, TouchEventArgs e)
+        private void Grid_TouchUp(object sender, InputEventArgs e)
         {
             if (DataContext is LocationMarkerControlViewModel model)
                 model.SelectThisMarker();
