@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Cyvatia.Controls.ViewModels;
-using Cyvatia.Services;
 using MiteRia.NavigationService.Interface;
 
 namespace WindowsDesktop.Controls

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Diagnostics;
 using WindowsDesktop.Windows.ViewModels;
-using MiteRia.ViewModels.Windows.Interface;
 using MiteRia.Model.Interface;
 using WindowsDesktop.Controls.ViewModels.Interface;
 using WindowsDesktop.Windows.ViewModels.Interface;

@@ -1,16 +1,12 @@
 using MiteRia.Resources.Interface;
-using MiteRia.Services.Interface;
 using Util.MVVM;
 using Util.MVVM.Interface;
 using WindowsDesktop.Windows.ViewModels.Interface;
 using Util.Dispatcher;
-using MiteRia.ViewModels.Windows.Interface;
 using Util.Ioc;
 using MiteRia.ViewModels.Controls.Interface;
 using MiteRia.Data;
 using WindowsDesktop.Controls.ViewModels.Interface;
-using MiteRia.Data.Resources.Interface;
-using MiteRia.Services;
 
 namespace WindowsDesktop.Windows.ViewModels
 {
