@@ -13,6 +13,13 @@ namespace WindowsDesktop.Controls
         public GeneralSettingsControl()
         {
             InitializeComponent();
+            DeviceCodeBox.PasswordChanged += DeviceCodeBox_PasswordChanged;
+        }
+
+        private void DeviceCodeBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is GeneralSettingsControlViewModel model)
+                model.DeviceCode = DeviceCodeBox.Password;
         }
     }
 }

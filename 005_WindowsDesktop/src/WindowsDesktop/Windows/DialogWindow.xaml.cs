@@ -33,6 +33,11 @@ namespace WindowsDesktop.Windows
         {
             InitializeComponent();
         }
+
+        private void ConfirmButton_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 
 }

@@ -12,8 +12,8 @@ namespace WindowsDesktop.Windows.ViewModels.Interface
         double ProgressValue { get; set; }
         double ProgressMaximum { get; set; }
         ICommand DownloadCommand { get; }
-        Visibility UpdateOptionVisible { get; set; }
-        Visibility DownloadingVisible { get; set; }
-        Visibility InstallVisible { get; set; }
+        bool UpdateOptionVisible { get; set; }
+        bool DownloadingVisible { get; set; }
+        bool InstallVisible { get; set; }
     }
 }
