@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using MiteRia.Access;
+using MiteRia.Data.Interface;
+using MiteRia.Model.Interface;
+using MiteRia.Resources.Interface;
+using SimpleInjector;
+using Util.Logger;
+using WindowsDesktop.Windows.ViewModels;
+using Xunit;
+
+namespace Cyvatia.Tests
+{
+	// The view models of 005's windows that load without WPF: the update download and the debug log.
+	public class WindowTests
+	{
+		private static async Task Until(Func<bool> done)
+		{
+			var end = DateTime.UtcNow.AddSeconds(10);
+			while (!done() && DateTime.UtcNow < end)
+				await Task.Delay(50);
+			Assert.True(done());
+		}
+
+		[Fact]
+		public async Task UpdateDownloadsTheOfferedInstallerFromItsUrl()
+		{
+			Container program = await Models.Program();
+			IDesktopVersion offered = await program.GetInstance<ICyvatiaModel>().GetCurrentDesktopVersion();
+			string installer = Path.Combine(Path.GetTempPath(), "Cyvatia_Installer_v" + offered.Version + ".msi");
+			File.Delete(installer);
+
+			var update = new UpdateAvailableWindowViewModel(offered, program.GetInstance<ITranslationModel>());
+			Assert.True(update.UpdateOptionVisible);
+			update.DownloadCommand.Execute(null);
+			Assert.True(update.DownloadingVisible);
+			Assert.False(update.UpdateOptionVisible);
+
+			await Until(() => update.InstallVisible);
+			Assert.False(update.DownloadingVisible);
+			Assert.Equal(100, update.ProgressValue);
+			Assert.Equal(update.ProgressMaximum, update.ProgressValue);
+			Assert.EndsWith(" KB/s", update.DownloadSpeedText);
+			Assert.StartsWith("Cyvatia installer Cyvatia_Installer_v" + offered.Version + ".msi\n", File.ReadAllText(installer));
+			Assert.True(new FileInfo(installer).Length > 200000);
+			File.Delete(installer);
+		}
+
+		[Fact]
+		public async Task LoggingWritesLinesAndFiltersThemByOrigin()
+		{
+			Container program = await Models.Program();
+			var file = new LocalFile();
+			var logging = new LoggingViewModel(file, new Stubs.DispatchHelper(), program.GetInstance<ITranslationModel>());
+			try
+			{
+				string mark = Guid.NewGuid().ToString("N");
+				A91Logger.WriteLine("app " + mark, LogMessageOrigin.App);
+				A91Logger.WriteLine("gps " + mark, LogMessageOrigin.GpsReceiver);
+				A91Logger.WriteLine("xmpp " + mark, LogMessageOrigin.Xmpp);
+
+				Assert.Contains("[APP]  app " + mark, logging.LogText);
+				Assert.Contains("[GPS]  gps " + mark, logging.LogText);
+				Assert.Contains("[XMPP]  xmpp " + mark, logging.LogText);
+
+				logging.GpsInfoChecked = false;
+				Assert.Contains("app " + mark, logging.LogText);
+				Assert.DoesNotContain("gps " + mark, logging.LogText);
+				Assert.Contains("xmpp " + mark, logging.LogText);
+
+				logging.XmppInfoChecked = false;
+				logging.AppInfoChecked = false;
+				Assert.DoesNotContain(mark, logging.LogText);
+				logging.GpsInfoChecked = true;
+				Assert.Contains("gps " + mark, logging.LogText);
+
+				await Until(() => File.Exists(file.Filepath) && File.ReadAllText(file.Filepath).Contains("xmpp " + mark));
+				string written = File.ReadAllText(file.Filepath);
+				Assert.Contains("[APP]  app " + mark, written);
+				Assert.Contains("[GPS]  gps " + mark, written);
+			}
+			finally
+			{
+				logging.Dispose();
+			}
+		}
+	}
+}
