@@ -17,7 +17,7 @@ namespace Stubs
 
 		public void Show()
 		{
-			ConfirmedEvent?.Invoke(Parameter, EventArgs.Empty);
+			ConfirmedEvent?.Invoke(this, EventArgs.Empty);
 		}
 	}
 }

@@ -122,6 +122,8 @@ namespace Cyvatia.Tests
 				}));
 			Assert.True(await Task.WhenAny(complete.Task, Task.Delay(20000)) == complete.Task);
 			Assert.True(await Task.WhenAny(connected.Task, Task.Delay(20000)) == connected.Task);
+			// Right after logging in, the client sets its direct-message listener and joins the agency rooms.
+			await Task.Delay(2000);
 			return Ioc.Container;
 		}
 

@@ -316,7 +316,7 @@ namespace Cyvatia.Controls.ViewModels
                 confirmationDialog.Title = TM["ALERT_EVERYONE_CONFIRMATION_TITLE"];
                 confirmationDialog.Message = TM["CONFIRM_ALERT_EVERYONE"];
                 confirmationDialog.Parameter = new A91EventArgs { Agency = CurrentAgency, Window = window };
-                confirmationDialog.ConfirmedEvent += HandleSendAlertEvent;
+                confirmationDialog.ConfirmedEvent += (sender, e) => HandleSendAlertEvent(window, e);
                 _dispatchHelper.DispatchUIThread(() =>
                 {
                     confirmationDialog.Show();

@@ -169,7 +169,7 @@ namespace WindowsDesktop.Controls.ViewModels
             set
             {
                 _cradlePointUrl = value;
-                OnPropertyChanged("CradlePointGpsUrl");
+                OnPropertyChanged("CradlePointUrl");
             }
         }
         #endregion
