@@ -1,0 +1,40 @@
+using System.Threading.Tasks;
+using MiteRia.Data;
+using MiteRia.Model.Interface;
+using MiteRia.Notifications.Interface;
+using MiteRia.Resources.Interface;
+using SimpleInjector;
+using Util.Dispatcher;
+using WindowsDesktop.Controls.ViewModels;
+using Xunit;
+
+namespace Cyvatia.Tests
+{
+	// The map's view model joined as the program does. Its marker view models have WPF-typed members and do not load
+	// under Mono, so the view is placed where the stand-in has no locations.
+	public class MapTests
+	{
+		[Fact]
+		public async Task ZoomAndPanKeysMoveTheView()
+		{
+			Container program = await Models.Program();
+			var center = program.GetInstance<INotificationCenter>();
+			var translations = program.GetInstance<ITranslationModel>();
+			var contextMenu = new A91MapContextMenuControlViewModel(program.GetInstance<ICyvatiaModel>(), center, program.GetInstance<IDispatchHelper>(), translations);
+			using (var map = new A91MapControlViewModel(program.GetInstance<ICyvatiaModel>(), program.GetInstance<IDeviceModel>(), program.GetInstance<IPositionModel>(),
+				program.GetInstance<IDeviceSettingsModel>(), center, program.GetInstance<IDispatchHelper>(), contextMenu, translations))
+			{
+				map.Center = new CyvatiaCoordinate(10f, 10f, 0);
+				double zoom = map.ZoomLevel, metersPerPixel = map.MetersPerPixel;
+				center.UserIsZoomingMap("in");
+				Assert.Equal(zoom + 1, map.ZoomLevel);
+				Assert.Equal(metersPerPixel / 2, map.MetersPerPixel, 6);
+
+				center.UserIsPanningMap("up");
+				Assert.True(map.Center.Latitude > 10f);
+				center.UserIsPanningMap("left");
+				Assert.True(map.Center.Longitude < 10f);
+			}
+		}
+	}
+}
