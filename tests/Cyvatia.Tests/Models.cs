@@ -5,18 +5,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using Cyvatia.Controls.ViewModels;
 using MiteRia.Abstractions;
-using MiteRia.Access;
 using MiteRia.Access.Interface;
 using MiteRia.Data;
 using MiteRia.Data.Interface;
-using MiteRia.Ingestor;
-using MiteRia.Ingestor.Interface;
 using MiteRia.Model;
 using MiteRia.Model.Interface;
 using MiteRia.NavigationService.Interface;
-using MiteRia.Notifications;
 using MiteRia.Notifications.Interface;
-using MiteRia.Resources;
 using MiteRia.Resources.Interface;
 using MiteRia.ViewModels.Controls;
 using MiteRia.ViewModels.Controls.Interface;
@@ -26,7 +21,6 @@ using Util.Dialog;
 using Util.Dispatcher;
 using Util.Extensions;
 using Util.Ioc;
-using Util.TcpSocket;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -48,32 +42,11 @@ namespace Cyvatia.Tests
 
 		public static Container Register(Container container)
 		{
-			container.Options.EnableAutoVerification = false;
-			container.Options.SuppressLifestyleMismatchVerification = true;
-			container.Register<IFile, LocalFile>();
-			container.Register<IChatMessage, ChatMessage>();
-			container.Register<ITcpSocket, TcpSocket>();
+			StartupModel.RegisterComponents(container);
 			container.RegisterSingleton<IDispatchHelper, Stubs.DispatchHelper>();
 			container.RegisterSingleton<IRingtonePlayer, Stubs.RingtonePlayer>();
 			container.RegisterSingleton<INotification, Stubs.Notification>();
 			container.RegisterSingleton<INavUtil, Stubs.NavUtil>();
-			container.RegisterSingleton<INavigationService, MiteRia.NavigationService.NavigationService>();
-			container.RegisterSingleton<ITranslationModel, TranslationModel>();
-			container.RegisterSingleton<IApiAccess, ApiAccess>();
-			container.RegisterSingleton<IStorageAccess, StorageAccess>();
-			container.RegisterSingleton<IDeviceSettingsModel, DeviceSettingsModel>();
-			container.RegisterSingleton<IAlertModel, AlertModel>();
-			container.RegisterSingleton<IDeviceModel, DeviceModel>();
-			container.RegisterSingleton<ICommunicationModel, CommunicationModel>();
-			container.RegisterSingleton<IAgencyModel, AgencyModel>();
-			container.RegisterSingleton<ICyvatiaModel, CyvatiaModel>();
-			container.RegisterSingleton<IXMPPIngestor, XMPPIngestor>();
-			container.RegisterSingleton<IPositionModel, PositionModel>();
-			container.RegisterSingleton<INotificationCenter, NotificationCenter>();
-			container.RegisterSingleton<IChatModel, ChatModel>();
-			container.RegisterSingleton<INotificationModel, NotificationModel>();
-			container.RegisterSingleton<IAVLReportingModel, AVLReportingModel>();
-			container.RegisterSingleton<IColorModel, ColorModel>();
 			container.Register<IConfirmationDialog, Stubs.ConfirmationDialog>();
 			container.Register<ICreateAlertControlViewModel, CreateAlertControlViewModel>();
 			container.Register<IDeviceListControlViewModel, DeviceListControlViewModel>();

@@ -2,18 +2,9 @@ using System.Reflection;
 using System.Windows;
 using Cyvatia.Controls.ViewModels;
 using MiteRia.Abstractions;
-using MiteRia.Access;
-using MiteRia.Access.Interface;
-using MiteRia.Data;
-using MiteRia.Data.Interface;
-using MiteRia.Ingestor;
-using MiteRia.Ingestor.Interface;
 using MiteRia.Model;
 using MiteRia.Model.Interface;
 using MiteRia.NavigationService.Interface;
-using MiteRia.Notifications;
-using MiteRia.Notifications.Interface;
-using MiteRia.Resources;
 using MiteRia.Resources.Interface;
 using MiteRia.ViewModels.Controls;
 using MiteRia.ViewModels.Controls.Interface;
@@ -23,7 +14,6 @@ using Util.Dialog;
 using Util.Dispatcher;
 using Util.Ioc;
 using Util.Logger;
-using Util.TcpSocket;
 using WindowsDesktop.Controls.ViewModels;
 using WindowsDesktop.Controls.ViewModels.Interface;
 using WindowsDesktop.Helpers;
@@ -77,12 +67,9 @@ namespace WindowsDesktop
 
         private static void Register(Container container)
         {
-            container.Options.EnableAutoVerification = false;
-            container.Options.SuppressLifestyleMismatchVerification = true;
+            StartupModel.RegisterComponents(container);
 
             // Platform
-            container.Register<IFile, LocalFile>();
-            container.Register<ITcpSocket, TcpSocket>();
             container.RegisterSingleton<IDispatchHelper, DispatchHelper>();
             container.RegisterSingleton<INavUtil, NavUtil>();
             container.RegisterSingleton<IRingtonePlayer, RingtonePlayer>();
@@ -91,28 +78,6 @@ namespace WindowsDesktop
             container.RegisterSingleton<INotification, Windows.Notification>();
             container.Register<IMessageDialog, Windows.MessageDialog>();
             container.Register<IConfirmationDialog, Windows.ConfirmationDialog>();
-
-            // Access, models and services
-            container.Register<IChatMessage, ChatMessage>();
-            container.RegisterSingleton<INavigationService, MiteRia.NavigationService.NavigationService>();
-            container.RegisterSingleton<ITranslationModel, TranslationModel>();
-            container.RegisterSingleton<IApiAccess, ApiAccess>();
-            container.RegisterSingleton<IStorageAccess, StorageAccess>();
-            container.RegisterSingleton<IDeviceSettingsModel, DeviceSettingsModel>();
-            container.RegisterSingleton<IAlertModel, AlertModel>();
-            container.RegisterSingleton<IDeviceModel, DeviceModel>();
-            container.RegisterSingleton<ICommunicationModel, CommunicationModel>();
-            container.RegisterSingleton<IAgencyModel, AgencyModel>();
-            container.RegisterSingleton<ICyvatiaModel, CyvatiaModel>();
-            container.RegisterSingleton<IXMPPIngestor, XMPPIngestor>();
-            container.RegisterSingleton<IPositionModel, PositionModel>();
-            container.RegisterSingleton<INotificationCenter, NotificationCenter>();
-            container.RegisterSingleton<IChatModel, ChatModel>();
-            container.RegisterSingleton<INotificationModel, NotificationModel>();
-            container.RegisterSingleton<IAVLReportingModel, AVLReportingModel>();
-            container.RegisterSingleton<IColorModel, ColorModel>();
-            container.RegisterSingleton<IconModel>();
-            container.RegisterSingleton<IIconModel>(() => container.GetInstance<IconModel>());
 
             // Control view models
             container.Register<IAgencyAlertsControlViewModel, AgencyAlertsControlViewModel>();

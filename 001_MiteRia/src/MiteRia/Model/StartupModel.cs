@@ -1,8 +1,17 @@
+using MiteRia.Abstractions;
+using MiteRia.Access;
 using MiteRia.Access.Interface;
+using MiteRia.Data;
 using MiteRia.Data.Interface;
 using MiteRia.Model.Interface;
 using MiteRia.NavigationService.Interface;
+using MiteRia.Ingestor;
+using MiteRia.Ingestor.Interface;
+using MiteRia.Notifications;
+using MiteRia.Notifications.Interface;
+using MiteRia.Resources;
 using MiteRia.Resources.Interface;
+using SimpleInjector;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;
@@ -12,6 +21,7 @@ using Util.Dispatcher;
 using Util.Ioc;
 using Util.Logger;
 using Util.StatusResponse;
+using Util.TcpSocket;
 using System.Reflection;
 using System;
 
@@ -20,6 +30,37 @@ namespace MiteRia.Model
     public static class StartupModel
     {
         #region Public Static Methods
+
+        // Registers access, models and services; the platform classes (dispatcher, navigation host, ringtone player,
+        // toast, dialogs) and the view models are registered by the program that hosts them.
+        public static void RegisterComponents(Container container)
+        {
+            container.Options.EnableAutoVerification = false;
+            container.Options.SuppressLifestyleMismatchVerification = true;
+
+            container.Register<IFile, LocalFile>();
+            container.Register<ITcpSocket, TcpSocket>();
+            container.Register<IChatMessage, ChatMessage>();
+            container.RegisterSingleton<INavigationService, MiteRia.NavigationService.NavigationService>();
+            container.RegisterSingleton<ITranslationModel, TranslationModel>();
+            container.RegisterSingleton<IApiAccess, ApiAccess>();
+            container.RegisterSingleton<IStorageAccess, StorageAccess>();
+            container.RegisterSingleton<IDeviceSettingsModel, DeviceSettingsModel>();
+            container.RegisterSingleton<IAlertModel, AlertModel>();
+            container.RegisterSingleton<IDeviceModel, DeviceModel>();
+            container.RegisterSingleton<ICommunicationModel, CommunicationModel>();
+            container.RegisterSingleton<IAgencyModel, AgencyModel>();
+            container.RegisterSingleton<ICyvatiaModel, CyvatiaModel>();
+            container.RegisterSingleton<IXMPPIngestor, XMPPIngestor>();
+            container.RegisterSingleton<IPositionModel, PositionModel>();
+            container.RegisterSingleton<INotificationCenter, NotificationCenter>();
+            container.RegisterSingleton<IChatModel, ChatModel>();
+            container.RegisterSingleton<INotificationModel, NotificationModel>();
+            container.RegisterSingleton<IAVLReportingModel, AVLReportingModel>();
+            container.RegisterSingleton<IColorModel, ColorModel>();
+            container.RegisterSingleton<IconModel>();
+            container.RegisterSingleton<IIconModel>(() => container.GetInstance<IconModel>());
+        }
 
         public static void InitializeAllComponents(PlatformType platform, Assembly assembly, string client_version, Action callback)
         {
