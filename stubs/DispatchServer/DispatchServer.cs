@@ -110,6 +110,7 @@ namespace DispatchServer
 
 		private static void Write(HttpListenerContext context, byte[] body, string type)
 		{
+			context.Response.KeepAlive = false;
 			context.Response.ContentType = type;
 			context.Response.ContentLength64 = body.Length;
 			context.Response.OutputStream.Write(body, 0, body.Length);

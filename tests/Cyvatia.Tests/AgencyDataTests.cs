@@ -31,15 +31,13 @@ namespace Cyvatia.Tests
 			await peerLink.ListenToAgency(1);
 
 			string run = " (" + Guid.NewGuid().ToString("N").Substring(0, 6) + ")";
+			var arrived = new BlockingCollection<IChatMessage>();
+			chat.GetAllChatMessages().CollectionChanged += (s, e) => { foreach (IChatMessage m in e.NewItems ?? new IChatMessage[0]) arrived.Add(m); };
 			await peer.GetInstance<IChatModel>().SendChatMessage(1, "Engine 1: return to quarters" + run);
 			await peer.GetInstance<IChatModel>().SendChatMessage(1, "Engine 1: fuel up first" + run);
-			IChatMessage first = null, second = null;
-			Assert.True(SpinWait.SpinUntil(() =>
-			{
-				first = chat.GetAllChatMessages().FirstOrDefault(m => m.Message == "Engine 1: return to quarters" + run);
-				second = chat.GetAllChatMessages().FirstOrDefault(m => m.Message == "Engine 1: fuel up first" + run);
-				return first != null && second != null;
-			}, 10000));
+			var both = new[] { Models.Next(arrived, m => m.Message?.EndsWith(run) == true), Models.Next(arrived, m => m.Message?.EndsWith(run) == true) };
+			IChatMessage first = both.Single(m => m.Message == "Engine 1: return to quarters" + run);
+			IChatMessage second = both.Single(m => m.Message == "Engine 1: fuel up first" + run);
 			Assert.Equal(102, first.Device.Id);
 			Assert.True(int.Parse(second.MessageId) > int.Parse(first.MessageId));
 			peerLink.Disconnect();

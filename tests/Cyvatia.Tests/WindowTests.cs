@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using MiteRia.Access;
 using MiteRia.Data.Interface;
@@ -23,6 +25,14 @@ namespace Cyvatia.Tests
 			Assert.True(done());
 		}
 
+		// Runs what is posted to it in order on one thread, as the WPF dispatcher runs the WebClient's events.
+		private class OrderedContext : SynchronizationContext
+		{
+			private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+			public OrderedContext() { new Thread(() => { foreach (Action action in _queue.GetConsumingEnumerable()) action(); }) { IsBackground = true }.Start(); }
+			public override void Post(SendOrPostCallback callback, object state) { _queue.Add(() => callback(state)); }
+		}
+
 		[Fact]
 		public async Task UpdateDownloadsTheOfferedInstallerFromItsUrl()
 		{
@@ -32,13 +42,16 @@ namespace Cyvatia.Tests
 			File.Delete(installer);
 
 			var update = new UpdateAvailableWindowViewModel(offered, program.GetInstance<ITranslationModel>());
+			var shown = new ConcurrentQueue<string>();
+			update.PropertyChanged += (s, e) => { if (e.PropertyName.EndsWith("Visible")) shown.Enqueue(e.PropertyName + "=" + update.GetType().GetProperty(e.PropertyName).GetValue(update)); };
 			Assert.True(update.UpdateOptionVisible);
+			SynchronizationContext outer = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(new OrderedContext());
 			update.DownloadCommand.Execute(null);
-			Assert.True(update.DownloadingVisible);
-			Assert.False(update.UpdateOptionVisible);
+			SynchronizationContext.SetSynchronizationContext(outer);
 
 			await Until(() => update.InstallVisible);
-			Assert.False(update.DownloadingVisible);
+			Assert.Equal(new[] { "UpdateOptionVisible=False", "DownloadingVisible=True", "DownloadingVisible=False", "InstallVisible=True" }, shown);
 			Assert.Equal(100, update.ProgressValue);
 			Assert.Equal(update.ProgressMaximum, update.ProgressValue);
 			Assert.EndsWith(" KB/s", update.DownloadSpeedText);

@@ -318,7 +318,7 @@ namespace MiteRia.Model
                                     }
                                     completedTasks.Add(fetchTask);
                                 }
-                                else if (fetchTask.IsCompleted)
+                                else if (fetchTask.IsCompleted && !fetchTask.Result.Success)
                                 {
                                     completedTasks.Add(fetchTask);
                                 }
