@@ -11,7 +11,7 @@ using WindowsDesktop.Windows.ViewModels.Interface;
 
 namespace WindowsDesktop.Windows.ViewModels
 {
-	public class LoggingWindowViewModel : ViewModelBase, ILoggingWindowViewModel
+	public class LoggingWindowViewModel : ViewModelBase, ILoggingViewModel
 	{
 		private readonly IDispatchHelper _dispatchHelper;
 		private char[] _seperator = Environment.NewLine.ToArray();
