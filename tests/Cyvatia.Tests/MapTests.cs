@@ -24,6 +24,8 @@ namespace Cyvatia.Tests
 			using (var map = new A91MapControlViewModel(program.GetInstance<ICyvatiaModel>(), program.GetInstance<IDeviceModel>(), program.GetInstance<IPositionModel>(),
 				program.GetInstance<IDeviceSettingsModel>(), center, program.GetInstance<IDispatchHelper>(), contextMenu, translations))
 			{
+				// "Create marker" from another map's context menu: this map has no coordinate yet and opens nothing.
+				center.CreateNewLocation();
 				map.Center = new CyvatiaCoordinate(10f, 10f, 0);
 				double zoom = map.ZoomLevel, metersPerPixel = map.MetersPerPixel;
 				center.UserIsZoomingMap("in");

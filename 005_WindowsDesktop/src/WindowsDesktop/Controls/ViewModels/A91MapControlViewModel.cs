@@ -355,6 +355,10 @@ namespace WindowsDesktop.Controls.ViewModels
         private void HandleCreateNewLocation(object sender, A91EventArgs e)
         {
             ICyvatiaCoordinate at = ContextMenu.Coordinate ?? Center;
+            if (at == null)
+            {
+                return;
+            }
             ShowCreateMarkerWindow(new MarkerLocation { Latitude = at.Latitude, Longitude = at.Longitude, Agency = Agency == null ? 0 : Agency.Id });
         }
 
