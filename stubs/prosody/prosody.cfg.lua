@@ -28,4 +28,5 @@ Component "conference.localhost" "muc"
 	muc_room_locking = false
 	muc_room_default_persistent = true
 	muc_room_default_public = true
-	muc_room_default_history_length = 20
+	-- No room history: the client loads chat, alerts and responses through the API and takes every room message as live.
+	muc_room_default_history_length = 0

@@ -122,6 +122,7 @@ namespace Cyvatia.Tests
 		{
 			var near = await BingMapsApiAccess.GetLocationInfo("key", new CyvatiaCoordinate(45.5250f, -122.6740f, 10));
 			Assert.Equal("1 NW 5th Ave", near.AddressLine);
+			Assert.Equal("Portland", near.City);
 			Assert.Equal("97209", near.PostalCode);
 
 			var steps = await BingMapsApiAccess.GetDirectionsFromBing("key", new CyvatiaCoordinate(45.50f, -122.70f, 10), new CyvatiaCoordinate(45.52f, -122.65f, 10), RouteOptimizationPreference.Time, true);

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Cyvatia.Controls.ViewModels;
 using MiteRia.Access;
 using MiteRia.Access.Interface;
 using MiteRia.Data;
@@ -49,6 +50,8 @@ namespace Cyvatia.Tests
 		{
 			Container program = await Models.Program();
 			var settings = program.GetInstance<IDeviceSettingsModel>();
+			// Nothing stored yet: the general settings show the unit system that distances use.
+			Assert.Equal(GeneralSettingsControlViewModel.SYSTEM.ENGLISH, settings.GetMeasurementSystem());
 			settings.SetDefaultMapStyle(CyvatiaMapStyle.Aerial);
 			Assert.Equal(CyvatiaMapStyle.Aerial, settings.SelectDefaultMapStyle());
 

@@ -50,6 +50,8 @@ namespace Cyvatia.Tests
 			container.Register<IConfirmationDialog, Stubs.ConfirmationDialog>();
 			container.Register<ICreateAlertControlViewModel, CreateAlertControlViewModel>();
 			container.Register<IDeviceListControlViewModel, DeviceListControlViewModel>();
+			container.Register<IAssignmentDevicesControlViewModel, AssignmentDevicesControlViewModel>();
+			container.Register<IAssignmentListControlViewModel, AssignmentListControlViewModel>();
 			container.Register<IReassignmentControlViewModel, ReassignmentControlViewModel>();
 			container.Register<ICreateMarkerControlViewModel, CreateMarkerControlViewModel>();
 			container.Register<IAgencySettingsControlViewModel, AgencySettingsControlViewModel>();
@@ -100,7 +102,7 @@ namespace Cyvatia.Tests
 			return Ioc.Container;
 		}
 
-		// The next item that matches, passing over others (such as room history replayed on joining); fails after 10 s.
+		// The next item that matches, passing over others (such as pushes of other tests); fails after 10 s.
 		public static T Next<T>(BlockingCollection<T> items, Func<T, bool> match)
 		{
 			var end = DateTime.UtcNow.AddSeconds(10);

@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
+using System.Resources;
 using System.Threading;
 using System.Threading.Tasks;
 using MiteRia.Access.Interface;
@@ -53,12 +55,23 @@ namespace Cyvatia.Tests
 			Container program = await Models.Program();
 			var changes = new BlockingCollection<IMembership>();
 			program.GetInstance<INotificationCenter>().DeviceAssignmentChangeEvent += (s, e) => changes.Add(e.Membership);
-			IDevice chief = program.GetInstance<IDeviceModel>().GetDevice(102);
-			string current = chief.Memberships.Single(m => m.Agency == 1).Assignment;
+			string current = program.GetInstance<IDeviceModel>().GetDevice(102).Memberships.Single(m => m.Agency == 1).Assignment;
+
+			// Opening Personnel reloads the duty statuses; the device held there is handed on to the reassignment.
+			A91EventArgs picked = null;
+			using (var personnel = program.GetInstance<IAssignmentListControlViewModel>())
+			{
+				personnel.Configure(new ObservableCollection<IAgency> { program.GetInstance<IAgencyModel>().GetAgency(1) });
+				Assert.True(await program.GetInstance<ICyvatiaModel>().UpdateDeviceDutyStatuses());
+				IDeviceListControlViewModel list = personnel.AssignmentDevicesViewModels.Select(a => a.DeviceListViewModel).Single(l => l.Devices.Any(d => d.Id == 102));
+				list.HoldCommand.Execute(list.Devices.Single(d => d.Id == 102));
+				personnel.RequestToNavigateToReassignmentEvent += (s, e) => picked = e;
+				personnel.NavigateToReassignmentCommand.Execute(null);
+			}
 
 			using (var vm = program.GetInstance<IReassignmentControlViewModel>())
 			{
-				vm.Configure(program.GetInstance<IAgencyModel>().GetAgency(1), new List<IDevice> { chief });
+				vm.Configure(picked.Agency, picked.Devices);
 				vm.CurrentAssignment = vm.Assignments.First(a => a.Id != "0" && a.Id != current);
 				vm.AssignCommand.Execute(null);
 				Models.Next(changes, m => m.Device == 102 && m.Assignment == vm.CurrentAssignment.Id);
@@ -75,6 +88,9 @@ namespace Cyvatia.Tests
 			{
 				vm.ControlClosed += (s, e) => closed.Set();
 				vm.Configure(new MarkerLocation { Latitude = 45.6100f, Longitude = -122.5900f });
+				// Every colour offered has its map image among the resources that the marker's converter loads.
+				var images = new ResourceSet(typeof(MarkerLocation).Assembly.GetManifestResourceStream("MiteRiaNet4.g.resources")).Cast<DictionaryEntry>().Select(e => (string)e.Key).ToList();
+				Assert.All(vm.MarkerColors, c => Assert.Contains(program.GetInstance<IColorModel>().GetAssetPath(c, "location", "images/markers/markers/").ToLower(), images));
 				vm.MarkerLocation.Name = name;
 				vm.CurrentIcon = vm.MarkerIcons.Single(i => i.Item3 == "pin-hydrant");
 				vm.CreateCommand.Execute(null);

@@ -74,6 +74,8 @@ namespace Cyvatia.Tests
 				Assert.True(await session.EnterChatRoom());
 				sessions.Add(session);
 			}
+			// The rooms keep no history: a line reaches only those whose joining the server has already seen.
+			Assert.True(SpinWait.SpinUntil(() => sessions.All(s => s.RoomOccupants.Count == 2), 5000));
 			await sessions[0].SendMessageToAll("response:1:CU-ACK:9407767:38");
 			await sessions[1].SendMessageToAll("chat:2:agency:38:hello%20all:7:via Windows ms_pc (direct)");
 			foreach (var seen in lines)

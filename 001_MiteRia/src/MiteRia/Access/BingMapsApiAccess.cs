@@ -57,6 +57,7 @@ namespace MiteRia.Access
                             {
                                 JObject address = locationData["address"].Value<JObject>();
                                 ret.AddressLine = (address["addressLine"] == null ? "" : address["addressLine"].Value<string>());
+                                ret.City = (address["locality"] == null ? "" : address["locality"].Value<string>());
                                 ret.State = (address["adminDistrict"] == null ? "" : address["adminDistrict"].Value<string>());
                                 ret.County = (address["adminDistrict2"] == null ? "" : address["adminDistrict2"].Value<string>());
                                 ret.Country = (address["countryRegion"] == null ? "" : address["countryRegion"].Value<string>());

@@ -187,7 +187,7 @@ namespace MiteRia.Model
         {
             var measurementSystem = GetValueForKey(STORAGE_KEYS.MEASUREMENT_SYSTEM);
             if (string.IsNullOrEmpty(measurementSystem))
-                measurementSystem = "English";
+                measurementSystem = "english";
             return measurementSystem;
         }
 

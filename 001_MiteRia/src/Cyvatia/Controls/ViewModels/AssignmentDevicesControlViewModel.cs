@@ -157,7 +157,10 @@ namespace Cyvatia.Controls.ViewModels
                 }
             }
 
-            DeviceListViewModel = Ioc.Container.GetInstance<IDeviceListControlViewModel>();
+            if (DeviceListViewModel == null)
+            {
+                DeviceListViewModel = Ioc.Container.GetInstance<IDeviceListControlViewModel>();
+            }
             DeviceListViewModel.Configure(assignmentDevices, Assignment.Agency);
         }
 
