@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Cyvatia.Controls.ViewModels;
 using MiteRia.Data;
 using MiteRia.Model.Interface;
 using MiteRia.Notifications.Interface;
@@ -10,8 +11,8 @@ using Xunit;
 
 namespace Cyvatia.Tests
 {
-	// The map's view model joined as the program does. Its marker view models have WPF-typed members and do not load
-	// under Mono, so the view is placed where the stand-in has no locations.
+	// The map's view model and the sidebar of its markers, joined as the program does. Its marker view models have
+	// WPF-typed members and do not load under Mono, so the view is placed where the stand-in has no locations.
 	public class MapTests
 	{
 		[Fact]
@@ -37,6 +38,18 @@ namespace Cyvatia.Tests
 				center.UserIsPanningMap("left");
 				Assert.True(map.Center.Longitude < 10f);
 			}
+		}
+
+		[Fact]
+		public async Task PhotoChosenInTheSidebarsResourcesOpensOnThePage()
+		{
+			Container program = await Models.Program();
+			var sidebar = new RightSidebarControlViewModel(program.GetInstance<ITranslationModel>());
+			A91EventArgs opened = null;
+			sidebar.ResourceSelected = (s, e) => opened = e;
+			var photo = new Resource { Extension = "JPG", Title = "Hydrant" };
+			sidebar.ResourceDetails.ResourceSelectedCommand.Execute(photo);
+			Assert.Same(photo, opened?.Resource);
 		}
 	}
 }

@@ -55,6 +55,8 @@ namespace Cyvatia.Tests
 			container.Register<IReassignmentControlViewModel, ReassignmentControlViewModel>();
 			container.Register<ICreateMarkerControlViewModel, CreateMarkerControlViewModel>();
 			container.Register<IAgencySettingsControlViewModel, AgencySettingsControlViewModel>();
+			container.Register<ILocationResourcesControlViewModel, LocationResourcesControlViewModel>();
+			container.Register<IDirectionsControlViewModel, DirectionsControlViewModel>();
 			return container;
 		}
 

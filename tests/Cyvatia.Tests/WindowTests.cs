@@ -84,14 +84,17 @@ namespace Cyvatia.Tests
 
 				logging.XmppInfoChecked = false;
 				logging.AppInfoChecked = false;
+				A91Logger.WriteLine("hidden " + mark, LogMessageOrigin.Xmpp);
 				Assert.DoesNotContain(mark, logging.LogText);
 				logging.GpsInfoChecked = true;
 				Assert.Contains("gps " + mark, logging.LogText);
 
-				await Until(() => File.Exists(file.Filepath) && File.ReadAllText(file.Filepath).Contains("xmpp " + mark));
+				// The filters choose what the window shows; the file keeps every line.
+				await Until(() => File.Exists(file.Filepath) && File.ReadAllText(file.Filepath).Contains("hidden " + mark));
 				string written = File.ReadAllText(file.Filepath);
 				Assert.Contains("[APP]  app " + mark, written);
 				Assert.Contains("[GPS]  gps " + mark, written);
+				Assert.Contains("[XMPP]  hidden " + mark, written);
 			}
 			finally
 			{

@@ -20,7 +20,7 @@ namespace Cyvatia.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             bool ret = false;
-            if (value is Visibility && (Visibility)value == Visibility.Collapsed)
+            if (value is Visibility && (Visibility)value == Visibility.Visible)
             {
                 ret = true;
             }

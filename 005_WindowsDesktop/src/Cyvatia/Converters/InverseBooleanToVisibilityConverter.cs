@@ -19,10 +19,10 @@ namespace Cyvatia.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool ret = true;
+            bool ret = false;
             if (value is Visibility && (Visibility)value == Visibility.Collapsed)
             {
-                ret = false;
+                ret = true;
             }
             return ret;
         }

@@ -35,7 +35,7 @@ namespace Cyvatia.Controls.ViewModels
 		{ get { return _resourceSelected; } set { _resourceSelected = value; } }
 
 		public ILocationResourcesControlViewModel ResourceDetails
-		{ get { return _resourceDetails; } set { _resourceDetails = value; _resourceDetails.EditMarkerEvent += ResourceDetails_EditMarker; _resourceDetails.ViewClosed += ResourceDetails_ViewClosed; _resourceDetails.ResourceSelected += ResourceSelected; OnPropertyChanged(nameof(ResourceDetails)); } }
+		{ get { return _resourceDetails; } set { _resourceDetails = value; _resourceDetails.EditMarkerEvent += ResourceDetails_EditMarker; _resourceDetails.ViewClosed += ResourceDetails_ViewClosed; _resourceDetails.ResourceSelected += ResourceDetails_ResourceSelected; OnPropertyChanged(nameof(ResourceDetails)); } }
 
 		public RelayCommand ResourceSelectedCommand
 		{ get { if (_resourceSelectedCommand == null) { _resourceSelectedCommand = new RelayCommand(ResourceSelectedCommand_Execute); } return _resourceSelectedCommand; } }
@@ -57,6 +57,11 @@ namespace Cyvatia.Controls.ViewModels
 		private void ResourceDetails_EditMarker(object sender, A91EventArgs e)
 		{
 			EditMarkerEvent?.Invoke(this, e);
+		}
+
+		private void ResourceDetails_ResourceSelected(object sender, A91EventArgs e)
+		{
+			ResourceSelected?.Invoke(sender, e);
 		}
 
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using MiteRia.Data;
 using MiteRia.Data.Interface;
@@ -43,6 +44,7 @@ namespace WindowsDesktop.Controls.ViewModels
         private IA91MapContextMenuControlViewModel _contextMenu;
         private ObservableCollection<IDeviceMarkerControlViewModel> _deviceMarkers = new ObservableCollection<IDeviceMarkerControlViewModel>();
         private ObservableCollection<ILocationMarkerControlViewModel> _locationMarkers = new ObservableCollection<ILocationMarkerControlViewModel>();
+        private int _locationRequest;
 
         public A91MapControlViewModel(ICyvatiaModel cyvatiaModel, IDeviceModel deviceModel, IPositionModel positionModel, IDeviceSettingsModel deviceSettingsModel, INotificationCenter notificationCenter, IDispatchHelper dispatchHelper, IA91MapContextMenuControlViewModel contextMenu, ITranslationModel translationModel) : base(translationModel)
         {
@@ -230,6 +232,7 @@ namespace WindowsDesktop.Controls.ViewModels
             }
 
             double radius = MetersPerPixel * Math.Max(ViewWidth, ViewHeight) / 2;
+            int request = Interlocked.Increment(ref _locationRequest);
             var response = await _cyvatiaModel.GetLocations((float)Center.Latitude, (float)Center.Longitude, radius);
             if (!response.Success)
             {
@@ -239,9 +242,18 @@ namespace WindowsDesktop.Controls.ViewModels
 
             _dispatchHelper.DispatchUIThread(async () =>
             {
+                // only the latest request rebuilds the markers; an older one stops where a newer one began
+                if (request != _locationRequest)
+                {
+                    return;
+                }
                 LocationMarkers.Clear();
                 foreach (IMarkerLocation location in response.Result)
                 {
+                    if (request != _locationRequest)
+                    {
+                        return;
+                    }
                     ILocationMarkerControlViewModel marker = Ioc.Container.GetInstance<ILocationMarkerControlViewModel>();
                     marker.LocationSelected = LocationMarker_Selected;
                     marker.EditMarkerSelected = LocationMarker_EditMarker;

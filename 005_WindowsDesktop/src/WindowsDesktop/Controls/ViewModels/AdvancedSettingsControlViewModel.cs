@@ -260,7 +260,7 @@ namespace WindowsDesktop.Controls.ViewModels
             else
             {
                 AvlErrorText = _translationModel.TranslationDictionary["PORT_MUST_BE_NUMBER"];
-                avlPort = _deviceSettingsModel.SelectAvlReportingPort();
+                Port = _deviceSettingsModel.SelectAvlReportingPort().ToString();
             }
 
             _deviceSettingsModel.SetCradlePointGpsEnabled(CradlePointGpsEnabled);

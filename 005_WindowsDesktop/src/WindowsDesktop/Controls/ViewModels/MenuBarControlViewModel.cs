@@ -629,8 +629,11 @@ namespace WindowsDesktop.Controls.ViewModels
             {
                 if (((Window)x).GetType().Equals(window))
                 {
-                    ((Window)x).BringIntoView();
-                    ((Window)x).Focus();
+                    if (((Window)x).WindowState == WindowState.Minimized)
+                    {
+                        ((Window)x).WindowState = WindowState.Normal;
+                    }
+                    ((Window)x).Activate();
                     break;
                 }
             }
@@ -677,6 +680,8 @@ namespace WindowsDesktop.Controls.ViewModels
             base.OnDispose();
 
             _notificationCenter.DebugModeChangedEvent -= HandleDebugModeChanged;
+            _notificationCenter.UpdateChatEnabledEvent -= UpdateChatEnabled;
+            _chatModel.UpdateUnreadCountEvent -= UpdateUnreadCount;
         }
 
         #endregion

@@ -19,6 +19,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Threading.Tasks;
@@ -523,7 +524,7 @@ namespace WindowsDesktop.Pages.ViewModels
 
             if (e.Alert.Latitude != 0 && e.Alert.Longitude != 0)
             {
-                p = p + e.Alert.Latitude.ToString() + "," + e.Alert.Longitude.ToString();
+                p = p + e.Alert.Latitude.ToString(CultureInfo.InvariantCulture) + "," + e.Alert.Longitude.ToString(CultureInfo.InvariantCulture);
             }
             else
             {

@@ -101,7 +101,7 @@ namespace WindowsDesktop.Windows.ViewModels
             }
         }
 
-        private string ConvertLogEventToPlainText(LogMessageEventArgs args)
+        private string ConvertLogEventToPlainText(LogMessageEventArgs args, bool unfiltered = false)
         {
             string formattedLogString = "";
 
@@ -111,7 +111,7 @@ namespace WindowsDesktop.Windows.ViewModels
             {
                 case LogMessageOrigin.App:
                     {
-                        if (AppInfoChecked)
+                        if (unfiltered || AppInfoChecked)
                         {
                             append = true;
                             prefix = "[APP] ";
@@ -120,7 +120,7 @@ namespace WindowsDesktop.Windows.ViewModels
                     }
                 case LogMessageOrigin.Gps:
                     {
-                        if (GpsInfoChecked)
+                        if (unfiltered || GpsInfoChecked)
                         {
                             append = true;
                             prefix = "[GPS] ";
@@ -129,7 +129,7 @@ namespace WindowsDesktop.Windows.ViewModels
                     }
                 case LogMessageOrigin.XmppConnection:
                     {
-                        if (XmppInfoChecked)
+                        if (unfiltered || XmppInfoChecked)
                         {
                             append = true;
                             prefix = "[XMPP] ";
@@ -250,7 +250,7 @@ namespace WindowsDesktop.Windows.ViewModels
                 {
                     index++;
 
-                    var newString = ConvertLogEventToPlainText(log);
+                    var newString = ConvertLogEventToPlainText(log, true);
                     await _loggingFile.AppendAsync(newString);
 
                     LogRotation(index);
