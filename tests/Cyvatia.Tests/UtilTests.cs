@@ -132,6 +132,29 @@ namespace Cyvatia.Tests
 		}
 
 		[Fact]
+		public async Task TcpSocketReceivesAgainAfterClosingWithAReadPending()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			var socket = new Util.TcpSocket.TcpSocket();
+			Assert.True(await socket.Connect("127.0.0.1", port));
+			using (var first = await listener.AcceptTcpClientAsync())
+			{
+				Assert.Equal("", await socket.Receive());
+				socket.Close();
+			}
+			Assert.True(await socket.Connect("127.0.0.1", port));
+			using (var second = await listener.AcceptTcpClientAsync())
+			{
+				await second.GetStream().WriteAsync(Encoding.UTF8.GetBytes("$GPGGA\r\n"), 0, 8);
+				Assert.Equal("$GPGGA\r\n", await socket.Receive());
+				Assert.True(socket.IsConnected());
+			}
+			listener.Stop();
+		}
+
+		[Fact]
 		public async Task TcpSocketUpgradeFailsAgainstAPeerWithoutTls()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -28,6 +28,7 @@ namespace Util.TcpSocket
 				_client = new TcpClient();
 				await _client.ConnectAsync(hostname, portnumber);
 				_stream = _client.GetStream();
+				_pendingRead = null;
 				_closed = false;
 				return true;
 			}
