@@ -22,6 +22,7 @@ namespace GpsReceiver
         private static bool _currentlyConnecting = false;
         private static Timer _readTimer;
         private static AutoResetEvent _autoEvent;
+        private static string _partialSentence = "";
 
 
 
@@ -135,6 +136,7 @@ namespace GpsReceiver
                            _connected = true;
                            GpsLogger.WriteLine("GpsAdapter: CONNECTED TO EXTERNAL GPS { \"port\": " + gpsPort.PortName + ", \"baud_rate\": " + gpsPort.BaudRate + " }");
 
+                           _partialSentence = "";
                            _autoEvent = new AutoResetEvent(false);
                            _readTimer = new Timer(new TimerCallback(PeriodicReadNMEA), _autoEvent, 0, 1000);
                        }
@@ -160,12 +162,13 @@ namespace GpsReceiver
                     try
                     {
 
-                        string data = _serialPort.ReadExisting();
+                        string data = _partialSentence + _serialPort.ReadExisting();
                         if (!String.IsNullOrEmpty(data))
                         {
 
                             string[] strArr = data.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
-                            for (int i = 0; i < strArr.Length; i++)
+                            _partialSentence = strArr[strArr.Length - 1];
+                            for (int i = 0; i < strArr.Length - 1; i++)
                             {
                                 if (!String.IsNullOrEmpty(strArr[i]))
                                 {
@@ -184,7 +187,9 @@ namespace GpsReceiver
                     catch (Exception timeout)
                     {
                         _connected = false;
+                        _readTimer?.Change(-1, -1);
                         _readTimer = null;
+                        _serialPort?.Close();
                         Console.WriteLine(timeout.Message);
                         Console.WriteLine("Closing gps connection");
                     }
@@ -269,14 +274,14 @@ namespace GpsReceiver
         private static SerialPort ConfigurePort(GpsPort gpsPort)
         {
 
-            ValidatePort(gpsPort);
-
             SerialPort serialPort = new SerialPort();
             serialPort.ReadTimeout = 500;
             serialPort.WriteTimeout = 500;
 
             try
             {
+                ValidatePort(gpsPort);
+
                 serialPort.Handshake = Handshake.None;
                 serialPort.Parity = Parity.None;
                 serialPort.DataBits = 8;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -9,6 +10,7 @@ using GpsReceiver;
 using GpsReceiver.Data;
 using GpsReceiver.Data.Nmea;
 using GpsReceiver.Struct;
+using GpsReceiver.Util;
 using Xunit;
 
 namespace Cyvatia.Tests
@@ -66,6 +68,33 @@ namespace Cyvatia.Tests
 				Assert.Equal(11.5167, fix.Longitude, 3);
 			}
 			listener.Stop();
+		}
+
+		[Fact]
+		public void SerialPortWithoutANameIsReportedAsNotFound()
+		{
+			var log = new BlockingCollection<string>();
+			EventHandler<GpsReceiverEventArgs> logged = (sender, e) => log.Add(e.Message);
+			GpsLogger.LogMessageEvent += logged;
+			try
+			{
+				Apply(new GpsConfig { AutoScan = false, BaudRate = 9600, ComPort = "" });
+				Models.Next(log, m => m.EndsWith("on port ..."));
+				Models.Next(log, m => m.Contains("Failed to find an external GPS"));
+			}
+			finally
+			{
+				GpsLogger.LogMessageEvent -= logged;
+			}
+		}
+
+		[Fact]
+		public void AccuracyScalesTheLongitudeSpreadByLatitude()
+		{
+			var now = DateTime.Now;
+			var northSouth = new List<GpsCoordinate> { new GpsCoordinate { Latitude = 60.000, Longitude = 11.0, Collected = now }, new GpsCoordinate { Latitude = 60.001, Longitude = 11.0, Collected = now } };
+			var eastWest = new List<GpsCoordinate> { new GpsCoordinate { Latitude = 60.0, Longitude = 11.000, Collected = now }, new GpsCoordinate { Latitude = 60.0, Longitude = 11.001, Collected = now } };
+			Assert.Equal(0.5, AccuracyMath.GetAccuracy(eastWest, 8) / AccuracyMath.GetAccuracy(northSouth, 8), 3);
 		}
 
 		[Fact]

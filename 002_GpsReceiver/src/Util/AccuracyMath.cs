@@ -50,7 +50,7 @@ namespace GpsReceiver.Util
             return meterSamples;
         }
 
-        private static List<double> LongitudeToMeters(List<double> longitudeSamples)
+        private static List<double> LongitudeToMeters(List<double> longitudeSamples, double latitude)
         {
             List<double> meterSamples = new List<double>();
 
@@ -62,7 +62,7 @@ namespace GpsReceiver.Util
             }
             foreach (var lon in longitudeSamples)
             {
-                meterSamples.Add(Distance(closest, 0.0, lon, 0.0));
+                meterSamples.Add(Distance(closest, 0.0, lon, 0.0) * Math.Cos(ToRadians(latitude)));
             }
             return meterSamples;
         }
@@ -77,8 +77,9 @@ namespace GpsReceiver.Util
             double acc = 100000.0; //100km error
 
             // Converting latitude and longitude into meters before calculation
+            double latitude = horizontalSamples.Mean();
             horizontalSamples = LatitudeToMeters(horizontalSamples);
-            verticalSamples = LongitudeToMeters(verticalSamples);
+            verticalSamples = LongitudeToMeters(verticalSamples, latitude);
 
             try
             {
