@@ -57,6 +57,7 @@ namespace Cyvatia.Tests
 			container.Register<IAgencySettingsControlViewModel, AgencySettingsControlViewModel>();
 			container.Register<ILocationResourcesControlViewModel, LocationResourcesControlViewModel>();
 			container.Register<IDirectionsControlViewModel, DirectionsControlViewModel>();
+			container.Register<IAgencyChatControlViewModel, AgencyChatControlViewModel>();
 			return container;
 		}
 

@@ -79,6 +79,20 @@ namespace Cyvatia.Tests
 		}
 
 		[Fact]
+		public async Task PersonnelRebuiltReleasesItsOldAssignmentViewModels()
+		{
+			Container program = await Models.Program();
+			var center = program.GetInstance<INotificationCenter>();
+			using (var personnel = program.GetInstance<IAssignmentListControlViewModel>())
+			{
+				personnel.Configure(new ObservableCollection<IAgency> { program.GetInstance<IAgencyModel>().GetAgency(1) });
+				var old = personnel.AssignmentDevicesViewModels.Cast<object>().ToList();
+				personnel.ClearDeviceSelection();
+				Assert.DoesNotContain(center.DeviceDutyStatusChangeEvent.GetInvocationList(), d => old.Contains(d.Target));
+			}
+		}
+
+		[Fact]
 		public async Task MarkerSavedFromTheViewModelComesBackFromGetLocations()
 		{
 			Container program = await Models.Program();
@@ -98,6 +112,18 @@ namespace Cyvatia.Tests
 			}
 			var near = await program.GetInstance<ICyvatiaModel>().GetLocations(45.6100, -122.5900, 500);
 			Assert.Contains(near.Result, l => l.Name == name && l.Agency == 1 && l.Icon_Id == 3 && l.Icon_Color == "red");
+		}
+
+		[Fact]
+		public async Task MarkerWithANapsgIconKeepsItWhenEditedWithTheNapsgIconsOff()
+		{
+			Container program = await Models.Program();
+			Assert.False(program.GetInstance<ICyvatiaModel>().GetNAPSGIconsENabled());
+			using (var vm = program.GetInstance<ICreateMarkerControlViewModel>())
+			{
+				vm.Configure(new MarkerLocation { Id = 203, Agency = 1, Name = "Staging", Latitude = 45.5200f, Longitude = -122.6700f, Icon_Id = 103, Icon_Filename = "napsg-staging", Icon_Color = "green" });
+				Assert.Equal(103, vm.CurrentIcon.Item1);
+			}
 		}
 
 		[Fact]
@@ -123,6 +149,43 @@ namespace Cyvatia.Tests
 				await cyvatia.SetShift(1, "day");
 				await cyvatia.SetSound(1, "default");
 			}
+		}
+
+		[Fact]
+		public async Task AgencySettingsThatTheServerRefusesAreNotKept()
+		{
+			Container program = await Models.Program();
+			var settings = program.GetInstance<IDeviceSettingsModel>();
+			var vm = program.GetInstance<IAgencySettingsControlViewModel>();
+			IAgency agency = vm.Agencies.Single(a => a.Id == 1);
+			string shift = agency.Shift;
+			try
+			{
+				// The server counts this device in agency 2 only, so it refuses the shift of agency 1.
+				settings.SetDeviceCode("103-mn56pq");
+				agency.Shift = shift == "night" ? "day" : "night";
+				vm.ApplyCommand.Execute(null);
+				Assert.True(SpinWait.SpinUntil(() => !vm.SavingInProgress, 10000));
+			}
+			finally
+			{
+				settings.SetDeviceCode(Models.Code101);
+			}
+			vm.CancelEditModeOnAgencies();
+			Assert.Equal(shift, agency.Shift);
+		}
+
+		[Fact]
+		public async Task ChatMessageReachesAChatWindowWithoutChatAgencies()
+		{
+			// Device 102 on a second PC that has loaded no agency with chat: the chat window has no current agency.
+			Container peer = Models.Peer(Models.Code102);
+			await peer.GetInstance<ICommunicationModel>().Connect();
+			var vm = peer.GetInstance<IAgencyChatControlViewModel>();
+			Assert.Null(vm.CurrentAgency);
+			var message = new ChatMessage { Agency = 1, Device = new Device { Id = 101 }, Message = "Engine 1: in service", MessageId = "4712" };
+			peer.GetInstance<INotificationCenter>().ChatMessageReceivedEvent(null, new A91EventArgs { ChatMessage = message });
+			peer.GetInstance<ICommunicationModel>().Disconnect();
 		}
 	}
 }

@@ -216,22 +216,29 @@ namespace Cyvatia.Controls.ViewModels
 
         #region Private Methods
 
+        // An edit that the server does not keep stays open, so that closing the window cancels it.
         private async Task ApplyChanges(IAgency ag)
         {
+            bool kept = true;
             if (ag.EditedProperties.Contains("Shift"))
             {
-                await _cyvatiaModel.SetShift(ag.Id, ag.Shift);
+                kept &= await _cyvatiaModel.SetShift(ag.Id, ag.Shift);
             }
             if (ag.EditedProperties.Contains("Sound"))
             {
-                await _cyvatiaModel.SetSound(ag.Id, ag.Sound);
+                kept &= await _cyvatiaModel.SetSound(ag.Id, ag.Sound);
             }
             if (ag.EditedProperties.Contains("ChatNotificationMode"))
             {
-                await _cyvatiaModel.SetChatNotificationMode(ag.ChatNotificationMode, ag.Id);
+                kept &= await _cyvatiaModel.SetChatNotificationMode(ag.ChatNotificationMode, ag.Id);
             }
             _deviceSettingsModel.SetRingtone(ag.Id, ag.SelectedRingtone);
             _deviceSettingsModel.SetOverrideSilent(ag.Id, ag.OverrideSilent);
+            if (!kept)
+            {
+                A91Logger.WriteLine("The server did not keep the settings of agency " + ag.Id);
+                return;
+            }
             ag.EndEdit();
             ag.BeginEdit();
         }

@@ -285,6 +285,14 @@ namespace Cyvatia.Controls.ViewModels
                     models.Add(viewModel);
                 }
 
+                if (_assignmentDevicesViewModels != null)
+                {
+                    foreach (IAssignmentDevicesControlViewModel viewModel in _assignmentDevicesViewModels)
+                    {
+                        viewModel.Dispose();
+                    }
+                }
+
                 AssignmentDevicesViewModels = SortAssignments(models);
             }
         }

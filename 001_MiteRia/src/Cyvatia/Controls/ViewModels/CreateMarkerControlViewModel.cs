@@ -247,7 +247,7 @@ namespace Cyvatia.Controls.ViewModels
             CreateMarkerButtonVisible = !EditMarkerButtonVisible;
             Agencies = new ObservableCollection<IAgency>(_agencyModel.GetAgencies().Where(x => x.CreateMarkers && (MarkerLocation.Agency == 0 || x.Id == MarkerLocation.Agency)));
             CurrentAgency = Agencies.FirstOrDefault();
-            CurrentIcon = MarkerIcons.FirstOrDefault(x => x.Item3 == MarkerLocation.Icon_Filename) ?? MarkerIcons[0];
+            CurrentIcon = getMarkerIcons(_cyvatiaModel, true).FirstOrDefault(x => x.Item3 == MarkerLocation.Icon_Filename) ?? MarkerIcons[0];
             MarkerLocation.Icon_Color = MarkerLocation.Icon_Color ?? "red";
         }
 

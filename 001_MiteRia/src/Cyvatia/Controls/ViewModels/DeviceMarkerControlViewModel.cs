@@ -140,6 +140,9 @@ namespace Cyvatia.Controls.ViewModels
             _leftMargin = 1;
             _topMargin = 1;
             OnPropertyChanged("Height");
+            OnPropertyChanged("Margin");
+            OnPropertyChanged("IconMargin");
+            OnPropertyChanged("TextMargin");
             
         }
 

@@ -35,7 +35,7 @@ namespace Cyvatia.Controls.ViewModels
 
         private double _height = 89;
         private double _widthToHeightRatio = 0.809;
-        private double _heightToWidthRatio = 1.28;
+        private double _heightToWidthRatio = 1.2361;
         private double _leftMargin = 0.4933;
         private double _topMargin = 0.8125;
         private string _imageIcon = "icon-cyvatia.png";
@@ -148,7 +148,7 @@ namespace Cyvatia.Controls.ViewModels
         {
             get {
                 string result = _markerLocation.Name;
-                if (_markerLocation.Name.Length > 30)
+                if (result != null && result.Length > 30)
                     result = result.Substring(0, 30) + "...";
                 return result;
             }

@@ -13,6 +13,7 @@ namespace Cyvatia.Controls.ViewModels
     using MiteRia.NavigationService.Interface;
     using MiteRia.Resources.Interface;
     using System.Diagnostics;
+    using Util.Logger;
     using Util.StatusResponse;
 
     public class LocationResourcesControlViewModel : ViewModelBase, ILocationResourcesControlViewModel
@@ -171,7 +172,14 @@ namespace Cyvatia.Controls.ViewModels
                 if (statusResponse.Success)
                 {
                     // Show the downloaded resource file in the OS.
-                    Process.Start(statusResponse.Message);
+                    try
+                    {
+                        Process.Start(statusResponse.Message);
+                    }
+                    catch (Exception e)
+                    {
+                        A91Logger.Exception("LocationResourcesControlViewModel", "DownloadAndLaunchResource", e.Message);
+                    }
                 }
                 else
                 {

@@ -326,7 +326,7 @@ namespace Cyvatia.Controls.ViewModels
                 OnPropertyChanged("MarkerIconMargin");
             }
         }
-        private double _heightToWidthRatio = 0.384;
+        private double _heightToWidthRatio = 0.48534;
         public string MarkerMargin
         {
             get

@@ -108,8 +108,10 @@ namespace Cyvatia.Controls.ViewModels
             {
                 _coordinate = value;
                 OnPropertyChanged("Coordinate");
-                OnPropertyChanged("AccuracyDiameter");
-                OnPropertyChanged("AccuracyMargin");
+                if (_metersPerPixel > 0)
+                {
+                    AccuracyDiameter = (float)Coordinate.Accuracy / _metersPerPixel;
+                }
             }
         }
 

@@ -7,6 +7,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using Util.Logger;
 using Util.MVVM;
 
 namespace Cyvatia.Controls.ViewModels
@@ -173,12 +174,20 @@ namespace Cyvatia.Controls.ViewModels
         public async Task LoadImage()
         {
             ProgressVisible = Visibility.Visible;
-            var statusResponse = await _cyvatiaModel.GetResource(Resource.Id, (Resource.Title + "." + Resource.Extension).ToLower(), HandleDownloadProgress);
-
-            if (statusResponse.Success)
+            try
             {
-                ImageSource = new System.Windows.Media.Imaging.BitmapImage(new Uri(statusResponse.Message));
+                var statusResponse = await _cyvatiaModel.GetResource(Resource.Id, (Resource.Title + "." + Resource.Extension).ToLower(), HandleDownloadProgress);
+
+                if (statusResponse.Success)
+                {
+                    ImageSource = new System.Windows.Media.Imaging.BitmapImage(new Uri(statusResponse.Message));
+                }
             }
+            catch (Exception e)
+            {
+                A91Logger.Exception("ResourceImageControlViewModel", "LoadImage", e.Message);
+            }
+            ProgressVisible = Visibility.Collapsed;
         }
 
 

@@ -366,7 +366,7 @@ namespace MiteRia.ViewModels.Controls
 				}
 			}
 			IConfirmationDialog dialog = Ioc.Container.GetInstance<IConfirmationDialog>();
-			dialog.Title = "Delete message" + ((selectedMessages.Count > 0) ? "s" : "");
+			dialog.Title = "Delete message" + ((selectedMessages.Count > 1) ? "s" : "");
 			dialog.Message = this.TM["CLEAR_MESSAGES_CONFIRMATION"];
 			dialog.Parameter = selectedMessages;
 			dialog.ConfirmText = this.TM["YES"];
@@ -438,7 +438,7 @@ namespace MiteRia.ViewModels.Controls
 		{
 			for (int i = 0; i < this.ChatMessages.Count; i++)
 			{
-				if (this.ChatMessages[i].Agency == this.CurrentAgency.Id)
+				if (this.ChatMessages[i].Agency == this.AgencyId)
 				{
 					this.ChatMessages[i].Selected = this.SelectDeselectAll;
 				}
@@ -459,7 +459,7 @@ namespace MiteRia.ViewModels.Controls
 		private async void SendCommand_Execute(object param)
 		{
 			this.MessageBoxEnabled = false;
-			if (!string.IsNullOrEmpty(this.CurrentChatMessage) && this._connectionStatus == ConnectionStatus.Connected && (!this.CurrentChatMessage.Equals(this._lastSentMessage) || (DateTime.Now - this._lastSentDateTime).TotalMilliseconds >= 500.0))
+			if (!string.IsNullOrEmpty(this.CurrentChatMessage) && this.CurrentAgency != null && this._connectionStatus == ConnectionStatus.Connected && (!this.CurrentChatMessage.Equals(this._lastSentMessage) || (DateTime.Now - this._lastSentDateTime).TotalMilliseconds >= 500.0))
 			{
 				this._lastSentDateTime = DateTime.Now;
 				this._lastSentMessage = this.CurrentChatMessage;
@@ -494,7 +494,7 @@ namespace MiteRia.ViewModels.Controls
 
 		public void HandleChatMessageReceivedEvent(object sender, A91EventArgs e)
 		{
-			this._chatModel.ResetUnreadMessages(this.CurrentAgency.Id);
+			this._chatModel.ResetUnreadMessages(this.AgencyId);
 		}
 
 		private void HandleXmppConnectionStatusChanged(object sender, A91EventArgs e)
@@ -567,6 +567,7 @@ namespace MiteRia.ViewModels.Controls
 			base.OnDispose();
 			INotificationCenter notificationCenter = this._notificationCenter;
 			notificationCenter.ChatMessageReceivedEvent = (EventHandler<A91EventArgs>)Delegate.Remove(notificationCenter.ChatMessageReceivedEvent, new EventHandler<A91EventArgs>(this.HandleChatMessageReceivedEvent));
+			notificationCenter.XmppConnectionStatusChangedEvent = (EventHandler<A91EventArgs>)Delegate.Remove(notificationCenter.XmppConnectionStatusChangedEvent, new EventHandler<A91EventArgs>(this.HandleXmppConnectionStatusChanged));
 		}
 	}
 }
