@@ -14,14 +14,14 @@ namespace MiteRia.Access
 {
     public static class BingMapsApiAccess
     {
+        private static readonly HttpClient _client = new HttpClient();
 
         private static async Task<JObject> GetResponse(string uri)
         {
             JObject respObject = JObject.Parse("{}");
             try
             {
-                HttpClient client = new HttpClient();
-                HttpResponseMessage response = await client.GetAsync(uri);
+                HttpResponseMessage response = await _client.GetAsync(uri);
                 string body = await response.Content.ReadAsStringAsync();
                 respObject = JObject.Parse(body);
             }
@@ -36,7 +36,8 @@ namespace MiteRia.Access
         {
             ICyvatiaCoordinate ret = coord;
 
-            string uri = "http://" + ConfigSettings.Instance["BingMapsServer"] + "/REST/V1/Locations/" + coord.Latitude + "," + coord.Longitude + "?include=ciso2&includeNeighborhood=1&key=" + credentials;
+            string server = ConfigSettings.Instance["BingMapsServer"] as string;
+            string uri = (server.Contains("://") ? server : "https://" + server) + "/REST/V1/Locations/" + coord.Latitude + "," + coord.Longitude + "?include=ciso2&includeNeighborhood=1&key=" + credentials;
             JObject jsonResponse = await GetResponse(uri);
 
             JToken statusCodeToken;
@@ -77,7 +78,8 @@ namespace MiteRia.Access
         {
             List<ICyvatiaCoordinate> directionPoints = new List<ICyvatiaCoordinate>();
 
-            string uri = "http://" + ConfigSettings.Instance["BingMapsServer"] + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
+            string server = ConfigSettings.Instance["BingMapsServer"] as string;
+            string uri = (server.Contains("://") ? server : "https://" + server) + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
             switch (preferences)
             {
                 case RouteOptimizationPreference.Distance:
@@ -114,7 +116,7 @@ namespace MiteRia.Access
                 if (jsonResponse.TryGetValue("resourceSets", out resourceSetToken))
                 {
                     JArray resourceSets = resourceSetToken.Value<JArray>();
-                    if (resourceSets.Count > 0)
+                    if (resourceSets.Count > 0 && resourceSets[0]["resources"].Count() > 0)
                     {
                         JArray points = resourceSets[0]["resources"][0]["routePath"]["line"]["coordinates"].Value<JArray>();
 
@@ -136,7 +138,8 @@ namespace MiteRia.Access
         {
             List<string> directionList = new List<string>();
 
-            string uri = "http://" + ConfigSettings.Instance["BingMapsServer"] + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
+            string server = ConfigSettings.Instance["BingMapsServer"] as string;
+            string uri = (server.Contains("://") ? server : "https://" + server) + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
             switch (preferences)
             {
                 case RouteOptimizationPreference.Distance:
@@ -175,7 +178,7 @@ namespace MiteRia.Access
                     JArray resourceSets = resourceSetToken.Value<JArray>();
                     JArray routes = resourceSetToken.Value<JArray>();
 
-                    if (resourceSets.Count > 0)
+                    if (resourceSets.Count > 0 && resourceSets[0]["resources"].Count() > 0)
                     {
                         routes = resourceSetToken.Value<JArray>()[0]["resources"][0]["routeLegs"].Value<JArray>();
                         for (int i = 0; i < routes.Count; i++)

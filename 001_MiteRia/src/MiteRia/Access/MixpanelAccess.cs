@@ -48,7 +48,7 @@ namespace MiteRia.Access
                 }
                 if (!server.Contains("://"))
                 {
-                    server = "http://" + server;
+                    server = "https://" + server;
                 }
 
                 JObject eventProperties = new JObject
