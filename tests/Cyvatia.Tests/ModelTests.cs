@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -43,6 +44,12 @@ namespace Cyvatia.Tests
 			Assert.Contains(agency.Pagegroups, p => p.Id == 11 && p.Member);
 			Assert.Contains(loaded.DevicesData(), d => d.Id == 102 && d.Memberships.Any(m => m.AgencyDeviceName == "Chief 2"));
 			Assert.Equal(Models.Code101, loaded.SettingsData()["devicecode"]);
+
+			// Cleared within the ten seconds that keep writes apart, the empty cache still reaches the file.
+			loaded.StoreCacheDataWithCallback(null);
+			Thread.Sleep(1000);
+			loaded.ClearCacheData();
+			Assert.True(SpinWait.SpinUntil(() => loaded.VerifyCacheDataIsCleared().Result, 5000));
 		}
 
 		[Fact]
@@ -107,6 +114,19 @@ namespace Cyvatia.Tests
 			Models.Next(events, e => e == "response 102 On Scene");
 			await room.SendMessageToAll("response:102:position:45.52,-122.66,12:" + (DateTime.UtcNow.ToUnixTimeStamp() + 300));
 			Models.Next(events, e => e == "position 102 45.52");
+			await room.SendMessageToAll("response:102:position:45.53,-122.66,12");
+			Models.Next(events, e => e == "position 102 45.53");
+			var culture = CultureInfo.DefaultThreadCurrentCulture;
+			CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				await room.SendMessageToAll("response:102:position:45.54,-122.66,12.5");
+				Models.Next(events, e => e == "position 102 45.54");
+			}
+			finally
+			{
+				CultureInfo.DefaultThreadCurrentCulture = culture;
+			}
 			await room.SendMessageToAll("chat:102:agency:1:hello%20engine%201:4711:via test");
 			Models.Next(events, e => e == "chat 102 hello engine 1 4711");
 			await room.SendMessageToAll("assignment:102:2:1");
@@ -116,6 +136,8 @@ namespace Cyvatia.Tests
 			await direct.SendMessage("message:0:0:bell.mp3");
 			await direct.SendMessage("message:0:0:bell.mp3:Station meeting at 7");
 			Models.Next(events, e => e == "notification Station meeting at 7 bell");
+			await direct.SendMessage("message:0:0:bell.mp3:Drill: hose lays");
+			Models.Next(events, e => e == "notification Drill: hose lays bell");
 			peer.Close();
 		}
 

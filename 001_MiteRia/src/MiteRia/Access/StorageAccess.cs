@@ -116,6 +116,7 @@ namespace MiteRia.Access
                     catch(Exception e)
                     {
                         A91Logger.WriteLine(e.Message);
+                        await _appLocalStateFile.Open(storageFileName);
                     }
                 }
 
@@ -237,6 +238,8 @@ namespace MiteRia.Access
             _agenciesData = new ObservableCollection<IAgency>();
             _devicesData = new ObservableCollection<IDevice>();
 
+            // Cleared data is written at once, however recent the last write was.
+            _lastCompletedWrite = DateTime.MinValue;
             StoreCacheData_ExecuteWithCallback(null);
         }
         async public Task<bool> VerifyCacheDataIsCleared()

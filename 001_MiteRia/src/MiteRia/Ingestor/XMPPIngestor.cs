@@ -9,6 +9,7 @@ using Util.Extensions;
 using XMPP.XML;
 using Util.Dispatcher;
 using System.ComponentModel;
+using System.Globalization;
 using Util.Logger;
 using XMPP.Data;
 using XMPP.XEP.MUC;
@@ -130,7 +131,7 @@ namespace MiteRia.Ingestor {
 								//Format: [response]:[deviceid]:position:[lat,long,accuracy]:[expiresUnixTimeStamp]
 								string location = messageArgs[3];
 								int expires = -1;
-								if(!Int32.TryParse(messageArgs[4], out expires)) {
+								if(messageArgs.Length < 5 || !Int32.TryParse(messageArgs[4], out expires)) {
 									expires = TimestampExtensions.ToUnixTimeStamp(DateTime.UtcNow) + 300;
 								}
 								string[] positionTupleSmartParse = location.Split(',');
@@ -139,9 +140,9 @@ namespace MiteRia.Ingestor {
 									float locationLatitude = -1000000;
 									float locationLongitude = -1000000;
 									double locationAccuracy = -1000000;
-									if(float.TryParse(positionTupleSmartParse[0], out locationLatitude) &&
-											float.TryParse(positionTupleSmartParse[1], out locationLongitude) &&
-											Double.TryParse(positionTupleSmartParse[2], out locationAccuracy)) {
+									if(float.TryParse(positionTupleSmartParse[0], NumberStyles.Float, CultureInfo.InvariantCulture, out locationLatitude) &&
+											float.TryParse(positionTupleSmartParse[1], NumberStyles.Float, CultureInfo.InvariantCulture, out locationLongitude) &&
+											Double.TryParse(positionTupleSmartParse[2], NumberStyles.Float, CultureInfo.InvariantCulture, out locationAccuracy)) {
 										//We have valid position tuple
 										if(locationAccuracy != 0 && locationAccuracy < 100) {
 											messageDevice.Latitude = (float)locationLatitude;
@@ -231,11 +232,13 @@ namespace MiteRia.Ingestor {
 									IAssignment assignment = new Assignment();
 									assignment = await _agencyModel.GetAssignment(assignment_id, agency_id);
 									if(assignment != null) {
-										IMembership membership = _deviceModel.GetDevice(device).Memberships.FirstOrDefault(x => x.Agency == assignment.Agency);
-										this._deviceModel.UpdateDeviceAssignment(agency_id, device, assignment_id);
-										if(this.DeviceAssignmentChangeEvent != null) {
-											A91EventArgs assignment_args = new A91EventArgs { Membership = membership };
-											this.DeviceAssignmentChangeEvent(this, assignment_args);
+										IMembership membership = _deviceModel.GetDevice(device)?.Memberships.FirstOrDefault(x => x.Agency == assignment.Agency);
+										if(membership != null) {
+											this._deviceModel.UpdateDeviceAssignment(agency_id, device, assignment_id);
+											if(this.DeviceAssignmentChangeEvent != null) {
+												A91EventArgs assignment_args = new A91EventArgs { Membership = membership };
+												this.DeviceAssignmentChangeEvent(this, assignment_args);
+											}
 										}
 									}
 								}
@@ -294,7 +297,7 @@ namespace MiteRia.Ingestor {
 					}
 					if(!string.IsNullOrEmpty(content)) {
 						A91Logger.WriteLine(content);
-						string[] messageArgs = content.Split(':');
+						string[] messageArgs = content.Split(new[] { ':' }, 5);
 						if(messageArgs.Length == 5) {
 							if(messageArgs[0].Equals("message")) {
 								//32:38:audibleAlert.mp3:new alert
