@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Cyvatia.Controls.ViewModels;
 using MiteRia.Data;
+using MiteRia.MathHelpers;
 using MiteRia.Model.Interface;
 using MiteRia.Notifications.Interface;
 using MiteRia.Resources.Interface;
@@ -50,6 +51,14 @@ namespace Cyvatia.Tests
 			var photo = new Resource { Extension = "JPG", Title = "Hydrant" };
 			sidebar.ResourceDetails.ResourceSelectedCommand.Execute(photo);
 			Assert.Same(photo, opened?.Resource);
+		}
+
+		[Fact]
+		public void EndPointWrapsAcrossTheAntimeridian()
+		{
+			// 100 miles east along the equator from 179.9 E ends 1.45 degrees past the antimeridian.
+			Assert.Equal(-178.65, CoordinateMath.EndPoint(0, 179.9, 90, 100).Item2, 2);
+			Assert.Equal(178.65, CoordinateMath.EndPoint(0, -179.9, 270, 100).Item2, 2);
 		}
 	}
 }

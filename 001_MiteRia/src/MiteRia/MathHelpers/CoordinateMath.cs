@@ -124,9 +124,9 @@ namespace MiteRia.MathHelpers {
 				lat = -180 - lat;
 			}
 			if(lon > 180) {
-				lon = 320 - lon;
+				lon = lon - 360;
 			} else if(lon < -180) {
-				lon = -320 - lon;
+				lon = lon + 360;
 			}
 			return new Tuple<double, double>(lat, lon);
 		}

@@ -53,7 +53,7 @@ namespace MiteRia.NavigationService
 
 		public async Task PushPage(IViewModelBase viewModel)
 		{
-			PushDesktopPage(viewModel);
+			await PushDesktopPage(viewModel);
 		}
 
 		private IViewFor InstantiateView(IViewModelBase viewModel)
