@@ -133,5 +133,21 @@ namespace Cyvatia.Tests
 			Assert.Equal("it's <ok> & é€ \"x\"", Body(message));
 			Assert.Equal("<message to='a&amp;b'><body>it&apos;s &lt;ok&gt; &amp; é€ &quot;x&quot;</body></message>", message.ToString());
 		}
+
+		[Fact]
+		public void XmppTokenizerPeeksTheTokensItReads()
+		{
+			var tokenizer = new XmlTokenizer("<item\tjid='\"q\" x'\nname=\"a b\"/>");
+			var tokens = new List<string>();
+			for (string peeked = tokenizer.Peek?.Value; tokenizer.Read(); peeked = tokenizer.Peek?.Value)
+			{
+				tokens.Add(tokenizer.Value.Value);
+				Assert.Equal(peeked, tokenizer.Value.Value);
+				if (tokenizer.Value.Value == "name")
+					Assert.Equal("a b", tokenizer.PeekWithOffset(3).Value);
+			}
+			Assert.Equal(new[] { "<", "item", "jid", "=", "\"", "\"q\" x", "\"", "name", "=", "\"", "a b", "\"", "/", ">" }, tokens);
+			Assert.Null(new XmlTokenizer("<a/>").PeekWithOffset(5));
+		}
 	}
 }

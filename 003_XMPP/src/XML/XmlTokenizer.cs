@@ -68,7 +68,7 @@ namespace XMPP.XML
                             token = new XmlToken("?", XmlTokenType.OPEN_QUESTION_MARK);
                         }
                     }
-                    else if (scanner.Value == '\'' || scanner.Value == '"')
+                    else if ((scanner.Value == '\'' || scanner.Value == '"') && (!in_open_quote || scanner.Value == open_quote))
                     {
                         if (!in_open_quote)
                         {
@@ -89,7 +89,7 @@ namespace XMPP.XML
                         string value = scanner.Value + "";
 
                         while (scanner.CanPeek() &&
-                            (in_open_quote ? scanner.Peek != open_quote : scanner.Peek != ' '
+                            (in_open_quote ? scanner.Peek != open_quote : scanner.Peek != ' ' && scanner.Peek != '\t' && scanner.Peek != '\n' && scanner.Peek != '\r'
                             && scanner.Peek != '=' && scanner.Peek != '<' &&
                             scanner.Peek != '>' && scanner.Peek != '/'))
                         {
@@ -126,9 +126,11 @@ namespace XMPP.XML
         {
             peek_token = null;
             int current_offset = 1;
+            bool peek_in_open_quote = in_open_quote;
+            char peek_open_quote = open_quote;
             for (int i = 0; i < offset; i++)
             {
-
+                peek_token = null;
                 if (scanner.CanPeek())
                 {
                     for (; scanner.CanPeekWithOffset(current_offset) && (scanner.PeekWithOffset(current_offset) == ' ' || scanner.PeekWithOffset(current_offset) == '\t' || scanner.PeekWithOffset(current_offset) == '\n' || scanner.PeekWithOffset(current_offset) == '\r'); current_offset++) ;
@@ -164,17 +166,20 @@ namespace XMPP.XML
                                 peek_token = new XmlToken("?", XmlTokenType.OPEN_QUESTION_MARK); current_offset++;
                             }
                         }
-                        else if (scanner.PeekWithOffset(current_offset) == '\'' || scanner.PeekWithOffset(current_offset) == '"')
+                        else if ((scanner.PeekWithOffset(current_offset) == '\'' || scanner.PeekWithOffset(current_offset) == '"') && (!peek_in_open_quote || scanner.PeekWithOffset(current_offset) == peek_open_quote))
                         {
-                            if (!in_open_quote)
+                            if (!peek_in_open_quote)
                             {
                                 peek_token = new XmlToken("\"", XmlTokenType.OPEN_QUOTE);
+                                peek_in_open_quote = true;
+                                peek_open_quote = scanner.PeekWithOffset(current_offset);
 
                                 current_offset++;
                             }
-                            else if (scanner.PeekWithOffset(current_offset) == open_quote)
+                            else if (scanner.PeekWithOffset(current_offset) == peek_open_quote)
                             {
                                 peek_token = new XmlToken("\"", XmlTokenType.CLOSE_QUOTE);
+                                peek_in_open_quote = false;
 
                                 current_offset++;
                             }
@@ -183,7 +188,11 @@ namespace XMPP.XML
                         {
                             string value = scanner.PeekWithOffset(current_offset) + "";
                             while (scanner.CanPeekWithOffset(current_offset + 1) &&
-                                (scanner.PeekWithOffset(current_offset + 1) != ' ' &&
+                                (peek_in_open_quote ? scanner.PeekWithOffset(current_offset + 1) != peek_open_quote :
+                                scanner.PeekWithOffset(current_offset + 1) != ' ' &&
+                                scanner.PeekWithOffset(current_offset + 1) != '\t' &&
+                                scanner.PeekWithOffset(current_offset + 1) != '\n' &&
+                                scanner.PeekWithOffset(current_offset + 1) != '\r' &&
                                 scanner.PeekWithOffset(current_offset + 1) != '=' &&
                                 scanner.PeekWithOffset(current_offset + 1) != '<' &&
                                 scanner.PeekWithOffset(current_offset + 1) != '>' &&
