@@ -333,7 +333,7 @@ namespace XMPP
 
         public const string xdata_layout = "http://jabber.org/protocol/xdata-layout";
 
-        public const string xdata_validate = "xdata-http://jabber.org/protocol/xdata-validate";
+        public const string xdata_validate = "http://jabber.org/protocol/xdata-validate";
 
         public const string xhtml_im = "http://jabber.org/protocol/xhtml-im";
     }
