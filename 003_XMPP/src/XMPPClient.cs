@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security;
 using System.Threading.Tasks;
 using XMPP.Core;
 using XMPP.Data;
@@ -177,7 +178,7 @@ namespace XMPP
             if (tag.TagName == StanzaTypes.Message && type != "groupchat" && type != "error" && !fromRoom)
                 directMessageListener?.Invoke(tag);
             else if (tag.TagName == StanzaTypes.IQ && (type == "get" || type == "set") && !routed)
-                _ = stream.Send("<iq type='error' id='" + id + "' to='" + from + "'><error type='cancel'><service-unavailable xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/></error></iq>");
+                _ = stream.Send("<iq type='error' id='" + SecurityElement.Escape(id) + "' to='" + SecurityElement.Escape(from) + "'><error type='cancel'><service-unavailable xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/></error></iq>");
         }
 
         void SetStatus(ConnectionStatus newStatus)

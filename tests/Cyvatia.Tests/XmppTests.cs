@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using XMPP;
+using XMPP.Core;
 using XMPP.Data;
+using XMPP.XEP.Disco;
 using XMPP.XEP.MUC;
 using XMPP.XML;
 using Xunit;
@@ -19,6 +24,28 @@ namespace Cyvatia.Tests
 		static XMPPClient Client(int device, string resource = null, string key = null)
 		{
 			return new XMPPClient("device" + device + "@localhost/" + (resource ?? device + "-" + new Random().Next(10000)), "YOUR_XMPP_PASSWORD_PREFIX" + (key ?? Keys[device]));
+		}
+
+		// A stream of the client's own classes, fed the way XMPPClient feeds its own; every stanza it gets is kept in seen.
+		static async Task<XMPPStream> Stream(int device, List<XmlTag> seen)
+		{
+			var stream = new XMPPStream();
+			Assert.True(await stream.Login(new JID("device" + device + "@localhost/" + device + "-stream"), "YOUR_XMPP_PASSWORD_PREFIX" + Keys[device]));
+			_ = Task.Run(async () =>
+			{
+				for (List<XmlTag> tags; (tags = await stream.Receive()) != null;)
+					foreach (var tag in tags)
+					{
+						lock (seen) seen.Add(tag);
+						stream.trafficControl.Dispatch(tag);
+					}
+			});
+			return stream;
+		}
+
+		static bool Seen(List<XmlTag> seen, Func<XmlTag, bool> match)
+		{
+			return SpinWait.SpinUntil(() => { lock (seen) return seen.Any(match); }, 5000);
 		}
 
 		static string Body(XmlTag message)
@@ -44,6 +71,30 @@ namespace Cyvatia.Tests
 		}
 
 		[Fact]
+		public async Task XmppSendsNoPasswordToAServerWithoutStartTls()
+		{
+			var listener = new TcpListener(IPAddress.Parse("127.0.0.2"), 5222);
+			listener.Start();
+			var login = new XMPPStream().Login(new JID("device101@127.0.0.2/101-plain"), "secret");
+			var features = Encoding.UTF8.GetBytes("<?xml version='1.0'?><stream:stream xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' from='127.0.0.2' version='1.0'><stream:features><mechanisms xmlns='urn:ietf:params:xml:ns:xmpp-sasl'><mechanism>PLAIN</mechanism></mechanisms></stream:features>");
+			string received = "";
+			using (var server = await listener.AcceptTcpClientAsync())
+			{
+				var link = server.GetStream();
+				var buffer = new byte[4096];
+				for (int count; !received.Contains("<auth") && (count = await link.ReadAsync(buffer, 0, buffer.Length)) > 0;)
+				{
+					received += Encoding.UTF8.GetString(buffer, 0, count);
+					if (received.EndsWith("version='1.0'>"))
+						await link.WriteAsync(features, 0, features.Length);
+				}
+			}
+			listener.Stop();
+			Assert.False(await login);
+			Assert.DoesNotContain("<auth", received);
+		}
+
+		[Fact]
 		public async Task XmppDirectMessageReachesTheListener()
 		{
 			var sender = Client(101);
@@ -56,6 +107,25 @@ namespace Cyvatia.Tests
 			Assert.True(SpinWait.SpinUntil(() => received.Contains("message:0:0:alert.mp3:it's <new> & urgent"), 5000));
 			sender.Close();
 			receiver.Close();
+		}
+
+		[Fact]
+		public async Task XmppAnswersARequestWithItsId()
+		{
+			var seen = new List<XmlTag>();
+			var asker = await Stream(103, seen);
+			var answerer = await Stream(102, new List<XmlTag>());
+			new Disco(answerer);
+			var client = Client(101, "101-asked");
+			Assert.True(await client.Connect());
+
+			await asker.Send("<iq type='get' id='info&apos;1' to='device102@localhost/102-stream'><query xmlns='http://jabber.org/protocol/disco#info'/></iq>");
+			Assert.True(Seen(seen, x => x.TagName == "iq" && x.Attributes["id"] == "info'1" && x.Attributes["type"] == "result"));
+			await asker.Send("<iq type='get' id='it&apos;s &lt;2&gt;' to='device101@localhost/101-asked'><query xmlns='urn:example:unknown'/></iq>");
+			Assert.True(Seen(seen, x => x.TagName == "iq" && x.Attributes["id"] == "it's <2>" && x.Attributes["type"] == "error"));
+			client.Close();
+			asker.Close();
+			answerer.Close();
 		}
 
 		[Fact]

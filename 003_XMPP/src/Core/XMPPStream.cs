@@ -12,12 +12,12 @@ using XMPP.XML;
 namespace XMPP.Core
 {
     /// <summary>
-    /// The XML stream to the server: login (STARTTLS when offered, SASL PLAIN, bind, session), sending and receiving stanzas.
+    /// The XML stream to the server: login (STARTTLS, which every server but localhost must offer before the password is sent; SASL PLAIN, bind, session), sending and receiving stanzas.
     /// </summary>
     public class XMPPStream
     {
         const int Port = 5222;
-        const int ReplyTimeoutMilliseconds = 10000;
+        internal const int ReplyTimeoutMilliseconds = 10000;
 
         /// <summary>The full JID, the bound one after login.</summary>
         public JID jid;
@@ -48,6 +48,8 @@ namespace XMPP.Core
             }
             if (features == null)
                 return Fail("No stream features");
+            if (!socket.IsSecure() && domain != "localhost")
+                return Fail("No STARTTLS from " + domain + ": the password is not sent unencrypted");
 
             string plain = Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + requested.Localpart + "\0" + password));
             await Send("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='PLAIN'>" + plain + "</auth>").ConfigureAwait(false);

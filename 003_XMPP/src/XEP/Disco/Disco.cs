@@ -160,7 +160,8 @@ namespace XMPP.XEP.Disco
                                         StanzaType = StanzaTypes.IQ,
                                         From = stream.jid.Jid,
                                         To = result.Attributes["from"],
-                                        Id = Utilities.GenerateStanzaId(20),
+                                        Type = "result",
+                                        Id = result.Attributes.ContainsKey("id") ? result.Attributes["id"] : Utilities.GenerateStanzaId(20),
                                         Children = new List<XML.XmlTag>()
                                         {
                                             new XML.XmlTag
