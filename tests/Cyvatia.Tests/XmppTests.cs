@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using XMPP;
 using XMPP.Core;
 using XMPP.Data;
+using XMPP.Messaging;
 using XMPP.XEP.Disco;
 using XMPP.XEP.MUC;
 using XMPP.XML;
@@ -126,6 +127,35 @@ namespace Cyvatia.Tests
 			client.Close();
 			asker.Close();
 			answerer.Close();
+		}
+
+		[Fact]
+		public async Task XmppRosterChangesComeBackFromTheServer()
+		{
+			const string jid = "device102@localhost";
+			var seen = new List<XmlTag>();
+			var stream = await Stream(103, seen);
+			var im = new IM(null, stream);
+			await im.Prepare();
+			async Task<RosterContact> Pushed(Func<Task<bool>> change)
+			{
+				var before = im.Roster[jid];
+				Assert.True(await change());
+				Assert.True(SpinWait.SpinUntil(() => im.Roster[jid] != null && im.Roster[jid] != before, 5000));
+				return im.Roster[jid];
+			}
+
+			Assert.Equal("Engine 2", (await Pushed(() => im.AddToRoster(jid, "Engine 2"))).Handle);
+			await Pushed(() => im.AddGroupToRosterItem(im.Roster[jid], null, "Station 1"));
+			Assert.Equal(new[] { "Station 1", "Station 2" }, (await Pushed(() => im.AddGroupToRosterItem(im.Roster[jid], null, "Station 2"))).Group.OrderBy(g => g));
+			Assert.Equal(new[] { "Station 2" }, (await Pushed(() => im.DeleteGroupFromRosterItem(im.Roster[jid], null, "Station 1"))).Group);
+
+			Assert.True(await im.DeleteRosterItem(im.Roster[jid]));
+			Assert.True(await im.SendUnavailablePresence());
+			// The server answers in order: once our own unavailable presence is back, the removal has been handled.
+			Assert.True(Seen(seen, x => x.TagName == "presence" && x.Attributes.TryGetValue("type", out var type) && type == "unavailable" && x.Attributes.TryGetValue("from", out var from) && from == stream.jid.Jid));
+			Assert.Null(im.Roster[jid]);
+			stream.Close();
 		}
 
 		[Fact]

@@ -59,6 +59,7 @@ namespace XMPP.Messaging
                                 RosterContact contact = new RosterContact(item.Attributes["jid"],
                                     item.Attributes.ContainsKey("name") ? item.Attributes["name"] : "",
                                     item.Attributes["subscription"]);
+                                contact.Group.AddRange(item.Children.Where(x => x.TagName.Equals("group") && x.Children.Count > 0).Select(x => x.Children[0].Content));
                                 Client_Roster.Add(contact);
                             }
                         }
@@ -152,6 +153,7 @@ namespace XMPP.Messaging
             {
                 TagName = StanzaTypes.Presence,
                 TagType = string.IsNullOrEmpty(status) ? XmlTagType.Empty : XmlTagType.ContentTag,
+                Attributes = new Dictionary<string, string>() { { "type", "unavailable" } },
                 IsClosed = true
             };
             if (!string.IsNullOrEmpty(status))
@@ -178,14 +180,16 @@ namespace XMPP.Messaging
         {
             bool success = false;
             string id = Utilities.GenerateStanzaId(20);
+            var replied = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             stream.trafficControl.RequestStanza(id, delegate(XmlTag result)
             {
                 if (result.TagName.Equals(StanzaTypes.IQ) && result.Attributes.ContainsKey("to") && result.Attributes["to"].Equals(stream.jid.ToString()) && result.Attributes.ContainsKey("type") && result.Attributes["type"].Equals("result") && result.TagType == XmlTagType.Empty)
                 {
                     success = true;
                 }
+                replied.TrySetResult(success);
             });
-            await stream.SendXml(new Stanza()
+            if (await stream.SendXml(new Stanza()
             {
                 StanzaType = StanzaTypes.IQ,
                 From = stream.jid.ToString(),
@@ -209,7 +213,8 @@ namespace XMPP.Messaging
                         }
                     }
                 }
-            });
+            }))
+                await Task.WhenAny(replied.Task, Task.Delay(XMPPStream.ReplyTimeoutMilliseconds));
             return success;
         }
 
@@ -245,7 +250,8 @@ namespace XMPP.Messaging
                             {
                                 TagName = "item",
                                 Attributes = new Dictionary<string, string>(){ { "jid", contact.BareJID + (resourcepart!=null? "/"+resourcepart : "") }, { "name", contact.Handle } },
-                                IsClosed = true
+                                IsClosed = true,
+                                Children = gs.Select(g => new XmlTag() { TagName = "group", IsClosed = true, Children = new List<XmlTag>() { new XmlTag() { TagType = XmlTagType.Content, Content = g } } }).ToList()
                             }
                         }
                     }
@@ -286,7 +292,8 @@ namespace XMPP.Messaging
                             {
                                 TagName = "item",
                                 Attributes = new Dictionary<string, string>(){ { "jid", contact.BareJID + (resourcepart!=null? "/"+resourcepart : "") }, { "name", contact.Handle } },
-                                IsClosed = true
+                                IsClosed = true,
+                                Children = gs.Select(g => new XmlTag() { TagName = "group", IsClosed = true, Children = new List<XmlTag>() { new XmlTag() { TagType = XmlTagType.Content, Content = g } } }).ToList()
                             }
                         }
                     }
@@ -330,7 +337,8 @@ namespace XMPP.Messaging
                             {
                                 TagName = "item",
                                 Attributes = new Dictionary<string, string>(){ { "jid", contact.BareJID + (resourcepart!=null? "/"+resourcepart : "") }, { "name", handle } },
-                                IsClosed = true
+                                IsClosed = true,
+                                Children = contact.Group.Select(g => new XmlTag() { TagName = "group", IsClosed = true, Children = new List<XmlTag>() { new XmlTag() { TagType = XmlTagType.Content, Content = g } } }).ToList()
                             }
                         }
                     }
@@ -494,7 +502,7 @@ namespace XMPP.Messaging
         void Handle_Jabber_IQ_Roster(XmlTag result)
         {
             bool success = false;
-            if (result.Attributes.ContainsKey("to") && result.Attributes["to"].Equals(stream.jid.ToString()) && result.Attributes.ContainsKey("type")) // to the right person and has a type ( request, response or set )
+            if ((!result.Attributes.ContainsKey("to") || result.Attributes["to"].Equals(stream.jid.ToString())) && result.Attributes.ContainsKey("type")) // to the right person (no 'to' is for me) and has a type ( request, response or set )
             {
                 if (result.Children.FirstOrDefault(x => x.TagName.Equals("query") && x.Namespace.Equals("jabber:iq:roster")) != null)
                 {
@@ -534,7 +542,8 @@ namespace XMPP.Messaging
                                         RosterContact contact = new RosterContact(result.Attributes["jid"],
                                             result.Attributes.ContainsKey("name") ? result.Attributes["name"] : "",
                                             result.Attributes.ContainsKey("subscription") ? result.Attributes["subscription"] : "");
-                                        if (type.Equals("set"))
+                                        contact.Group.AddRange(result.Children.Where(x => x.TagName.Equals("group") && x.Children.Count > 0).Select(x => x.Children[0].Content));
+                                        if (type.Equals("set") && contact.Subscription != SubscriptionType.Remove)
                                         {
                                             int x = Client_Roster.IndexOf(Client_Roster.FirstOrDefault(y => y.BareJID.Equals(contact.BareJID)));
                                             if (x > -1)
@@ -544,7 +553,7 @@ namespace XMPP.Messaging
                                             Client_Roster.Add(contact);
                                             success = true;
                                         }
-                                        else if (type.Equals("remove"))
+                                        else if (type.Equals("set") && contact.Subscription == SubscriptionType.Remove)
                                         {
                                             int index = Client_Roster.IndexOf(Client_Roster.FirstOrDefault(y => y.BareJID.Equals(contact.BareJID)));
                                             if (index > -1)
