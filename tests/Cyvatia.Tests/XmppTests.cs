@@ -162,7 +162,7 @@ namespace Cyvatia.Tests
 		public async Task XmppRoomMembersSeeEachOthersLines()
 		{
 			var room = new Random().Next(100000, 999999) + "@conference.localhost";
-			var clients = new[] { Client(101), Client(102) };
+			var clients = new[] { Client(101), Client(102, "102-room") };
 			var lines = new[] { new List<string>(), new List<string>() };
 			var sessions = new List<ChatRoomSession>();
 			for (int i = 0; i < 2; i++)
@@ -180,6 +180,21 @@ namespace Cyvatia.Tests
 			await sessions[1].SendMessageToAll("chat:2:agency:38:hello%20all:7:via Windows ms_pc (direct)");
 			foreach (var seen in lines)
 				Assert.True(SpinWait.SpinUntil(() => { lock (seen) return seen.Contains("response:1:CU-ACK:9407767:38") && seen.Contains("chat:2:agency:38:hello%20all:7:via Windows ms_pc (direct)"); }, 5000));
+
+			// The room turns away a member whose nickname (its resource) is taken.
+			var twin = Client(103, "102-room");
+			Assert.True(await twin.Connect());
+			Assert.False(await twin.CreateChatRoomSession(room).EnterChatRoom());
+			twin.Close();
+
+			// A renamed member keeps its new nickname when it changes its status.
+			string renamedFrom = null;
+			sessions[1].ResponseCallback += m => { var tag = ((Tuple<ChatRoomSession, XmlTag>)m).Item2; if (Body(tag) == "renamed") renamedFrom = tag.Attributes["from"]; };
+			await sessions[0].UpdateRoomNickname("Engine-1");
+			await sessions[0].ChangeAvailabilityStatus("on scene");
+			await sessions[0].SendMessageToAll("renamed");
+			Assert.True(SpinWait.SpinUntil(() => renamedFrom != null, 5000));
+			Assert.Equal(room + "/Engine-1", renamedFrom);
 			foreach (var client in clients)
 				client.Close();
 		}
@@ -191,6 +206,22 @@ namespace Cyvatia.Tests
 			var reconnected = new ManualResetEventSlim();
 			client.ReconnectedEvent += (s, e) => reconnected.Set();
 			Assert.True(await client.Connect());
+			// Of three rooms, one is left and one session disposed before the drop: only the third is entered again.
+			var number = new Random().Next(100000, 999999);
+			var rooms = new[] { "kept", "left", "disposed" }.Select(name => client.CreateChatRoomSession(name + number + "@conference.localhost")).ToArray();
+			foreach (var room in rooms)
+				Assert.True(await room.EnterChatRoom());
+			await rooms[1].ExitChatRoom();
+			Assert.True(SpinWait.SpinUntil(() => rooms[1].RoomOccupants.Count == 0, 5000));
+			bool heardByDisposed = false;
+			rooms[2].ResponseCallback += m => heardByDisposed |= Body(((Tuple<ChatRoomSession, XmlTag>)m).Item2) == "line";
+			rooms[2].Dispose();
+			var watch = client.CreateChatRoomSession(rooms[2].Chatroom_JID);
+			var heard = new ManualResetEventSlim();
+			watch.ResponseCallback += m => { if (Body(((Tuple<ChatRoomSession, XmlTag>)m).Item2) == "line") heard.Set(); };
+			await watch.SendMessageToAll("line");
+			Assert.True(heard.Wait(5000));
+			Assert.False(heardByDisposed);
 
 			// A second login with the same resource makes Prosody close the first session.
 			var intruder = Client(103, "103-drop");
@@ -199,6 +230,13 @@ namespace Cyvatia.Tests
 
 			Assert.True(reconnected.Wait(10000));
 			Assert.Equal(ConnectionStatus.Connected, client.GetConnectionStatus());
+			// The joins went out before this line, so the rooms' answers to them are in once it comes back.
+			var echoed = new ManualResetEventSlim();
+			rooms[0].ResponseCallback += m => { if (Body(((Tuple<ChatRoomSession, XmlTag>)m).Item2) == "after the drop") echoed.Set(); };
+			await rooms[0].SendMessageToAll("after the drop");
+			Assert.True(echoed.Wait(5000));
+			Assert.Empty(rooms[1].RoomOccupants);
+			Assert.Empty(watch.RoomOccupants);
 			client.Close();
 		}
 

@@ -48,6 +48,13 @@ namespace XMPP.Core
             Add(x => x.TagName == StanzaTypes.Message && x.Children.Any(c => c.TagName == "thread" && c.Children.Any(t => t.Content == thread)), handler, false);
         }
 
+        /// <summary>Drops every request of this handler.</summary>
+        public void Release(Action<XmlTag> handler)
+        {
+            lock (routes)
+                routes.RemoveAll(r => r.Handler == handler);
+        }
+
         /// <summary>Hands the stanza to the matching handlers; false when none matched.</summary>
         public bool Dispatch(XmlTag stanza)
         {

@@ -96,6 +96,8 @@ namespace XMPP.XEP.MUC
 
         private async void Reconnect(object obj)
         {
+            if (!EnteredRoom)
+                return;
             RestrictHistorySeconds(5);
             await EnterChatRoom();
         }
@@ -218,6 +220,11 @@ namespace XMPP.XEP.MUC
                 }
             }
 
+            // The room answers with our own presence, or an error (wrong password, nickname taken), under the same id.
+            string id = Utilities.GenerateStanzaId(20);
+            var joined = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            stream.trafficControl.RequestStanza(id, payload => joined.TrySetResult(!(payload.Attributes.ContainsKey("type") && payload.Attributes["type"].Equals("error"))));
+
             var enter = await stream.SendXml((Stanza)new Stanza()
             {
                 StanzaType = StanzaTypes.Presence,
@@ -228,13 +235,13 @@ namespace XMPP.XEP.MUC
 
                 To = chatroom_jid + "/" + Nickname,
 
-                Id = Utilities.GenerateStanzaId(20),
+                Id = id,
 
                 Children = new List<XmlTag>() { x }
 
             });
 
-            if (enter)
+            if (enter && await Task.WhenAny(joined.Task, Task.Delay(XMPPStream.ReplyTimeoutMilliseconds)) == joined.Task && joined.Task.Result)
             {
                 entered = true;
                 this.EnteredRoom = entered;
@@ -248,6 +255,8 @@ namespace XMPP.XEP.MUC
             if (!string.IsNullOrEmpty(nick))
             {
                 var id = Utilities.GenerateStanzaId(20);
+                var renamed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                stream.trafficControl.RequestStanza(id, payload => renamed.TrySetResult(!(payload.Attributes.ContainsKey("type") && payload.Attributes["type"].Equals("error"))));
 
                 var set_nickname = await stream.SendXml((Stanza)new Stanza()
                 {
@@ -257,6 +266,8 @@ namespace XMPP.XEP.MUC
                     Id = id,
                     To = chatroom_jid + "/" + nick,
                 });
+                if (set_nickname && await Task.WhenAny(renamed.Task, Task.Delay(XMPPStream.ReplyTimeoutMilliseconds)) == renamed.Task && renamed.Task.Result)
+                    Nickname = nick;
             }
         }
 
@@ -450,6 +461,7 @@ namespace XMPP.XEP.MUC
                 To = chatroom_jid + "/" + Nickname,
                 Type = "unavailable"
             });
+            EnteredRoom = false;
         }
 
         public void Handle_Message_Stanzas(XmlTag payload)
@@ -655,6 +667,9 @@ namespace XMPP.XEP.MUC
 
         public void Dispose()
         {
+            client.ClientReconnect -= Reconnect;
+            stream.trafficControl.Release(Handle_MUC_User_Namespace);
+            stream.trafficControl.Release(Handle_Message_Stanzas);
         }
     }
 
