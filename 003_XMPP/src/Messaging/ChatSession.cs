@@ -84,10 +84,11 @@ namespace XMPP.Messaging {
                 Type = "chat",
                 Attributes = new System.Collections.Generic.Dictionary<string, string>
                 {
-                    {"id", ThreadId}
+                    {"id", Utilities.GenerateStanzaId(20)}
                 },
                 Children = new System.Collections.Generic.List<XML.XmlTag>
                 {
+                    new XML.XmlTag { TagName = "thread", IsClosed = true, Children = new System.Collections.Generic.List<XML.XmlTag> { new XML.XmlTag { TagType = XML.XmlTagType.Content, Content = ThreadId } } },
                     new XML.XmlTag
                     {
                         TagName = chatstate,
@@ -267,6 +268,8 @@ namespace XMPP.Messaging {
         {
             try
             {
+                client.ClientReconnect -= Reconnect;
+                stream.trafficControl.Release(Handle_Thread_Response);
                 contact = null;
                 IsOpen = false;
                 ThreadId = null;

@@ -202,6 +202,8 @@ namespace XMPP.XEP.Disco
 
        public void Dispose()
         {
+            stream.trafficControl.Release(Handle_Disco_Info_Namespace);
+            stream.trafficControl.Release(Handle_Disco_Items_Namespace);
         }
     }
 }
