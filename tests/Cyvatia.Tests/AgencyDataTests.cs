@@ -28,7 +28,8 @@ namespace Cyvatia.Tests
 			Container peer = Models.Peer(Models.Code102);
 			var peerLink = peer.GetInstance<ICommunicationModel>();
 			await peerLink.Connect();
-			await peerLink.ListenToAgency(1);
+			// Two passes over the agency rooms that overlap (an agency update during a reconnect) join the room once.
+			await Task.WhenAll(peerLink.ListenToAgency(1), peerLink.ListenToAgency(1));
 
 			string run = " (" + Guid.NewGuid().ToString("N").Substring(0, 6) + ")";
 			var arrived = new BlockingCollection<IChatMessage>();
@@ -47,9 +48,12 @@ namespace Cyvatia.Tests
 			Assert.Contains(older.Result, m => m.MessageId == first.MessageId && m.Message == first.Message);
 			Assert.DoesNotContain(older.Result, m => m.MessageId == second.MessageId);
 
+			var withoutId = new ChatMessage { Agency = 1, Message = "Not sent yet" + run, Received = DateTime.Now };
+			chat.GetAllChatMessages().Insert(0, withoutId);
 			var deleted = await chat.DeleteChatMessages(new List<IChatMessage> { first });
 			Assert.Equal(new[] { first.MessageId }, deleted.Result);
 			Assert.DoesNotContain(chat.GetAllChatMessages(), m => m.MessageId == first.MessageId);
+			chat.GetAllChatMessages().Remove(withoutId);
 			Assert.DoesNotContain((await cyvatia.GetChatHistory(1)).Result, m => m.MessageId == first.MessageId);
 		}
 

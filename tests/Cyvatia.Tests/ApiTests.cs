@@ -78,9 +78,33 @@ namespace Cyvatia.Tests
 			Assert.True(await Models.Peer(Models.Code102).GetInstance<ICyvatiaModel>().ReportResponseAction(sent.Id, "On Scene"));
 			Assert.Equal(102, Models.Next(responders, d => d.MostRecentAlert == sent.Id).Id);
 			Assert.Equal("On Scene", received.AllResponses[102]);
+			// A device whose cache does not hold its own device still reports its response.
+			Container responder = Models.Peer(Models.Code102);
+			responder.GetInstance<IDeviceModel>().RemoveDevice(102);
+			Assert.True(await responder.GetInstance<ICyvatiaModel>().ReportResponseAction(sent.Id, "Responding"));
 
 			List<IAlertEvent> events = await program.GetInstance<ICyvatiaModel>().GetAlertEvents(sent.Id);
 			Assert.Contains(events, e => e.EventType == "response" && e.ResponderId == 102 && e.Response?.ActionType == "On Scene");
+		}
+
+		[Fact]
+		public async Task ContinuousRepageDoesNotHoldUpTheAlert()
+		{
+			Container program = await Models.Program();
+			var settings = program.GetInstance<IDeviceSettingsModel>();
+			var alerts = new BlockingCollection<IAlert>();
+			program.GetInstance<INotificationCenter>().AlertReceivedEvent += (s, e) => alerts.Add(e.Alert);
+			settings.SetContinuousRepage(true);
+			try
+			{
+				IAlert sent = await SendAlertFrom102("Repaged until answered");
+				Models.Next(alerts, a => a.Id == sent.Id);
+				Assert.True(await program.GetInstance<ICyvatiaModel>().ReportResponseAction(sent.Id, "Responding"));
+			}
+			finally
+			{
+				settings.SetContinuousRepage(false);
+			}
 		}
 
 		[Fact]

@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Cyvatia.Controls.ViewModels;
+using MiteRia.Abstractions;
 using MiteRia.Access;
 using MiteRia.Access.Interface;
 using MiteRia.Data;
@@ -79,6 +80,58 @@ namespace Cyvatia.Tests
 		}
 
 		[Fact]
+		public async Task AvlReportingEnabledLaterKeepsTryingToConnect()
+		{
+			Container program = await Models.Program();
+			program.GetInstance<IAVLReportingModel>();
+			var settings = program.GetInstance<IDeviceSettingsModel>();
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			settings.SetAvlReportingAddress("127.0.0.1");
+			settings.SetAvlReportingPort(port);
+			settings.SetAvlReportingEnabled(true);
+			try
+			{
+				// The first attempt finds nothing listening; a later one connects.
+				await Task.Delay(1500);
+				listener = new TcpListener(IPAddress.Loopback, port);
+				listener.Start();
+				var consumer = listener.AcceptTcpClientAsync();
+				Assert.True(await Task.WhenAny(consumer, Task.Delay(10000)) == consumer);
+				consumer.Result.Close();
+			}
+			finally
+			{
+				settings.SetAvlReportingEnabled(false);
+				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public async Task DeviceUpdatesWithoutTheDeviceOrMembershipFail()
+		{
+			Container program = await Models.Program();
+			var devices = program.GetInstance<IDeviceModel>();
+			Assert.False(devices.SetDeviceResponse(999, "Responding"));
+			Assert.False(devices.UpdateDeviceAssignment(1, 999, "0000000000000002"));
+			Assert.False(devices.UpdateDeviceAssignment(2, 101, "0000000000000002"));
+
+			program.GetInstance<IAlertModel>().UpsertAlert(new Alert { Id = 77004, Agency = 1, Description = "Answered elsewhere", Received = DateTime.UtcNow });
+			var settings = program.GetInstance<IDeviceSettingsModel>();
+			settings.SetDeviceCode("999-zzzzzz");
+			try
+			{
+				Assert.False(devices.UpdateDeviceResponse(77004, "Responding"));
+			}
+			finally
+			{
+				settings.SetDeviceCode(Models.Code101);
+			}
+		}
+
+		[Fact]
 		public async Task OldAlertsAreDeletedAfterTheAlertDuration()
 		{
 			Container program = await Models.Program();
@@ -129,6 +182,13 @@ namespace Cyvatia.Tests
 			}
 			await room.SendMessageToAll("chat:102:agency:1:hello%20engine%201:4711:via test");
 			Models.Next(events, e => e == "chat 102 hello engine 1 4711");
+			// A chat from a device that is not stored here rings the chat bell too.
+			var played = ((Stubs.RingtonePlayer)program.GetInstance<IRingtonePlayer>()).Played;
+			int rung = played.Count;
+			program.GetInstance<IDeviceSettingsModel>().SetChatNotificationSound("bell", 1);
+			await room.SendMessageToAll("chat:999:agency:1:new%20member:4712:via test");
+			Assert.True(SpinWait.SpinUntil(() => { lock (played) return played.Skip(rung).Contains("bell"); }, 10000));
+			program.GetInstance<IDeviceSettingsModel>().SetChatNotificationSound("silent", 1);
 			await room.SendMessageToAll("assignment:102:2:1");
 			Models.Next(events, e => e == "assignment 102 0000000000000002");
 

@@ -37,7 +37,7 @@ namespace MiteRia.Model
             _port = _deviceSettingsModel.SelectAvlReportingPort();
             _enabled = _deviceSettingsModel.SelectAvlReportingEnabled();
 
-            if (_enabled && _maintainConnectionTimer == null)
+            if (_maintainConnectionTimer == null)
             {
                 _maintainConnectionResetEvent = new AutoResetEvent(false);
                 _maintainConnectionTimer = new Timer(MaintainConnection, _maintainConnectionResetEvent, 0, 1000);

@@ -204,7 +204,7 @@ namespace MiteRia.Model
 
                     var chatNotificationMode = _deviceSettingsModel.SelectChatNotificationMode(e.ChatMessage.Agency);
 
-                    if (e.ChatMessage.Device.Id != _deviceModel.GetCurrentDevice().Id)
+                    if (e.ChatMessage.Device?.Id != _deviceModel.GetCurrentDevice()?.Id)
                     {
                         if (chatNotificationMode == ChatNotificationModes.CLOSED || chatNotificationMode == ChatNotificationModes.OPEN)
                         {
@@ -254,7 +254,7 @@ namespace MiteRia.Model
                                 response.Result.Add(task.Result.Message);
                                 for (int i = 0; i < _chatMessages.Count; i++)
                                 {
-                                    if (_chatMessages[i].MessageId.Equals(task.Result.Message))
+                                    if (!string.IsNullOrEmpty(_chatMessages[i].MessageId) && _chatMessages[i].MessageId.Equals(task.Result.Message))
                                     {
                                         _dispatchHelper.DispatchUIThreadSync(() =>
                                         {

@@ -237,9 +237,9 @@ namespace MiteRia.Model
                     A91Logger.WriteLine("XMPP: Connecting to chat room for agency " + id.ToString());
                     var domain = "conference." + ConfigSettings.Instance["XMPPLoginServerName"]?.ToString();
                     var chatroom = xmpp.CreateChatRoomSession(id.ToString() + "@" + domain);
+                    chatrooms.Add(id, chatroom);
                     await chatroom.EnterChatRoom();
                     chatroom.ResponseCallback += HandleMessage;
-                    chatrooms.Add(id, chatroom);
                 }
             }
         }

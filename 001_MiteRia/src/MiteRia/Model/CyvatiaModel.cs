@@ -392,7 +392,7 @@ namespace MiteRia.Model
             if (alert > -1 && !String.IsNullOrEmpty(action))
             {
                 string devicecode = deviceSettingsModel.GetDeviceCode();
-                int device_id = deviceModel.GetCurrentDevice().Id;
+                int device_id = deviceSettingsModel.GetDeviceId();
                 if (!String.IsNullOrEmpty(devicecode))
                 {
                     var resp = await apiAccess.ResponseAction(devicecode, alert, action);

@@ -35,6 +35,10 @@ namespace MiteRia.Model
             if(alert != null)
             {
                 var device = this.GetCurrentDevice();
+                if(device == null)
+                {
+                    return false;
+                }
                 this.dispatchHelper.DispatchUIThread(() =>
                 {
                     device.MostRecentAlert = alert_id;
@@ -83,6 +87,10 @@ namespace MiteRia.Model
         public bool SetDeviceResponse(int device_id, string resp)
         {
             var device = this.GetDevice(device_id);
+            if(device == null)
+            {
+                return false;
+            }
             var alert = this.storageAccess.FirstAlertOrDefault(device.MostRecentAlert);
             if(alert != null)
             {
@@ -214,7 +222,11 @@ namespace MiteRia.Model
         public bool UpdateDeviceAssignment(int agency_id, int device_id, string assignment_id)
         {
             var d = this.storageAccess.FirstDeviceOrDefault(device_id);
-            var membership = d.Memberships.FirstOrDefault(x => x.Agency == agency_id);
+            var membership = d?.Memberships.FirstOrDefault(x => x.Agency == agency_id);
+            if (membership == null)
+            {
+                return false;
+            }
 			this.dispatchHelper.DispatchUIThread(delegate
 			{
 				membership.Assignment = assignment_id;

@@ -36,12 +36,19 @@ namespace MiteRia.Model
             catch (NotImplementedException)
             {
             }
+            catch (ManagementException)
+            {
+            }
+            catch (System.Runtime.InteropServices.COMException)
+            {
+            }
         }
 
         public int GetDeviceId()
         {
             int result = -1;
-            int.TryParse(GetDeviceCode().GetDeviceId(), out result);
+            if (!int.TryParse(GetDeviceCode().GetDeviceId(), out result))
+                result = -1;
             return result;
         }
 

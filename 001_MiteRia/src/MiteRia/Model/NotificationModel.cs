@@ -78,9 +78,11 @@ namespace MiteRia.Model
                 {
                     A91Logger.WriteLine($"Posting a continuous notification for alert: {alert.Id}");
                     _notification.ShowAlertNotification(alert);
-                    System.Threading.Thread.Sleep(20000);
+                    await System.Threading.Tasks.Task.Delay(20000);
 
                     IAlert responseCheck = await _alertModel.GetAlert(alert.Id);
+                    if (responseCheck == null)
+                        break;
                     responseCheck.AllResponses.TryGetValue(deviceId, out string response);
                     if (!string.IsNullOrEmpty(response) && !"watch".Equals(response))
                     {

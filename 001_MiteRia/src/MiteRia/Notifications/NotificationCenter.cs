@@ -355,6 +355,7 @@ namespace MiteRia.Notifications
                 _xmppIngestor.PositionUpdateReceivedEvent -= HandlePositionUpdateReceivedEvent;
                 _xmppIngestor.AlertResponseReceivedEvent -= HandleAlertResponseReceivedEvent;
                 _xmppIngestor.DeviceAssignmentChangeEvent -= HandleDeviceAssignmentChangeEvent;
+                _xmppIngestor.ChatMessageReceivedEvent -= HandleChatMessageReceivedEvent;
                 _xmppIngestor.NotificationReceivedEvent -= HandleNotificationReceivedEvent;
            }
            if (_deviceSettingsModel != null)
@@ -363,11 +364,23 @@ namespace MiteRia.Notifications
                 _deviceSettingsModel.MarkerSizeChangedEvent -= HandleMarkerSizeChangedEvent;
                 _deviceSettingsModel.DefaultCoordinateChangedEvent -= HandleDefaultCoordinateChangedEvent;
                 _deviceSettingsModel.AutomaticCallRoutingChangedEvent -= HandleAutomaticCallRoutingChangedEvent;
+                _deviceSettingsModel.AVLReportingChangedEvent -= HandleAVLReportingChangedEvent;
+                _deviceSettingsModel.MapRoutingModeChangedEvent -= HandleMapRoutingModeChangedEvent;
             }
             if (_positionModel != null)
             {
                 _positionModel.PositionUpdateEvent -= HandleGpsPositionUpdateEvent;
                 _positionModel.BearingUpdateEvent -= HandleBearingUpdateEvent;
+            }
+            if (_communicationModel != null)
+            {
+                _communicationModel.XmppConnectionStatusChanged -= HandleXmppConnectionStatusChanged;
+            }
+            if (_cyvatiaModel != null)
+            {
+                _cyvatiaModel.AlertFromVolatileDataEvent -= HandleAlertReceivedEvent;
+                _cyvatiaModel.ChatVisibilityFromVolatileDataEvent -= HandleUpdateChatEnabledEvent;
+                _cyvatiaModel.DeviceFromDutyStatusEvent -= HandleDeviceDutyStatusChangeEvent;
             }
         }
     }
