@@ -59,7 +59,7 @@ namespace XMPP.Messaging
                                 RosterContact contact = new RosterContact(item.Attributes["jid"],
                                     item.Attributes.ContainsKey("name") ? item.Attributes["name"] : "",
                                     item.Attributes["subscription"]);
-                                contact.Group.AddRange(item.Children.Where(x => x.TagName.Equals("group") && x.Children.Count > 0).Select(x => x.Children[0].Content));
+                                contact.Group.AddRange(Groups(item));
                                 Client_Roster.Add(contact);
                             }
                         }
@@ -218,6 +218,17 @@ namespace XMPP.Messaging
             return success;
         }
 
+        // The <group> elements of a roster item, and its groups read back from them.
+        static List<XmlTag> GroupTags(IEnumerable<string> groups)
+        {
+            return groups.Select(g => new XmlTag() { TagName = "group", IsClosed = true, Children = new List<XmlTag>() { new XmlTag() { TagType = XmlTagType.Content, Content = g } } }).ToList();
+        }
+
+        static IEnumerable<string> Groups(XmlTag item)
+        {
+            return item.Children.Where(x => x.TagName.Equals("group") && x.Children.Count > 0).Select(x => x.Children[0].Content);
+        }
+
         public async Task<bool> AddGroupToRosterItem(RosterContact contact, string resourcepart, string group)
         {
             bool success = false;
@@ -251,7 +262,7 @@ namespace XMPP.Messaging
                                 TagName = "item",
                                 Attributes = new Dictionary<string, string>(){ { "jid", contact.BareJID + (resourcepart!=null? "/"+resourcepart : "") }, { "name", contact.Handle } },
                                 IsClosed = true,
-                                Children = gs.Select(g => new XmlTag() { TagName = "group", IsClosed = true, Children = new List<XmlTag>() { new XmlTag() { TagType = XmlTagType.Content, Content = g } } }).ToList()
+                                Children = GroupTags(gs)
                             }
                         }
                     }
@@ -293,7 +304,7 @@ namespace XMPP.Messaging
                                 TagName = "item",
                                 Attributes = new Dictionary<string, string>(){ { "jid", contact.BareJID + (resourcepart!=null? "/"+resourcepart : "") }, { "name", contact.Handle } },
                                 IsClosed = true,
-                                Children = gs.Select(g => new XmlTag() { TagName = "group", IsClosed = true, Children = new List<XmlTag>() { new XmlTag() { TagType = XmlTagType.Content, Content = g } } }).ToList()
+                                Children = GroupTags(gs)
                             }
                         }
                     }
@@ -338,7 +349,7 @@ namespace XMPP.Messaging
                                 TagName = "item",
                                 Attributes = new Dictionary<string, string>(){ { "jid", contact.BareJID + (resourcepart!=null? "/"+resourcepart : "") }, { "name", handle } },
                                 IsClosed = true,
-                                Children = contact.Group.Select(g => new XmlTag() { TagName = "group", IsClosed = true, Children = new List<XmlTag>() { new XmlTag() { TagType = XmlTagType.Content, Content = g } } }).ToList()
+                                Children = GroupTags(contact.Group)
                             }
                         }
                     }
@@ -542,7 +553,7 @@ namespace XMPP.Messaging
                                         RosterContact contact = new RosterContact(result.Attributes["jid"],
                                             result.Attributes.ContainsKey("name") ? result.Attributes["name"] : "",
                                             result.Attributes.ContainsKey("subscription") ? result.Attributes["subscription"] : "");
-                                        contact.Group.AddRange(result.Children.Where(x => x.TagName.Equals("group") && x.Children.Count > 0).Select(x => x.Children[0].Content));
+                                        contact.Group.AddRange(Groups(result));
                                         if (type.Equals("set") && contact.Subscription != SubscriptionType.Remove)
                                         {
                                             int x = Client_Roster.IndexOf(Client_Roster.FirstOrDefault(y => y.BareJID.Equals(contact.BareJID)));

@@ -16,6 +16,13 @@ namespace MiteRia.Access
     {
         private static readonly HttpClient _client = new HttpClient();
 
+        // The Bing Maps server of the settings; https:// when the value has no scheme.
+        private static string Server()
+        {
+            string server = ConfigSettings.Instance["BingMapsServer"] as string;
+            return server.Contains("://") ? server : "https://" + server;
+        }
+
         private static async Task<JObject> GetResponse(string uri)
         {
             JObject respObject = JObject.Parse("{}");
@@ -36,8 +43,7 @@ namespace MiteRia.Access
         {
             ICyvatiaCoordinate ret = coord;
 
-            string server = ConfigSettings.Instance["BingMapsServer"] as string;
-            string uri = (server.Contains("://") ? server : "https://" + server) + "/REST/V1/Locations/" + coord.Latitude + "," + coord.Longitude + "?include=ciso2&includeNeighborhood=1&key=" + credentials;
+            string uri = Server() + "/REST/V1/Locations/" + coord.Latitude + "," + coord.Longitude + "?include=ciso2&includeNeighborhood=1&key=" + credentials;
             JObject jsonResponse = await GetResponse(uri);
 
             JToken statusCodeToken;
@@ -78,8 +84,7 @@ namespace MiteRia.Access
         {
             List<ICyvatiaCoordinate> directionPoints = new List<ICyvatiaCoordinate>();
 
-            string server = ConfigSettings.Instance["BingMapsServer"] as string;
-            string uri = (server.Contains("://") ? server : "https://" + server) + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
+            string uri = Server() + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
             switch (preferences)
             {
                 case RouteOptimizationPreference.Distance:
@@ -138,8 +143,7 @@ namespace MiteRia.Access
         {
             List<string> directionList = new List<string>();
 
-            string server = ConfigSettings.Instance["BingMapsServer"] as string;
-            string uri = (server.Contains("://") ? server : "https://" + server) + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
+            string uri = Server() + "/REST/V1/Routes/Driving?wp.0=" + start.Latitude + "," + start.Longitude + "&wp.1=" + end.Latitude + "," + end.Longitude + "&optmz=";
             switch (preferences)
             {
                 case RouteOptimizationPreference.Distance:

@@ -220,10 +220,8 @@ namespace XMPP.XEP.MUC
                 }
             }
 
-            // The room answers with our own presence, or an error (wrong password, nickname taken), under the same id.
             string id = Utilities.GenerateStanzaId(20);
-            var joined = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            stream.trafficControl.RequestStanza(id, payload => joined.TrySetResult(!(payload.Attributes.ContainsKey("type") && payload.Attributes["type"].Equals("error"))));
+            Task<bool> joined = RoomAccepts(id);
 
             var enter = await stream.SendXml((Stanza)new Stanza()
             {
@@ -241,7 +239,7 @@ namespace XMPP.XEP.MUC
 
             });
 
-            if (enter && await Task.WhenAny(joined.Task, Task.Delay(XMPPStream.ReplyTimeoutMilliseconds)) == joined.Task && joined.Task.Result)
+            if (enter && await joined)
             {
                 entered = true;
                 this.EnteredRoom = entered;
@@ -255,8 +253,7 @@ namespace XMPP.XEP.MUC
             if (!string.IsNullOrEmpty(nick))
             {
                 var id = Utilities.GenerateStanzaId(20);
-                var renamed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-                stream.trafficControl.RequestStanza(id, payload => renamed.TrySetResult(!(payload.Attributes.ContainsKey("type") && payload.Attributes["type"].Equals("error"))));
+                Task<bool> renamed = RoomAccepts(id);
 
                 var set_nickname = await stream.SendXml((Stanza)new Stanza()
                 {
@@ -266,9 +263,18 @@ namespace XMPP.XEP.MUC
                     Id = id,
                     To = chatroom_jid + "/" + nick,
                 });
-                if (set_nickname && await Task.WhenAny(renamed.Task, Task.Delay(XMPPStream.ReplyTimeoutMilliseconds)) == renamed.Task && renamed.Task.Result)
+                if (set_nickname && await renamed)
                     Nickname = nick;
             }
+        }
+
+        // The room answers a presence with our own presence, or an error (wrong password, nickname taken), under the
+        // same id: true when it answers without an error. Called before the presence is sent.
+        private async Task<bool> RoomAccepts(string id)
+        {
+            var answer = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            stream.trafficControl.RequestStanza(id, payload => answer.TrySetResult(!(payload.Attributes.ContainsKey("type") && payload.Attributes["type"].Equals("error"))));
+            return await Task.WhenAny(answer.Task, Task.Delay(XMPPStream.ReplyTimeoutMilliseconds)) == answer.Task && answer.Task.Result;
         }
 
         public async Task RequestReservedRoomNickname(Action<string> callback)
