@@ -20,6 +20,7 @@ using SimpleInjector;
 using Util.Extensions;
 using XMPP;
 using XMPP.XEP.MUC;
+using XMPP.XML;
 using Xunit;
 
 namespace Cyvatia.Tests
@@ -146,6 +147,12 @@ namespace Cyvatia.Tests
 			program.GetInstance<IDeviceSettingsModel>().SetAlertDuration(TimeSpan.FromDays(30));
 		}
 
+		private class CatchingContext : SynchronizationContext
+		{
+			public readonly ConcurrentQueue<Exception> Thrown = new ConcurrentQueue<Exception>();
+			public override void Post(SendOrPostCallback callback, object state) { try { callback(state); } catch (Exception ex) { Thrown.Enqueue(ex); } }
+		}
+
 		[Fact]
 		public async Task RoomAndDirectLinesBecomeNotificationCenterEvents()
 		{
@@ -165,6 +172,14 @@ namespace Cyvatia.Tests
 			Assert.True(await room.EnterChatRoom());
 			await room.SendMessageToAll("response:102:On Scene:99999:1");
 			Models.Next(events, e => e == "response 102 On Scene");
+			// Lines shorter than their kind are passed over; an exception from the handler would end the program's run.
+			var catching = new CatchingContext();
+			SynchronizationContext outer = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(catching);
+			foreach (string line in new[] { "response:102", "response:102:position", "response:102:CU-ACK:99999", "popup", "assignment:102", "chat:102:agency:1" })
+				program.GetInstance<ICommunicationModel>().HandleMessage(Tuple.Create(room, new XmlParser().Parse("<message type='groupchat'><body>" + line + "</body></message>")[0]));
+			SynchronizationContext.SetSynchronizationContext(outer);
+			Assert.Empty(catching.Thrown);
 			await room.SendMessageToAll("response:102:position:45.52,-122.66,12:" + (DateTime.UtcNow.ToUnixTimeStamp() + 300));
 			Models.Next(events, e => e == "position 102 45.52");
 			await room.SendMessageToAll("response:102:position:45.53,-122.66,12");

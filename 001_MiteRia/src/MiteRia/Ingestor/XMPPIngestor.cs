@@ -122,14 +122,14 @@ namespace MiteRia.Ingestor {
 					if(messageArgs[0].Equals("response")) {
 						//We have a [response] message
 						int device = -1;
-						if(Int32.TryParse(messageArgs[1], out device)) {
+						if(messageArgs.Length > 2 && Int32.TryParse(messageArgs[1], out device)) {
 							IDevice messageDevice = _deviceModel.GetDevice(device);
 							if(messageDevice == null) {
 								messageDevice = new Device() { Id = device };
 							}
 							if(messageArgs[2].Equals("position")) {
 								//Format: [response]:[deviceid]:position:[lat,long,accuracy]:[expiresUnixTimeStamp]
-								string location = messageArgs[3];
+								string location = messageArgs.Length > 3 ? messageArgs[3] : String.Empty;
 								int expires = -1;
 								if(messageArgs.Length < 5 || !Int32.TryParse(messageArgs[4], out expires)) {
 									expires = TimestampExtensions.ToUnixTimeStamp(DateTime.UtcNow) + 300;
@@ -166,7 +166,7 @@ namespace MiteRia.Ingestor {
 								//Example message: 	response:8:CU-ACK:9407767:38
 								string responseaction = messageArgs[2];
 								int alertid = -1;
-								if(Int32.TryParse(messageArgs[3], out alertid)) {
+								if(messageArgs.Length > 4 && Int32.TryParse(messageArgs[3], out alertid)) {
 									int agencyid = -1;
 									if(Int32.TryParse(messageArgs[4], out agencyid)) {
 										IAlert alert = await _alertModel.GetAlert(alertid, null);
@@ -215,7 +215,7 @@ namespace MiteRia.Ingestor {
 						//Format:					[popup]:[lowestAgencyId]:[title]:[message]
 						//Example Message:	popup:38:My title:my message
 						int lowestAgency = -1;
-						if(Int32.TryParse(messageArgs[1], out lowestAgency) && lowestAgency != 0 && lowestAgency.ToString().Equals(deviceCode.GetDeviceId())) {
+						if(messageArgs.Length > 1 && Int32.TryParse(messageArgs[1], out lowestAgency) && lowestAgency != 0 && lowestAgency.ToString().Equals(deviceCode.GetDeviceId())) {
 						}
 					} else if(messageArgs[0].Equals("assignment")) {
 						A91Logger.WriteLine(content);
@@ -225,7 +225,7 @@ namespace MiteRia.Ingestor {
 						int agency_id = GetAgencyIdFromChatRoom(room);
 						if(agency_id > -1) {
 							int device = -1;
-							if(Int32.TryParse(messageArgs[1], out device)) {
+							if(messageArgs.Length > 2 && Int32.TryParse(messageArgs[1], out device)) {
 								string assignment_id = messageArgs[2];
 								if(!String.IsNullOrEmpty(assignment_id)) {
 									assignment_id = assignment_id.PadLeft(16, '0');
@@ -248,7 +248,7 @@ namespace MiteRia.Ingestor {
 						int agency_id = GetAgencyIdFromChatRoom(room);
 						if(agency_id != -1) {
 							int device = -1;
-							if(Int32.TryParse(messageArgs[1], out device)) {
+							if(messageArgs.Length > 6 && Int32.TryParse(messageArgs[1], out device)) {
 								IDevice chat_device = _deviceModel.GetDevice(device);
 								IChatMessage chat = Ioc.Container.GetInstance<IChatMessage>();
 								chat.Agency = agency_id;
