@@ -29,7 +29,12 @@ namespace MiteRia.Access
 
         private static string Endpoint()
         {
-            string server = ConfigSettings.Instance["AccessServer"] as string;
+            return WithScheme(ConfigSettings.Instance["AccessServer"] as string);
+        }
+
+        // A server named in the settings, with https:// when the value has no scheme.
+        internal static string WithScheme(string server)
+        {
             return server.Contains("://") ? server : "https://" + server;
         }
 

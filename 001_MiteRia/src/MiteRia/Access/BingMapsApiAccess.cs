@@ -19,8 +19,7 @@ namespace MiteRia.Access
         // The Bing Maps server of the settings; https:// when the value has no scheme.
         private static string Server()
         {
-            string server = ConfigSettings.Instance["BingMapsServer"] as string;
-            return server.Contains("://") ? server : "https://" + server;
+            return ApiAccess.WithScheme(ConfigSettings.Instance["BingMapsServer"] as string);
         }
 
         private static async Task<JObject> GetResponse(string uri)

@@ -46,10 +46,7 @@ namespace MiteRia.Access
                     A91Logger.WriteLine("MixpanelAccess -> No MixpanelServer configured, event not sent: " + title);
                     return;
                 }
-                if (!server.Contains("://"))
-                {
-                    server = "https://" + server;
-                }
+                server = ApiAccess.WithScheme(server);
 
                 JObject eventProperties = new JObject
                 {
