@@ -316,7 +316,7 @@ namespace XMPP.XEP.MUC
                 callback.Invoke(nickname);
             });
 
-            var set_reserved_nickname = await stream.SendXml(new Stanza()
+            await stream.SendXml(new Stanza()
             {
                 StanzaType = StanzaTypes.IQ,
 
@@ -356,7 +356,7 @@ namespace XMPP.XEP.MUC
                 //  <status>gone to the coconut farm</status> 
                 //</presence>
 
-                var set_availability_status = await stream.SendXml(new Stanza()
+                await stream.SendXml(new Stanza()
                 {
                     StanzaType = StanzaTypes.Presence,
                     IsClosed = true,
@@ -375,7 +375,7 @@ namespace XMPP.XEP.MUC
         {
             var id = Utilities.GenerateStanzaId(20);
 
-            var set_availability_status = await stream.SendXml(new Stanza()
+            await stream.SendXml(new Stanza()
             {
                 StanzaType = StanzaTypes.Message,
                 IsClosed = true,
@@ -416,7 +416,7 @@ namespace XMPP.XEP.MUC
 
             this.stream.trafficControl.RequestStanza(message_id, (payload) => { });
 
-            var await_message = await stream.SendXml(new Stanza()
+            await stream.SendXml(new Stanza()
             {
                 StanzaType = StanzaTypes.Message,
                 IsClosed = true,
@@ -443,7 +443,7 @@ namespace XMPP.XEP.MUC
 
             this.stream.trafficControl.RequestStanza(id, (payload) => { });
 
-            var await_message = await stream.SendXml(new Stanza()
+            await stream.SendXml(new Stanza()
             {
                 StanzaType = StanzaTypes.Message,
                 IsClosed = true,
@@ -460,7 +460,7 @@ namespace XMPP.XEP.MUC
 
         public async Task ExitChatRoom()
         {
-            var exit_chatroom = await stream.SendXml(new Stanza()
+            await stream.SendXml(new Stanza()
             {
                 StanzaType = StanzaTypes.Presence,
                 From = stream.jid.Jid,
