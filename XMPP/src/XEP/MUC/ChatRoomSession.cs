@@ -298,15 +298,15 @@ namespace XMPP.XEP.MUC
                             {
                                 if (query.TagType != XmlTagType.Empty)
                                 {
-                                    var identitie = query.Children.FirstOrDefault(x =>
+                                    var identity = query.Children.FirstOrDefault(x =>
                                     x.TagName.Equals("identity") &&
                                     x.Attributes.ContainsKey("type") &&
                                     x.Attributes["type"].Equals("text") &&
                                     x.Attributes.ContainsKey("name"));
 
-                                    if (identitie != null)
+                                    if (identity != null)
                                     {
-                                        nickname = identitie.Attributes["name"];
+                                        nickname = identity.Attributes["name"];
                                     }
                                 }
                             }
