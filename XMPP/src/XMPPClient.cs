@@ -52,7 +52,7 @@ namespace XMPP
             SetStatus(ConnectionStatus.Connecting);
             bool loggedIn = await Login().ConfigureAwait(false);
             SetStatus(loggedIn ? ConnectionStatus.Connected : ConnectionStatus.Reconnecting);
-            var run = Task.Run(() => Run(loggedIn));
+            _ = Task.Run(() => Run(loggedIn));
             return loggedIn;
         }
 
