@@ -142,8 +142,6 @@ namespace XMPP.Messaging {
         /// <param name="msg">The message to send</param>
         public async Task<bool> SendMessage(string msg)
         {
-            string requestid = Utilities.GenerateStanzaId(20);
-
             XML.XmlTag message = new MessageTag
             {
                 IsClosed = true,
@@ -162,8 +160,6 @@ namespace XMPP.Messaging {
         /// <param name="msg">The message to send</param>
         public async Task<bool> SendMessage(string msg, string chatstates)
         {
-            string requestid = Utilities.GenerateStanzaId(20);
-            
             XML.XmlTag message = new MessageTag
             {
                 IsClosed = true,
