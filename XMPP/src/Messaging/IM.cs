@@ -233,8 +233,8 @@ namespace XMPP.Messaging
         {
             bool success = false;
             string id = Utilities.GenerateStanzaId(20);
-            List<string> gs = contact.Group;
-            if (!gs.Contains(group)) { gs.Add(group); } // only add group if not already part of this
+            List<string> groups = contact.Group;
+            if (!groups.Contains(group)) { groups.Add(group); } // only add group if not already part of this
             stream.trafficControl.RequestStanza(id, delegate(XmlTag result)
             {
                 if (result.TagName.Equals(StanzaTypes.IQ) && result.Attributes.ContainsKey("to") && result.Attributes["to"].Equals(stream.jid.ToString()) && result.Attributes.ContainsKey("type") && result.Attributes["type"].Equals("result") && result.TagType == XmlTagType.Empty)
@@ -262,7 +262,7 @@ namespace XMPP.Messaging
                                 TagName = "item",
                                 Attributes = new Dictionary<string, string>(){ { "jid", contact.BareJID + (resourcepart!=null? "/"+resourcepart : "") }, { "name", contact.Handle } },
                                 IsClosed = true,
-                                Children = GroupTags(gs)
+                                Children = GroupTags(groups)
                             }
                         }
                     }
@@ -275,8 +275,8 @@ namespace XMPP.Messaging
         {
             bool success = false;
             string id = Utilities.GenerateStanzaId(20);
-            List<string> gs = contact.Group;
-            if (gs.Contains(group)) { gs.Remove(group); } // only remove group if part of this
+            List<string> groups = contact.Group;
+            if (groups.Contains(group)) { groups.Remove(group); } // only remove group if part of this
             stream.trafficControl.RequestStanza(id, delegate(XmlTag result)
             {
                 if (result.TagName.Equals(StanzaTypes.IQ) && result.Attributes.ContainsKey("to") && result.Attributes["to"].Equals(stream.jid.ToString()) && result.Attributes.ContainsKey("type") && result.Attributes["type"].Equals("result") && result.TagType == XmlTagType.Empty)
@@ -304,7 +304,7 @@ namespace XMPP.Messaging
                                 TagName = "item",
                                 Attributes = new Dictionary<string, string>(){ { "jid", contact.BareJID + (resourcepart!=null? "/"+resourcepart : "") }, { "name", contact.Handle } },
                                 IsClosed = true,
-                                Children = GroupTags(gs)
+                                Children = GroupTags(groups)
                             }
                         }
                     }
