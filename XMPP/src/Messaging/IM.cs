@@ -556,10 +556,10 @@ namespace XMPP.Messaging
                                         contact.Group.AddRange(Groups(result));
                                         if (type.Equals("set") && contact.Subscription != SubscriptionType.Remove)
                                         {
-                                            int x = Client_Roster.IndexOf(Client_Roster.FirstOrDefault(y => y.BareJID.Equals(contact.BareJID)));
-                                            if (x > -1)
+                                            int index = Client_Roster.IndexOf(Client_Roster.FirstOrDefault(y => y.BareJID.Equals(contact.BareJID)));
+                                            if (index > -1)
                                             {
-                                                Client_Roster.RemoveAt(x);
+                                                Client_Roster.RemoveAt(index);
                                             }
                                             Client_Roster.Add(contact);
                                             success = true;
