@@ -525,7 +525,7 @@ namespace XMPP.Messaging
                     {
                         if (type.Equals("result"))
                         {
-                            // either response to our roster request ( contains all roster contacts ) version 2.0 or Client_Roster version update ( no Client_Roster contacts ) version 2.2
+                            // either response to our roster request ( contains all roster contacts ) version 2.0 or roster version update ( no roster contacts ) version 2.2
                             // need to double check everything is okay, so lets just give it a thumbs up
                             success = true;
                             return;
