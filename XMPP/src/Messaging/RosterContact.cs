@@ -187,11 +187,11 @@ namespace XMPP.Messaging {
         public RosterContact(string jid, string handle, string subscription)
         {
             ResourceJIDs = new List<JID_Status>();
-            JID_Status tmp = new JID_Status(jid);
-            this.BareJID = tmp.BareJID();
-            if (!this.ResourceJIDs.Contains(tmp))
+            JID_Status resource = new JID_Status(jid);
+            this.BareJID = resource.BareJID();
+            if (!this.ResourceJIDs.Contains(resource))
             {
-                this.ResourceJIDs.Add(tmp);
+                this.ResourceJIDs.Add(resource);
             }
             this.Handle = handle;
             this.Subscription = subscription;
