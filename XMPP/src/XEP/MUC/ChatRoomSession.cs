@@ -349,8 +349,6 @@ namespace XMPP.XEP.MUC
             {
                 this.StatusMessage = statusmessage;
 
-                var id = Utilities.GenerateStanzaId(20);
-
                 //<presence to='coven@chat.shakespeare.lit/Thunder'> 
                 //  <show>xa</show>
                 //  <status>gone to the coconut farm</status> 
