@@ -15,7 +15,7 @@ namespace Cyvatia.Converters
             {
                 switch ((LogMessageOrigin)values[0])
                 {
-                    case LogMessageOrigin.IXTAREN1:
+                    case LogMessageOrigin.Gps:
                         ret = ((bool)values[1]) ? Visibility.Visible : Visibility.Collapsed;
                         break;
                     
