@@ -36,12 +36,12 @@ namespace Cyvatia.Converters
 
                     if (float.TryParse(latLon[0], out lat))
                     {
-                        coords.Latitude = (StandardFloat)lat;
+                        coords.Latitude = lat;
                     }
 
                     if (float.TryParse(latLon[1], out lon))
                     {
-                        coords.Longitude = (StandardFloat)lon;
+                        coords.Longitude = lon;
                     }
                 }
             }

@@ -42,7 +42,7 @@ namespace Cyvatia.Converters
                 }
                 else
                 {
-                    Util.Logger.A91Logger.WriteLine("Device " + ((IDevice)values[0]).Id + " is missing memberships");
+                    Util.Logger.A91Logger.WriteLine("Device " + device.Id + " is missing memberships");
                 }
             }
 

@@ -79,7 +79,7 @@ namespace Cyvatia.Converters
 
         private BitmapImage ImageFromIconName(string value)
         {
-            return new BitmapImage(new Uri(((AssetManager)Ioc.Container.GetInstance<IconModel>()).GetAssetPath(value, "device", "pack://application:,,,/MiteRiaNet4;component/Images/")));
+            return new BitmapImage(new Uri(Ioc.Container.GetInstance<IconModel>().GetAssetPath(value, "device", "pack://application:,,,/MiteRiaNet4;component/Images/")));
         }
     }
 }
