@@ -240,8 +240,8 @@ namespace WindowsDesktop.ViewModels
                     
                     if ((Int32)data["unread_messages_count"] > 0)
                     {
-                        LoadingPage.ProgressMaximum = (Double)((Int32)data["unread_messages_count"]);
-                        LoadingPage.ProgressValue = (Double)((Int32)data["unread_messages_fetched"]);
+                        LoadingPage.ProgressMaximum = (Int32)data["unread_messages_count"];
+                        LoadingPage.ProgressValue = (Int32)data["unread_messages_fetched"];
                         LoadingPage.ProgressIsIndeterminate = false;
                     }
 
