@@ -607,13 +607,13 @@ namespace WindowsDesktop.Controls.ViewModels
             }
         }
 
-        private bool IsWindowOpen(Type window)
+        private bool IsWindowOpen(Type windowType)
         {
             bool found = false;
 
-            foreach (var x in Application.Current.Windows)
+            foreach (Window window in Application.Current.Windows)
             {
-                if (((Window)x).GetType().Equals(window))
+                if (window.GetType().Equals(windowType))
                 {
                     found = true;
                     break;
@@ -623,17 +623,17 @@ namespace WindowsDesktop.Controls.ViewModels
             return found;
         }
 
-        private void BringWindowToFront(Type window)
+        private void BringWindowToFront(Type windowType)
         {
-            foreach (var x in Application.Current.Windows)
+            foreach (Window window in Application.Current.Windows)
             {
-                if (((Window)x).GetType().Equals(window))
+                if (window.GetType().Equals(windowType))
                 {
-                    if (((Window)x).WindowState == WindowState.Minimized)
+                    if (window.WindowState == WindowState.Minimized)
                     {
-                        ((Window)x).WindowState = WindowState.Normal;
+                        window.WindowState = WindowState.Normal;
                     }
-                    ((Window)x).Activate();
+                    window.Activate();
                     break;
                 }
             }
