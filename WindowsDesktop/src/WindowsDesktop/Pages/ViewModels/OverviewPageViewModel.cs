@@ -520,22 +520,22 @@ namespace WindowsDesktop.Pages.ViewModels
 
         private void AlertDetails_MapsAppButtonClicked(object sender, A91EventArgs e)
         {
-            String p = "bingmaps:?q=";
+            String mapsUri = "bingmaps:?q=";
 
             if (e.Alert.Latitude != 0 && e.Alert.Longitude != 0)
             {
-                p = p + e.Alert.Latitude.ToString(CultureInfo.InvariantCulture) + "," + e.Alert.Longitude.ToString(CultureInfo.InvariantCulture);
+                mapsUri = mapsUri + e.Alert.Latitude.ToString(CultureInfo.InvariantCulture) + "," + e.Alert.Longitude.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
-                p = p + e.Alert.Address + " " + e.Alert.City + ", " + e.Alert.State;
+                mapsUri = mapsUri + e.Alert.Address + " " + e.Alert.City + ", " + e.Alert.State;
             }
 
-            UriBuilder u = new UriBuilder(p);
+            UriBuilder uriBuilder = new UriBuilder(mapsUri);
 
-            Process p2 = new Process();
-            p2.StartInfo.FileName = u.ToString();
-            p2.Start();
+            Process process = new Process();
+            process.StartInfo.FileName = uriBuilder.ToString();
+            process.Start();
 
         }
 
