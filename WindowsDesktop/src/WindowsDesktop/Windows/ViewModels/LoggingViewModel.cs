@@ -87,12 +87,12 @@ namespace WindowsDesktop.Windows.ViewModels
             {
                 string logText = "";
 
-                int utilLines = 0;
+                int lineCount = 0;
                 for (int i = 0; i < LogMessageEvents.Count(); i++)
                 {
                     var currentLog = ConvertLogEventToPlainText(LogMessageEvents[i]);
 
-                    utilLines += currentLog.Split(_seperator).Length;
+                    lineCount += currentLog.Split(_seperator).Length;
 
                     logText += currentLog;
                 }

@@ -114,11 +114,11 @@ namespace WindowsDesktop.Windows.ViewModels
 			{
 				section = "[" + args.Time + "]" + section + " ";
 
-				string seperator = "";
+				string indent = "";
 				int c;
 				for (c = 0; c < section.Length; c++)
 				{
-					seperator += " ";
+					indent += " ";
 				}
 
 				string[] parts = args.Message.Split(_seperator);
@@ -143,7 +143,7 @@ namespace WindowsDesktop.Windows.ViewModels
 						}
 						else
 						{
-							returnValue += seperator + part + (endsWithNewLine ? "" : Environment.NewLine);
+							returnValue += indent + part + (endsWithNewLine ? "" : Environment.NewLine);
 						}
 					}
 				}
