@@ -84,9 +84,9 @@ namespace WindowsDesktop.Windows.ViewModels
 
         private void ConfirmButtonClick(object param)
         {
-            ICyvatiaModel _cyvatiaModel = Ioc.Container.GetInstance<ICyvatiaModel>();
+            ICyvatiaModel cyvatiaModel = Ioc.Container.GetInstance<ICyvatiaModel>();
 
-            _cyvatiaModel.PasswordReset(EmailTextBoxText);
+            cyvatiaModel.PasswordReset(EmailTextBoxText);
             (param as Window).DialogResult = true;
         }
 
