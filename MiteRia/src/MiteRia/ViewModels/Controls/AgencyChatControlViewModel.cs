@@ -234,7 +234,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				if (this._holdCommand == null)
 				{
-					this._holdCommand = new RelayCommand(new Action<object>(this.HoldCommand_Execute));
+					this._holdCommand = new RelayCommand(this.HoldCommand_Execute);
 				}
 				return this._holdCommand;
 			}
@@ -246,7 +246,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				if (this._cancelEditCommand == null)
 				{
-					this._cancelEditCommand = new RelayCommand(new Action<object>(this.CancelEditCommand_Execute));
+					this._cancelEditCommand = new RelayCommand(this.CancelEditCommand_Execute);
 				}
 				return this._cancelEditCommand;
 			}
@@ -258,7 +258,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				if (this._deleteCommand == null)
 				{
-					this._deleteCommand = new RelayCommand(new Action<object>(this.DeleteCommand_Execute));
+					this._deleteCommand = new RelayCommand(this.DeleteCommand_Execute);
 				}
 				return this._deleteCommand;
 			}
@@ -270,7 +270,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				if (this._selectDeselectAllCommand == null)
 				{
-					this._selectDeselectAllCommand = new RelayCommand(new Action<object>(this.SelectDeselectAllCommand_Execute));
+					this._selectDeselectAllCommand = new RelayCommand(this.SelectDeselectAllCommand_Execute);
 				}
 				return this._selectDeselectAllCommand;
 			}
@@ -282,7 +282,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				if (this._editModeCommand == null)
 				{
-					this._editModeCommand = new RelayCommand(new Action<object>(this.EditModeCommand_Execute));
+					this._editModeCommand = new RelayCommand(this.EditModeCommand_Execute);
 				}
 				return this._editModeCommand;
 			}
@@ -294,7 +294,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				if (this._shiftEnterCommand == null)
 				{
-					this._shiftEnterCommand = new RelayCommand(new Action<object>(this.ShiftEnterCommand_Execute));
+					this._shiftEnterCommand = new RelayCommand(this.ShiftEnterCommand_Execute);
 				}
 				return this._shiftEnterCommand;
 			}
@@ -306,7 +306,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				if (this._sendCommand == null)
 				{
-					this._sendCommand = new RelayCommand(new Action<object>(this.SendCommand_Execute));
+					this._sendCommand = new RelayCommand(this.SendCommand_Execute);
 				}
 				return this._sendCommand;
 			}
@@ -370,10 +370,8 @@ namespace MiteRia.ViewModels.Controls
 			dialog.Message = this.TM["CLEAR_MESSAGES_CONFIRMATION"];
 			dialog.Parameter = selectedMessages;
 			dialog.ConfirmText = this.TM["YES"];
-			IConfirmationDialog confirmationDialog = dialog;
-			confirmationDialog.ConfirmedEvent = (EventHandler)Delegate.Combine(confirmationDialog.ConfirmedEvent, new EventHandler(this.HandleConfirmedDeleteMessagesEvent));
-			IConfirmationDialog confirmationDialog2 = dialog;
-			confirmationDialog2.DeniedEvent = (EventHandler)Delegate.Combine(confirmationDialog2.DeniedEvent, new EventHandler(this.HandleCanceledDeleteMessagesEvent));
+			dialog.ConfirmedEvent += this.HandleConfirmedDeleteMessagesEvent;
+			dialog.DeniedEvent += this.HandleCanceledDeleteMessagesEvent;
 			this._dispatchHelper.DispatchUIThread(delegate
 			{
 				dialog.Show();
@@ -452,8 +450,7 @@ namespace MiteRia.ViewModels.Controls
 
 		private void ShiftEnterCommand_Execute(object param)
 		{
-			string newLine = Environment.NewLine;
-			this.CurrentChatMessage += newLine;
+			this.CurrentChatMessage += Environment.NewLine;
 		}
 
 		private async void SendCommand_Execute(object param)
@@ -524,7 +521,7 @@ namespace MiteRia.ViewModels.Controls
 			this._dispatchHelper = dispatchHelper;
 			this._notificationCenter = notificationCenter;
 			this._deviceSettingsModel = deviceSettingsModel;
-			notificationCenter.ChatMessageReceivedEvent = (EventHandler<A91EventArgs>)Delegate.Combine(notificationCenter.ChatMessageReceivedEvent, new EventHandler<A91EventArgs>(this.HandleChatMessageReceivedEvent));
+			notificationCenter.ChatMessageReceivedEvent += this.HandleChatMessageReceivedEvent;
 			ObservableCollection<IAgency> agencies = this._agencyModel.GetAgencies();
 			this.Agencies = new ObservableCollection<IAgency>((from x in agencies
 			where x.ChatEnabled
@@ -547,8 +544,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				this.MessageBoxEnabled = false;
 			}
-			INotificationCenter notificationCenter2 = this._notificationCenter;
-			notificationCenter2.XmppConnectionStatusChangedEvent = (EventHandler<A91EventArgs>)Delegate.Combine(notificationCenter2.XmppConnectionStatusChangedEvent, new EventHandler<A91EventArgs>(this.HandleXmppConnectionStatusChanged));
+			this._notificationCenter.XmppConnectionStatusChangedEvent += this.HandleXmppConnectionStatusChanged;
 		}
 
 		public void Configure(IChatMessage chatMessage)
@@ -565,9 +561,8 @@ namespace MiteRia.ViewModels.Controls
 		protected override void OnDispose()
 		{
 			base.OnDispose();
-			INotificationCenter notificationCenter = this._notificationCenter;
-			notificationCenter.ChatMessageReceivedEvent = (EventHandler<A91EventArgs>)Delegate.Remove(notificationCenter.ChatMessageReceivedEvent, new EventHandler<A91EventArgs>(this.HandleChatMessageReceivedEvent));
-			notificationCenter.XmppConnectionStatusChangedEvent = (EventHandler<A91EventArgs>)Delegate.Remove(notificationCenter.XmppConnectionStatusChangedEvent, new EventHandler<A91EventArgs>(this.HandleXmppConnectionStatusChanged));
+			this._notificationCenter.ChatMessageReceivedEvent -= this.HandleChatMessageReceivedEvent;
+			this._notificationCenter.XmppConnectionStatusChangedEvent -= this.HandleXmppConnectionStatusChanged;
 		}
 	}
 }
