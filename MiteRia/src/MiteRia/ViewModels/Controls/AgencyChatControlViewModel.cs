@@ -318,8 +318,8 @@ namespace MiteRia.ViewModels.Controls
 			int deviceId = this._deviceSettingsModel.GetDeviceId();
 			if (chatMessage != null)
 			{
-				bool flag = this._agencyModel.HasEditChatCapability(chatMessage.Agency);
-				if ((chatMessage.Device != null && chatMessage.Device.Id == deviceId) || flag)
+				bool canEditChat = this._agencyModel.HasEditChatCapability(chatMessage.Agency);
+				if ((chatMessage.Device != null && chatMessage.Device.Id == deviceId) || canEditChat)
 				{
 					chatMessage.Selected = !chatMessage.Selected;
 				}
