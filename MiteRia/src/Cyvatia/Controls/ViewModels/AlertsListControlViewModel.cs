@@ -67,7 +67,7 @@ namespace Cyvatia.Controls.ViewModels
 
         private void HandleAlertReceived(object sender, A91EventArgs e)
         {
-                _dispatchHelper.DispatchUIThread((Action)(() =>
+                _dispatchHelper.DispatchUIThread(() =>
                 {
                     A91Logger.WriteLine("AlertsListControlViewModel.AlertReceived", LogMessageOrigin.UI_MESSAGE);
 
@@ -82,7 +82,7 @@ namespace Cyvatia.Controls.ViewModels
 
                         Alerts = new ObservableCollection<IAlert>(Alerts.OrderByDescending(x => x.Received));
                     }
-                }));
+                });
         }
 
         public void Configure(IAgency agency)

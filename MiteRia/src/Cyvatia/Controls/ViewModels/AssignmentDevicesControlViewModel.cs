@@ -112,7 +112,7 @@ namespace Cyvatia.Controls.ViewModels
 
         private void UpdateDevices(IMembership membership)
         {
-            _dispatchHelper.DispatchUIThread((Action)(() =>
+            _dispatchHelper.DispatchUIThread(() =>
             {
 
                 if (Assignment != null)
@@ -139,7 +139,7 @@ namespace Cyvatia.Controls.ViewModels
                         }
                     }
                 }
-            }));
+            });
         }
 
         private async Task LoadDevices()

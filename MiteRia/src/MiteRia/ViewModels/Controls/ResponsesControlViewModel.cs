@@ -105,7 +105,7 @@ namespace MiteRia.ViewModels.Controls
                         var pairs = new List<KeyValuePair<IDevice, string>>();
                         foreach (IDevice device in ResponsesSource)
                         {
-                            pairs.Add(new KeyValuePair<IDevice, string>(device, Alert.AllResponses.FirstOrDefault(x => device.Id == (int)x.Key).Value));
+                            pairs.Add(new KeyValuePair<IDevice, string>(device, Alert.AllResponses.FirstOrDefault(x => device.Id == x.Key).Value));
                         }
                         pairs.Sort((pair1, pair2) => pair1.Value.CompareTo(pair2.Value));
 
