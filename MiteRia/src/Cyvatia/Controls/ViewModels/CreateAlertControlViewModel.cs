@@ -147,14 +147,14 @@ namespace Cyvatia.Controls.ViewModels
             {
                 if (_alert != null)
                 {
-                    ((NotifyBase<Alert>)(object)_alert).CancelEdit();
+                    ((NotifyBase<Alert>)_alert).CancelEdit();
                 }
 
                 _alert = value;
 
                 if (_alert != null && _alert.Id != 0)
                 {
-                    ((NotifyBase<Alert>)(object)_alert).BeginEdit();
+                    ((NotifyBase<Alert>)_alert).BeginEdit();
                 }
 
                 OnPropertyChanged("Alert");
@@ -353,7 +353,7 @@ namespace Cyvatia.Controls.ViewModels
 
             if (response.Success)
             {
-                ((NotifyBase<Alert>)(object)Alert).EndEdit();
+                ((NotifyBase<Alert>)Alert).EndEdit();
 
                 if (ControlClosed != null)
                 {
@@ -597,9 +597,9 @@ namespace Cyvatia.Controls.ViewModels
 
         public void CancelEdit()
         {
-            if (Alert != null && ((NotifyBase<Alert>)(object)Alert).InEditMode)
+            if (Alert != null && ((NotifyBase<Alert>)Alert).InEditMode)
             {
-                ((NotifyBase<Alert>)(object)Alert).CancelEdit();
+                ((NotifyBase<Alert>)Alert).CancelEdit();
             }
         }
         #endregion
