@@ -362,14 +362,14 @@ namespace Cyvatia.Controls.ViewModels
         {
             get
             {
-                int row2Count = AgencyResponses.Count;
-                int startIndex = 0;
+                int startIndex = AgencyResponses.Count;
+                int row2Count = 0;
                 if (AgencyResponses.Count > 5)
                 {
-                    row2Count = AgencyResponses.Count / 2;
-                    startIndex = AgencyResponses.Count - row2Count;
+                    startIndex = AgencyResponses.Count / 2;
+                    row2Count = AgencyResponses.Count - startIndex;
                 }
-                ObservableCollection<AgencyResponse> collection = new ObservableCollection<AgencyResponse>(AgencyResponses.Skip(row2Count).Take(startIndex));
+                ObservableCollection<AgencyResponse> collection = new ObservableCollection<AgencyResponse>(AgencyResponses.Skip(startIndex).Take(row2Count));
                 return collection;
             }
             set
