@@ -539,12 +539,12 @@ namespace Cyvatia.Controls.ViewModels
         {
             ObservableCollection<MiteRia.Data.Interface.IDevice> devices = _deviceModel.GetDevicesOnAlert(Alert.Id);
 
-            string[] coderesponse = _deviceSettingsModel.GetDeviceCode().Split('-');
-            if (coderesponse.Length == 2)
+            string[] deviceCodeParts = _deviceSettingsModel.GetDeviceCode().Split('-');
+            if (deviceCodeParts.Length == 2)
             {
                 int device_id = -1;
 
-                if (int.TryParse(coderesponse[0], out device_id))
+                if (int.TryParse(deviceCodeParts[0], out device_id))
                 {
                     if (devices.FirstOrDefault(x => x.Id == device_id) == null)
                     {
