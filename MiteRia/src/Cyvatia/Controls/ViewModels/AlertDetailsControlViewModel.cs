@@ -348,9 +348,7 @@ namespace Cyvatia.Controls.ViewModels
                     row1Count = AgencyResponses.Count / 2;
                 }
 
-                ObservableCollection<AgencyResponse> collection = new ObservableCollection<AgencyResponse>(AgencyResponses.Skip(0).Take(row1Count));
-
-                return collection;
+                return new ObservableCollection<AgencyResponse>(AgencyResponses.Skip(0).Take(row1Count));
             }
             set
             {
@@ -369,8 +367,7 @@ namespace Cyvatia.Controls.ViewModels
                     startIndex = AgencyResponses.Count / 2;
                     row2Count = AgencyResponses.Count - startIndex;
                 }
-                ObservableCollection<AgencyResponse> collection = new ObservableCollection<AgencyResponse>(AgencyResponses.Skip(startIndex).Take(row2Count));
-                return collection;
+                return new ObservableCollection<AgencyResponse>(AgencyResponses.Skip(startIndex).Take(row2Count));
             }
             set
             {
