@@ -121,8 +121,7 @@ namespace MiteRia.ViewModels.Controls
 
 		private void EmailReportCommand_Execute(object param)
 		{
-			string currentDeviceDescription = this._deviceModel.GetCurrentDevice().Name;
-			this._emailSender.SendReportEmail(currentDeviceDescription, this.Alert, this.AlertEvents);
+			this._emailSender.SendReportEmail(this._deviceModel.GetCurrentDevice().Name, this.Alert, this.AlertEvents);
 		}
 
 		public AlertEventsListControlViewModel(ICyvatiaModel cyvatiaModel, IAgencyModel agencyModel, IEmailSender emailSender, IDeviceModel deviceModel, ITranslationModel translationModel) : base(translationModel)
@@ -135,8 +134,7 @@ namespace MiteRia.ViewModels.Controls
 
 		public async Task PopulateEvents()
 		{
-			IAlert alert = this.Alert;
-			this.AlertEvents = await this._cyvatiaModel.GetAlertEvents(alert.Id);
+			this.AlertEvents = await this._cyvatiaModel.GetAlertEvents(this.Alert.Id);
 		}
 
 		public void Configure(IAlert alert)
