@@ -13,13 +13,12 @@ using Util.Dialog;
 using Util.Dispatcher;
 using Util.Ioc;
 using Util.MVVM;
-using Util.MVVM.Interface;
 using Util.StatusResponse;
 using XMPP.Data;
 
 namespace MiteRia.ViewModels.Controls
 {
-	public class AgencyChatControlViewModel : ViewModelBase, IAgencyChatControlViewModel, IViewModelBase, System.ComponentModel.INotifyPropertyChanged, IDisposable
+	public class AgencyChatControlViewModel : ViewModelBase, IAgencyChatControlViewModel
 	{
 		private IAgencyModel _agencyModel;
 

@@ -8,11 +8,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Util.MVVM;
-using Util.MVVM.Interface;
 
 namespace MiteRia.ViewModels.Controls
 {
-	public class AlertEventsListControlViewModel : ViewModelBase, IAlertEventsListControlViewModel, IViewModelBase, System.ComponentModel.INotifyPropertyChanged, IDisposable
+	public class AlertEventsListControlViewModel : ViewModelBase, IAlertEventsListControlViewModel
 	{
 		private ICyvatiaModel _cyvatiaModel;
 
