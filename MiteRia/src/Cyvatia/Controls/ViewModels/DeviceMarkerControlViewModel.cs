@@ -153,12 +153,12 @@ namespace Cyvatia.Controls.ViewModels
         {
             get
             {
-                var x = (StandardDouble)(Width * _leftMargin);
-                var y = (StandardDouble)(Width - x);
-                var z = (StandardDouble)(Height * _topMargin);
-                var z2 = (StandardDouble)(Height - z);
+                var left = (StandardDouble)(Width * _leftMargin);
+                var right = (StandardDouble)(Width - left);
+                var top = (StandardDouble)(Height * _topMargin);
+                var bottom = (StandardDouble)(Height - top);
 
-                return "-" + x + ",-" + z + ",-" + y + ",-" + z2;
+                return "-" + left + ",-" + top + ",-" + right + ",-" + bottom;
             }
         }
 
@@ -222,12 +222,12 @@ namespace Cyvatia.Controls.ViewModels
         {
             get
             {
-                var x = (StandardDouble)(Width * _leftMargin * 0.05);
-                var y = (StandardDouble)(0);
-                var z = (StandardDouble)(Height * _topMargin * 1.35);
-                var z2 = (StandardDouble)(0);
+                var left = (StandardDouble)(Width * _leftMargin * 0.05);
+                var right = (StandardDouble)(0);
+                var top = (StandardDouble)(Height * _topMargin * 1.35);
+                var bottom = (StandardDouble)(0);
 
-                return "-" + x + ",-" + z + ",-" + y + ",-" + z2;
+                return "-" + left + ",-" + top + ",-" + right + ",-" + bottom;
             }
         }
 
@@ -254,12 +254,12 @@ namespace Cyvatia.Controls.ViewModels
         {
             get
             {
-                var x = (StandardDouble)(Height * 0.40d);
-                var y = (StandardDouble)(0);
-                var z = (StandardDouble)(Height * _topMargin * 1.40);
-                var z2 = (StandardDouble)(0);
+                var left = (StandardDouble)(Height * 0.40d);
+                var right = (StandardDouble)(0);
+                var top = (StandardDouble)(Height * _topMargin * 1.40);
+                var bottom = (StandardDouble)(0);
 
-                return x + ",-" + z + ",-" + y + ",-" + z2;
+                return left + ",-" + top + ",-" + right + ",-" + bottom;
             }
         }
 
