@@ -50,7 +50,7 @@ namespace GpsReceiver.Util
                     double timeElapsedMilliseconds = ToMillisecondTimestamp(processCoordinate.Collected) - this.timestampMilliseconds;
                     if (timeElapsedMilliseconds > 0)
                     {
-                        this.variance = this.variance + timeElapsedMilliseconds * this.qMetersPerSecond * this.qMetersPerSecond / (double)1000;
+                        this.variance = this.variance + timeElapsedMilliseconds * this.qMetersPerSecond * this.qMetersPerSecond / 1000;
                         this.timestampMilliseconds = ToMillisecondTimestamp(processCoordinate.Collected);
                     }
                     double K = this.variance / (this.variance + processCoordinate.Accuracy * processCoordinate.Accuracy);
