@@ -131,7 +131,7 @@ namespace GpsReceiver
                 var sentence = NmeaParser.ParseSentence(e.Sentence);
                 if (sentence is GGA && ((GGA)sentence).Quality != FixQuality.Invalid)
                 {
-                    if (!Double.IsNaN(((GGA)sentence).Latitude) && !Double.IsNaN(((GGA)sentence).Longitude) && !Double.IsNaN((double)((GGA)sentence).Satallites)) 
+                    if (!Double.IsNaN(((GGA)sentence).Latitude) && !Double.IsNaN(((GGA)sentence).Longitude) && !Double.IsNaN(((GGA)sentence).Satallites)) 
                     {
                         GpsCoordinate position = new GpsCoordinate
                         {
