@@ -67,24 +67,24 @@ namespace GpsReceiver.Util
             return meterSamples;
         }
 
-        private static double TwiceRootOfMeanSquares(List<double> horizontalSamples, List<double> verticalSamples)
+        private static double TwiceRootOfMeanSquares(List<double> latitudeSamples, List<double> longitudeSamples)
         {
-            return 2.0 * RootOfMeanSquares(horizontalSamples, verticalSamples);
+            return 2.0 * RootOfMeanSquares(latitudeSamples, longitudeSamples);
         }
 
-        private static double RootOfMeanSquares(List<double> horizontalSamples, List<double> verticalSamples)
+        private static double RootOfMeanSquares(List<double> latitudeSamples, List<double> longitudeSamples)
         {
             double acc = 100000.0; //100km error
 
             // Converting latitude and longitude into meters before calculation
-            double latitude = horizontalSamples.Mean();
-            horizontalSamples = LatitudeToMeters(horizontalSamples);
-            verticalSamples = LongitudeToMeters(verticalSamples, latitude);
+            double latitude = latitudeSamples.Mean();
+            latitudeSamples = LatitudeToMeters(latitudeSamples);
+            longitudeSamples = LongitudeToMeters(longitudeSamples, latitude);
 
             try
             {
-                double latitudeStandardDeviation = horizontalSamples.StandardDeviation();
-                double longitudeStandardDeviation = verticalSamples.StandardDeviation();
+                double latitudeStandardDeviation = latitudeSamples.StandardDeviation();
+                double longitudeStandardDeviation = longitudeSamples.StandardDeviation();
 
                 double step1 = (Math.Pow(latitudeStandardDeviation, 2));
                 double step2 = (Math.Pow(longitudeStandardDeviation, 2));
