@@ -86,9 +86,7 @@ namespace GpsReceiver.Util
                 double latitudeStandardDeviation = latitudeSamples.StandardDeviation();
                 double longitudeStandardDeviation = longitudeSamples.StandardDeviation();
 
-                double step1 = (Math.Pow(latitudeStandardDeviation, 2));
-                double step2 = (Math.Pow(longitudeStandardDeviation, 2));
-                acc = Math.Sqrt(step1 + step2);
+                acc = Math.Sqrt(Math.Pow(latitudeStandardDeviation, 2) + Math.Pow(longitudeStandardDeviation, 2));
 
                 //((latitude_sd^2)+(longitude_sd^2))^.5
             }
