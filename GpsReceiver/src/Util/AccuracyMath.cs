@@ -30,7 +30,7 @@ namespace GpsReceiver.Util
             else if (v < -1)
                 v = -1;
 
-            return Math.Acos(v) * ToDegrees() * 60 * 1.15078230828 * 1609.340; //Miles to meters
+            return Math.Acos(v) * DegreesPerRadian() * 60 * 1.15078230828 * 1609.340; //Miles to meters
         }
 
         private static List<double> LatitudeToMeters(List<double> latitudeSamples)
@@ -103,7 +103,7 @@ namespace GpsReceiver.Util
             return (Math.PI / 180) * val;
         }
 
-        private static double ToDegrees()
+        private static double DegreesPerRadian()
         {
             return 180.0 / Math.PI;
         }
