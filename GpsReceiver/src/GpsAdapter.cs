@@ -235,7 +235,7 @@ namespace GpsReceiver
             SerialPort serialPort = ConfigurePort(gpsPort);
 
 
-            var rmcRegex = new Regex(@"\$(GP|GL|GN)((GGA)|(GSA)|(GSV)|(RMC))", RegexOptions.None);
+            var nmeaRegex = new Regex(@"\$(GP|GL|GN)((GGA)|(GSA)|(GSV)|(RMC))", RegexOptions.None);
 
             try
             {
@@ -244,7 +244,7 @@ namespace GpsReceiver
                     try
                     {
                         var fromPort = serialPort.ReadLine();
-                        if (!String.IsNullOrEmpty(fromPort) && (rmcRegex.Match(fromPort)).Success)
+                        if (!String.IsNullOrEmpty(fromPort) && (nmeaRegex.Match(fromPort)).Success)
                         {
                             success = true;
                             break;
