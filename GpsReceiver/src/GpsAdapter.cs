@@ -214,7 +214,7 @@ namespace GpsReceiver
 
             foreach (var port in ports)
             {
-                if (DetectNemaData(port))
+                if (DetectNmeaData(port))
                 {
                     gpsPort = port;
                     break;
@@ -223,7 +223,7 @@ namespace GpsReceiver
             return gpsPort;
         }
 
-        private static bool DetectNemaData(GpsPort gpsPort)
+        private static bool DetectNmeaData(GpsPort gpsPort)
         {
 
             ValidatePort(gpsPort);
