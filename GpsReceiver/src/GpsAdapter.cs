@@ -166,15 +166,15 @@ namespace GpsReceiver
                         if (!String.IsNullOrEmpty(data))
                         {
 
-                            string[] strArr = data.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
-                            _partialSentence = strArr[strArr.Length - 1];
-                            for (int i = 0; i < strArr.Length - 1; i++)
+                            string[] lines = data.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                            _partialSentence = lines[lines.Length - 1];
+                            for (int i = 0; i < lines.Length - 1; i++)
                             {
-                                if (!String.IsNullOrEmpty(strArr[i]))
+                                if (!String.IsNullOrEmpty(lines[i]))
                                 {
                                     NmeaSentenceReceived("GpsAdapter", new NmeaEventArgs
                                     {
-                                        Sentence = strArr[i]
+                                        Sentence = lines[i]
                                     });
                                 }
                             }
