@@ -193,11 +193,11 @@ namespace GpsReceiver
                         }
                        
                     }
-                    catch (Exception timeout)
+                    catch (Exception e)
                     {
                         _connected = false;
                         _readTimer = null;
-                        GpsLogger.WriteLine(timeout.Message);
+                        GpsLogger.WriteLine(e.Message);
                         GpsLogger.WriteLine("Closing CradlePoint connection");
                     }
                 }

@@ -184,13 +184,13 @@ namespace GpsReceiver
                     catch (TimeoutException )
                     {
                      }
-                    catch (Exception timeout)
+                    catch (Exception e)
                     {
                         _connected = false;
                         _readTimer?.Change(-1, -1);
                         _readTimer = null;
                         _serialPort?.Close();
-                        Console.WriteLine(timeout.Message);
+                        Console.WriteLine(e.Message);
                         Console.WriteLine("Closing gps connection");
                     }
                 }
