@@ -71,12 +71,12 @@ namespace GpsReceiver
         {
             if (_gpsConnectedTimer != null)
             {
-                _gpsConnectedTimer.Change(-1, -1);
+                _gpsConnectedTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 _gpsConnectedTimer = null;
             }
             if (_readTimer != null)
             {
-                _readTimer.Change(-1, -1);
+                _readTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 _readTimer = null;
             }
             _socket?.Close();
