@@ -118,13 +118,13 @@ namespace GpsReceiver
         }
         private void NmeaSentenceReceived(object sender, NmeaEventArgs e)
         {
-            var foundNmeaData = true;
+            var acceptSentence = true;
             if (!"CradlePointAdapter".Equals(sender) && CradlePointAdapter.GpsConnected)
             {
                 GpsLogger.WriteLine("Rejecting GPS position data from " + (sender != null ? sender.ToString() : "another source ") +"since CradlePointAdapter has an active connection");
-                foundNmeaData = false;
+                acceptSentence = false;
             }
-            if (foundNmeaData && GpsCoordinateChanged != null)
+            if (acceptSentence && GpsCoordinateChanged != null)
             {
                 GpsLogger.WriteLine("RAW SENTENCE: " + e.Sentence);
 
