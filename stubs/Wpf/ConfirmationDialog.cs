@@ -1,4 +1,4 @@
-// Stand-in for the confirmation dialog of 005 (WindowsDesktop.Windows.DialogWindow), for runs without WPF:
+// Stand-in for the confirmation dialog (WindowsDesktop.Windows.DialogWindow), for runs without WPF:
 // showing it is the user pressing the confirm button at once.
 using System;
 using Util.Dialog;

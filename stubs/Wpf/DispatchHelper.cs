@@ -1,4 +1,4 @@
-// Stand-in for the WPF dispatcher of 005 (WindowsDesktop.DispatchHelper), for runs without WPF:
+// Stand-in for the WPF dispatcher (WindowsDesktop.DispatchHelper), for runs without WPF:
 // there is no UI thread here, so every action runs on the calling thread.
 using System;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Stand-in for the main window's view model of 005 (WindowsDesktop.ViewModels.MainWindowViewModel), for runs without
+// Stand-in for the main window's view model (WindowsDesktop.ViewModels.MainWindowViewModel), for runs without
 // WPF: it counts the times it is asked to navigate to the first page (the overview once a device is registered).
 using Util.MVVM;
 using WindowsDesktop.Pages.ViewModels;

@@ -1,4 +1,4 @@
-// Stand-in for the WPF main window's navigation of 005 (WindowsDesktop), for runs without WPF:
+// Stand-in for the WPF main window's navigation (WindowsDesktop), for runs without WPF:
 // it keeps the pages pushed onto it as a stack.
 using System;
 using System.Collections.Generic;

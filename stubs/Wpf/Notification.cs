@@ -1,4 +1,4 @@
-// Stand-in for the toast window of 005 (WindowsDesktop.NotificationWindow), for runs without WPF:
+// Stand-in for the toast window (WindowsDesktop.NotificationWindow), for runs without WPF:
 // it keeps the alerts it is asked to show, in order.
 using System.Collections.Generic;
 using MiteRia.Abstractions;

@@ -1,4 +1,4 @@
-// Stand-in for the WPF ringtone player of 005 (WindowsDesktop), for runs without a sound device:
+// Stand-in for the WPF ringtone player (WindowsDesktop), for runs without a sound device:
 // it keeps the ringtones it is asked to play, in order.
 using System;
 using System.Collections.Generic;

@@ -27,7 +27,7 @@ using Xunit;
 
 namespace Cyvatia.Tests
 {
-	// Joins the models of 001 as the program does, against the stand-ins of stubs/start.sh. The program's own device
+	// Joins the models of MiteRia as the program does, against the stand-ins of stubs/start.sh. The program's own device
 	// (Ioc.Container) is 101, in agency 1; a second device runs in a container of its own and loads no cache.
 	public static class Models
 	{

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Cyvatia.Tests
 {
-	// The view models of 001 resolved from the program's container, driven through their commands as the views do.
+	// The view models of MiteRia resolved from the program's container, driven through their commands as the views do.
 	public class ViewModelTests
 	{
 		private static string Run(string text)

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Cyvatia.Tests
 {
-	// The view models of 005's windows that load without WPF: the update download and the debug log.
+	// The view models of WindowsDesktop's windows that load without WPF: the update download and the debug log.
 	public class WindowTests
 	{
 		private static async Task Until(Func<bool> done)
