@@ -22,15 +22,15 @@ namespace MiteRia.NavigationService
 
 		public void RegisterViewModels(Assembly asm)
 		{
-			var viewModelViews = asm.GetTypes()
+			var viewTypes = asm.GetTypes()
 									.Where(dt => !dt.IsAbstract && dt.GetInterfaces().ToList().FirstOrDefault(x => x == typeof(IViewFor)) != null)
 									.ToList();
-			foreach (var vmv in viewModelViews)
+			foreach (var viewType in viewTypes)
 			{
-				var vfftype = vmv.GetInterfaces().FirstOrDefault(ii => ii.IsGenericType && ii.GetGenericTypeDefinition() == typeof(IViewFor<>));
-				var viewtype = vfftype.GetGenericArguments();
-				if (viewtype.Length > 0) {
-					Register(viewtype[0], vmv);
+				var viewForType = viewType.GetInterfaces().FirstOrDefault(ii => ii.IsGenericType && ii.GetGenericTypeDefinition() == typeof(IViewFor<>));
+				var viewModelTypes = viewForType.GetGenericArguments();
+				if (viewModelTypes.Length > 0) {
+					Register(viewModelTypes[0], viewType);
 				}
 			}
 		}
