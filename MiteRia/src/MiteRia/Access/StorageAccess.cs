@@ -55,8 +55,8 @@ namespace MiteRia.Access
         {
             _appLocalStateFile = file;
 
-            TimeSpan dueTime = new TimeSpan(0, 0, 0, 15);
-            _timer = new Timer(StoreDataTimerCallback, null, TimeSpan.Zero, dueTime);
+            TimeSpan period = new TimeSpan(0, 0, 0, 15);
+            _timer = new Timer(StoreDataTimerCallback, null, TimeSpan.Zero, period);
         }
         private void StoreDataTimerCallback(Object stateInfo)
         {
