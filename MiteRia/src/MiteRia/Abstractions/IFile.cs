@@ -15,8 +15,8 @@ namespace MiteRia.Abstractions
         Task Open(string desiredPath);
         void Move(string newDesiredPath);
         Task MoveAsync(string newDesiredPath);
-        void Copy(string v);
-        Task CopyAsync(string v);
+        void Copy(string copyPath);
+        Task CopyAsync(string copyPath);
         string Read();
         long Size();
 

@@ -118,17 +118,17 @@ namespace MiteRia.Access
             return Task.CompletedTask;
         }
 
-        public void Copy(string v)
+        public void Copy(string copyPath)
         {
             lock (_fileLock)
             {
-                File.Copy(Filepath, SiblingPath(v), true);
+                File.Copy(Filepath, SiblingPath(copyPath), true);
             }
         }
 
-        public Task CopyAsync(string v)
+        public Task CopyAsync(string copyPath)
         {
-            Copy(v);
+            Copy(copyPath);
             return Task.CompletedTask;
         }
 
