@@ -134,15 +134,15 @@ namespace MiteRia.Ingestor {
 								if(messageArgs.Length < 5 || !Int32.TryParse(messageArgs[4], out expires)) {
 									expires = TimestampExtensions.ToUnixTimeStamp(DateTime.UtcNow) + 300;
 								}
-								string[] positionTupleSmartParse = location.Split(',');
-								if(positionTupleSmartParse.Length == 3) {
+								string[] positionTuple = location.Split(',');
+								if(positionTuple.Length == 3) {
 									//We have a position tuple
 									float locationLatitude = -1000000;
 									float locationLongitude = -1000000;
 									double locationAccuracy = -1000000;
-									if(float.TryParse(positionTupleSmartParse[0], NumberStyles.Float, CultureInfo.InvariantCulture, out locationLatitude) &&
-											float.TryParse(positionTupleSmartParse[1], NumberStyles.Float, CultureInfo.InvariantCulture, out locationLongitude) &&
-											Double.TryParse(positionTupleSmartParse[2], NumberStyles.Float, CultureInfo.InvariantCulture, out locationAccuracy)) {
+									if(float.TryParse(positionTuple[0], NumberStyles.Float, CultureInfo.InvariantCulture, out locationLatitude) &&
+											float.TryParse(positionTuple[1], NumberStyles.Float, CultureInfo.InvariantCulture, out locationLongitude) &&
+											Double.TryParse(positionTuple[2], NumberStyles.Float, CultureInfo.InvariantCulture, out locationAccuracy)) {
 										//We have valid position tuple
 										if(locationAccuracy != 0 && locationAccuracy < 100) {
 											messageDevice.Latitude = (float)locationLatitude;
