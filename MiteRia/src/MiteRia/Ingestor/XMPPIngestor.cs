@@ -145,8 +145,8 @@ namespace MiteRia.Ingestor {
 											Double.TryParse(positionTuple[2], NumberStyles.Float, CultureInfo.InvariantCulture, out locationAccuracy)) {
 										//We have valid position tuple
 										if(locationAccuracy != 0 && locationAccuracy < 100) {
-											messageDevice.Latitude = (float)locationLatitude;
-											messageDevice.Longitude = (float)locationLongitude;
+											messageDevice.Latitude = locationLatitude;
+											messageDevice.Longitude = locationLongitude;
 											messageDevice.PositionTime = DateTime.UtcNow;
 											messageDevice.PositionExpiration_UnixTimeStamp = expires;
 											_deviceModel.UpsertDevice(messageDevice);
@@ -229,8 +229,7 @@ namespace MiteRia.Ingestor {
 								string assignment_id = messageArgs[2];
 								if(!String.IsNullOrEmpty(assignment_id)) {
 									assignment_id = assignment_id.PadLeft(16, '0');
-									IAssignment assignment = new Assignment();
-									assignment = await _agencyModel.GetAssignment(assignment_id, agency_id);
+									IAssignment assignment = await _agencyModel.GetAssignment(assignment_id, agency_id);
 									if(assignment != null) {
 										IMembership membership = _deviceModel.GetDevice(device)?.Memberships.FirstOrDefault(x => x.Agency == assignment.Agency);
 										if(membership != null) {
