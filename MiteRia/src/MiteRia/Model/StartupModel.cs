@@ -122,9 +122,6 @@ namespace MiteRia.Model
         {
 
             bool deviceAuthorized = false;
-            Action DelegateOne = null;
-            Action DelegateTwo = null;
-            Action DelegateThree = null;
 
             IDeviceSettingsModel _deviceSettingsModel = Ioc.Container.GetInstance<IDeviceSettingsModel>();
             IAgencyModel _agencyModel = Ioc.Container.GetInstance<IAgencyModel>();
@@ -171,7 +168,7 @@ namespace MiteRia.Model
                 {
                     Task.Factory.StartNew(async () =>
                     {
-                        Task.Factory.StartNew(DelegateOne ?? (DelegateOne = () =>
+                        Task.Factory.StartNew(() =>
                         {
                             foreach (IAgency agency in _agencyModel.GetAgencies())
                             {
@@ -180,22 +177,22 @@ namespace MiteRia.Model
                                     _chatModel.GetChatHistory(agency.Id);
                                 });
                             }
-                        }));
+                        });
 
                         A91Logger.WriteLine("Device is registered");
                         A91Logger.WriteLine("Clean alerts");
                         _alertModel.DeleteOldAlerts();
                         A91Logger.WriteLine("Get All Volatile Data");
 
-                        _dispatchHelper.DispatchUIThread(DelegateTwo ?? (DelegateTwo = async () =>
+                        _dispatchHelper.DispatchUIThread(async () =>
                         {
                             await _cyvatiaModel.GetVolatileData(progressCallback, false);
-                        }));
+                        });
 
-                        _dispatchHelper.DispatchUIThread(DelegateThree ?? (DelegateThree = async () =>
+                        _dispatchHelper.DispatchUIThread(async () =>
                         {
                             await _communicationModel.Connect();
-                        }));
+                        });
 
                         _positionModel.PostCoordinateUpdate();
                     });
