@@ -137,18 +137,18 @@ namespace MiteRia.Model
             A91Logger.WriteLine("Check for an existing device code registration");
             if (!string.IsNullOrEmpty(_deviceSettingsModel.GetDeviceCode()))
             {
-                string eqLetters = _deviceSettingsModel.GetDeviceCode().GetDeviceKey();
-                if (eqLetters.Length > 5 && eqLetters.IndexOf("ES") == 4)
+                string deviceKey = _deviceSettingsModel.GetDeviceCode().GetDeviceKey();
+                if (deviceKey.Length > 5 && deviceKey.IndexOf("ES") == 4)
                 {
-                    JObject estack = (JObject)(JObject.Parse(ConfigSettings.Instance["Stacks"] as string)).SelectToken("ES");
-                    ConfigSettings.Instance["AccessServer"] = estack.TryGetValue("AccessServer", out JToken val) ? val.Value<string>() : ConfigSettings.Instance["AccessServer"];
-                    ConfigSettings.Instance["XMPPLoginServerName"] = estack.TryGetValue("XMPPLoginServerName", out val) ? val.Value<string>() : ConfigSettings.Instance["XMPPLoginServerName"];
+                    JObject stack = (JObject)(JObject.Parse(ConfigSettings.Instance["Stacks"] as string)).SelectToken("ES");
+                    ConfigSettings.Instance["AccessServer"] = stack.TryGetValue("AccessServer", out JToken val) ? val.Value<string>() : ConfigSettings.Instance["AccessServer"];
+                    ConfigSettings.Instance["XMPPLoginServerName"] = stack.TryGetValue("XMPPLoginServerName", out val) ? val.Value<string>() : ConfigSettings.Instance["XMPPLoginServerName"];
                 }
-                else if (eqLetters.Length > 5 && eqLetters.IndexOf("EU") == 4)
+                else if (deviceKey.Length > 5 && deviceKey.IndexOf("EU") == 4)
                 {
-                    JObject estack = (JObject)(JObject.Parse(ConfigSettings.Instance["Stacks"] as string)).SelectToken("EU");
-                    ConfigSettings.Instance["AccessServer"] = estack.TryGetValue("AccessServer", out JToken val) ? val.Value<string>() : ConfigSettings.Instance["AccessServer"];
-                    ConfigSettings.Instance["XMPPLoginServerName"] = estack.TryGetValue("XMPPLoginServerName", out val) ? val.Value<string>() : ConfigSettings.Instance["XMPPLoginServerName"];
+                    JObject stack = (JObject)(JObject.Parse(ConfigSettings.Instance["Stacks"] as string)).SelectToken("EU");
+                    ConfigSettings.Instance["AccessServer"] = stack.TryGetValue("AccessServer", out JToken val) ? val.Value<string>() : ConfigSettings.Instance["AccessServer"];
+                    ConfigSettings.Instance["XMPPLoginServerName"] = stack.TryGetValue("XMPPLoginServerName", out val) ? val.Value<string>() : ConfigSettings.Instance["XMPPLoginServerName"];
                 }
 
                 if (ConfigSettings.Instance.IsSandbox())
