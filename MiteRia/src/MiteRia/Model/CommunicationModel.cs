@@ -83,14 +83,14 @@ namespace MiteRia.Model
 
         public void updateAgencyIds(IEnumerable<IAgency> agencies)
         {
-            var tmpAgencyIds = agencies.Select(a => a.Id).ToList();
-            bool changed = (_agencyIds != null);
-            if(changed)
+            var agencyIds = agencies.Select(a => a.Id).ToList();
+            bool unchanged = (_agencyIds != null);
+            if(unchanged)
             {
-                changed = Enumerable.SequenceEqual(tmpAgencyIds, _agencyIds);
+                unchanged = Enumerable.SequenceEqual(agencyIds, _agencyIds);
             }
-            _agencyIds = tmpAgencyIds;
-            if (!changed)
+            _agencyIds = agencyIds;
+            if (!unchanged)
             {
                 ListenOnAllRooms();
             }
