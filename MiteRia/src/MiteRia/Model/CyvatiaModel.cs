@@ -42,15 +42,15 @@ namespace MiteRia.Model
         public EventHandler<A91EventArgs> DeviceFromDutyStatusEvent { get { return _deviceFromDutyStatusEvent; } set { this._deviceFromDutyStatusEvent = value; } }
 
         public CyvatiaModel(IApiAccess apiAccess, IDeviceModel deviceModel,
-            IAgencyModel agency, IAlertModel alert, ICommunicationModel position,
+            IAgencyModel agencyModel, IAlertModel alertModel, ICommunicationModel communicationModel,
             IStorageAccess storageAccess, IDeviceSettingsModel deviceSettingsModel,
             IDispatchHelper dispatchHelper, ITranslationModel translationModel)
         {
             this.apiAccess = apiAccess;
             this.deviceModel = deviceModel;
-            agencyModel = agency;
-            alertModel = alert;
-            communicationModel = position;
+            this.agencyModel = agencyModel;
+            this.alertModel = alertModel;
+            this.communicationModel = communicationModel;
             this.storageAccess = storageAccess;
             this.deviceSettingsModel = deviceSettingsModel;
             TM = translationModel;
@@ -59,7 +59,7 @@ namespace MiteRia.Model
             communicationModel.XmppReconnectedEvent += HandleXmppReconnectEvent;
 
 
-            mixpanelAccess = new MixpanelAccess(deviceSettingsModel, agency);
+            mixpanelAccess = new MixpanelAccess(deviceSettingsModel, agencyModel);
         }
 
         public string StorageFilePath
