@@ -80,12 +80,7 @@ namespace MiteRia.Model
         {
             get
             {
-                DateTime retVal = DateTime.MinValue;
-                var temp = lastResumedTimestamp;
-                {
-                    retVal = lastResumedTimestamp;
-                }
-                return retVal;
+                return lastResumedTimestamp;
             }
             set
             {
@@ -445,7 +440,7 @@ namespace MiteRia.Model
             }
             if (!String.IsNullOrEmpty(devicecode))
             {
-                var resp = await apiAccess.ReportPosition(devicecode, (StandardFloat)(float)latitude, (StandardFloat)(float)longitude, (StandardFloat)(float)accuracy, source);
+                var resp = await apiAccess.ReportPosition(devicecode, (float)latitude, (float)longitude, (float)accuracy, source);
                 success = resp.Success;
             }
             return success;
@@ -501,7 +496,7 @@ namespace MiteRia.Model
                 double lon_TL = center_longitude - (radius / (111320 * Math.Cos(toRadians * center_latitude)));
                 double lon_BR = center_longitude + (radius / (111320 * Math.Cos(toRadians * center_latitude)));
 
-                resp = await apiAccess.GetLocations(devicecode, (StandardFloat)(float)lat_TL, (StandardFloat)(float)lat_BL, (StandardFloat)(float)lon_BR, (StandardFloat)(float)lon_TL, max_locations);
+                resp = await apiAccess.GetLocations(devicecode, (float)lat_TL, (float)lat_BL, (float)lon_BR, (float)lon_TL, max_locations);
             }
             return resp;
         }
@@ -561,7 +556,7 @@ namespace MiteRia.Model
                     success = true;
                 }
             }
-            return success; ;
+            return success;
         }
 
         public async Task<List<IAlertEvent>> GetAlertEvents(int alert_id)
