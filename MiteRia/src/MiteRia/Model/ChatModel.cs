@@ -236,8 +236,7 @@ namespace MiteRia.Model
             // Make async calls and add the tasks to the list.
             for (int i = 0; i < messages.Count; i++)
             {
-                Task<IStatusResponse> sr = _cyvatiaModel.DeleteChatMessage(messages[i]);
-                tasks.Add(sr);
+                tasks.Add(_cyvatiaModel.DeleteChatMessage(messages[i]));
             }
             await Task.Run(async () =>
             {
@@ -290,10 +289,10 @@ namespace MiteRia.Model
                 _retrievedAllHistory.Add(agency_id, false);
             }
 
-            bool temp = false;
+            bool retrievedAllHistory = false;
 
             // Stop calling REST API if we had already gotten all historic messages.
-            if (_retrievedAllHistory.TryGetValue(agency_id, out temp) && !temp)
+            if (_retrievedAllHistory.TryGetValue(agency_id, out retrievedAllHistory) && !retrievedAllHistory)
             {
                 List<IChatMessage> agencyMessages = _chatMessages.Where(x => x.Agency == agency_id).OrderBy(x => x.Received).ToList();
                 string started_at_message_id;
