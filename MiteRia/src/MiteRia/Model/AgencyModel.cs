@@ -91,7 +91,7 @@ namespace MiteRia.Model
 
                 _dispatchHelper.DispatchUIThreadSync(() =>
                 {
-                    agencies_data[agencyIndex].Assignments.Add(new Assignment { Id = "0000000000000000", Description = "", Agency = agencies_data[agencyIndex].Id, LocationId = 0, Override = false, Title = (string)TM["UNASSIGNED"] });
+                    agencies_data[agencyIndex].Assignments.Add(new Assignment { Id = "0000000000000000", Description = "", Agency = agencies_data[agencyIndex].Id, LocationId = 0, Override = false, Title = TM["UNASSIGNED"] });
                 });
 
                 success = true;
@@ -375,7 +375,7 @@ namespace MiteRia.Model
             {
                 _dispatchHelper.DispatchUIThread(() =>
                 {
-                    assignments.Add(new Assignment { Id = "0000000000000000", Description = "", LocationId = 0, Override = false, Title = (string)TM["UNASSIGNED"] });
+                    assignments.Add(new Assignment { Id = "0000000000000000", Description = "", LocationId = 0, Override = false, Title = TM["UNASSIGNED"] });
                 });
 
             }
