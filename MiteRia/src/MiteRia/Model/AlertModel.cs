@@ -201,12 +201,12 @@ namespace MiteRia.Model
 
         public bool HasAlertBeenRead(int alert_id)
         {
-            var responded = false;
+            var read = false;
             var alert = storageAccess.FirstAlertOrDefault(alert_id);
             if (alert != null)
-                responded = alert.Read;
+                read = alert.Read;
 
-            return responded;
+            return read;
         }
 
         public bool MarkAlertAsRead(int alert_id)
