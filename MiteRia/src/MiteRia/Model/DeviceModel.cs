@@ -152,7 +152,7 @@ namespace MiteRia.Model
             return true;
         }
 
-        public IDevice GetDeviceAsync(int device_id)
+        public IDevice GetStoredDevice(int device_id)
         {
             return this.storageAccess.FirstDeviceOrDefault(device_id);
         }
@@ -164,7 +164,7 @@ namespace MiteRia.Model
             int parsedDeviceId = -1;
             if (int.TryParse(deviceId, out parsedDeviceId))
             {
-                device = this.GetDeviceAsync(parsedDeviceId);
+                device = this.GetStoredDevice(parsedDeviceId);
             }
             return device;
         }
