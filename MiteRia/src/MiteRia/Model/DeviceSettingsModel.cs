@@ -243,8 +243,8 @@ namespace MiteRia.Model
 
         public bool SetUseDefaultCoordinate(bool use_coordinate)
         {
-            var String = use_coordinate ? "true" : "false";
-            var res = StoreKeyValuePair(USE_DEFAULT_COORDINATES, String);
+            var value = use_coordinate ? "true" : "false";
+            var res = StoreKeyValuePair(USE_DEFAULT_COORDINATES, value);
             DefaultCoordinateChangedEvent?.Invoke(this, new A91EventArgs());
             return res;
         }
@@ -257,8 +257,8 @@ namespace MiteRia.Model
 
         public bool SetDefaultCoordinate(ICyvatiaCoordinate coord)
         {
-            var String = coord.Latitude + "," + coord.Longitude;
-            var res = StoreKeyValuePair(STORAGE_KEYS.DEFAULT_COORDINATE, String);
+            var value = coord.Latitude + "," + coord.Longitude;
+            var res = StoreKeyValuePair(STORAGE_KEYS.DEFAULT_COORDINATE, value);
             DefaultCoordinateChangedEvent?.Invoke(this, new A91EventArgs { Coordinate = coord, Value = coord });
             return res;
         }
@@ -282,8 +282,8 @@ namespace MiteRia.Model
 
         public bool SetAutomaticCallRouting(bool automatic)
         {
-            var String = automatic ? "true" : "false";
-            var res = StoreKeyValuePair(AUTOMATIC_ROUTING, String);
+            var value = automatic ? "true" : "false";
+            var res = StoreKeyValuePair(AUTOMATIC_ROUTING, value);
             AutomaticCallRoutingChangedEvent?.Invoke(this, new A91EventArgs { Value = automatic });
             return res;
         }
@@ -296,8 +296,8 @@ namespace MiteRia.Model
 
         public bool SetScreenAwake(bool awake)
         {
-            var String = awake ? "1" : "0";
-            return StoreKeyValuePair(SCREEN_AWAKE, String);
+            var value = awake ? "1" : "0";
+            return StoreKeyValuePair(SCREEN_AWAKE, value);
         }
 
         public bool SelectScreenAwake()
@@ -313,8 +313,8 @@ namespace MiteRia.Model
 
         public bool SetGPSActive(bool active)
         {
-            var String = active ? "1" : "0";
-            return StoreKeyValuePair(GPS_ACTIVE, String);
+            var value = active ? "1" : "0";
+            return StoreKeyValuePair(GPS_ACTIVE, value);
         }
 
         public bool SelectGPSActive()
@@ -330,8 +330,8 @@ namespace MiteRia.Model
 
         public bool SetMarkerSize(int size)
         {
-            var String = "" + size;
-            var res = StoreKeyValuePair(MARKER_SIZE, String);
+            var value = "" + size;
+            var res = StoreKeyValuePair(MARKER_SIZE, value);
             MarkerSizeChangedEvent?.Invoke(this, new A91EventArgs { Value = size });
             return res;
         }
@@ -574,17 +574,17 @@ namespace MiteRia.Model
 
         public bool SetChatLastReadDates(Dictionary<int, DateTime> ChatLastReadDates)
         {
-            var String = string.Join(";", ChatLastReadDates.Select(x => x.Key.ToString() + "=" + x.Value.ToUnixTimeStamp()));
-            return StoreKeyValuePair(CHAT_LAST_READ_DATES, String);
+            var value = string.Join(";", ChatLastReadDates.Select(x => x.Key.ToString() + "=" + x.Value.ToUnixTimeStamp()));
+            return StoreKeyValuePair(CHAT_LAST_READ_DATES, value);
         }
 
         public Dictionary<int, DateTime> SelectChatLastReadDates()
         {
             var chatLastReadDates = new Dictionary<int, DateTime>();
-            var String = GetValueForKey(CHAT_LAST_READ_DATES);
-            if (!string.IsNullOrEmpty(String))
+            var value = GetValueForKey(CHAT_LAST_READ_DATES);
+            if (!string.IsNullOrEmpty(value))
             {
-                chatLastReadDates = String.Split(';')
+                chatLastReadDates = value.Split(';')
                     .Select(part => part.Split('='))
                     .Where(part => part.Length == 2)
                     .ToDictionary(sp => int.Parse(sp[0]), sp => int.Parse(sp[1]).ToDateTime());
@@ -726,8 +726,8 @@ namespace MiteRia.Model
         public bool SetNAPSGIconsEnabled(bool enabled)
         {
             // Activate NAPSG icons mappings
-            var String = enabled ? "y" : "n";
-            var res = StoreKeyValuePair(NAPSG_ICONS_ENABLED, String);
+            var value = enabled ? "y" : "n";
+            var res = StoreKeyValuePair(NAPSG_ICONS_ENABLED, value);
             return res;
         }
         public bool GetNAPSGIconsEnabled()
