@@ -147,9 +147,9 @@ namespace MiteRia.Model
             return GetValueForKey(STORAGE_KEYS.USER_EMAIL);
         }
 
-        public bool SetUserEmail(string authToken)
+        public bool SetUserEmail(string userEmail)
         {
-            return StoreKeyValuePair(STORAGE_KEYS.USER_EMAIL, authToken);
+            return StoreKeyValuePair(STORAGE_KEYS.USER_EMAIL, userEmail);
         }
 
         public string GetClientVersion()
@@ -207,10 +207,10 @@ namespace MiteRia.Model
         {
             TimeSpan result = new TimeSpan(30, 0, 0, 0);
             string value = GetValueForKey(ALERT_DURATION);
-            int tempValue = -1;
-            if (int.TryParse(value, out tempValue))
+            int seconds = -1;
+            if (int.TryParse(value, out seconds))
             {
-                result = new TimeSpan(0, 0, tempValue);
+                result = new TimeSpan(0, 0, seconds);
             }
             return result;
         }
@@ -235,10 +235,10 @@ namespace MiteRia.Model
 
         public string SelectTheme()
         {
-            var markerDensity = GetValueForKey(THEME);
-            if (string.IsNullOrEmpty(markerDensity))
-                markerDensity = "Cyvatia (Default)";
-            return markerDensity;
+            var theme = GetValueForKey(THEME);
+            if (string.IsNullOrEmpty(theme))
+                theme = "Cyvatia (Default)";
+            return theme;
         }
 
         public bool SetUseDefaultCoordinate(bool use_coordinate)
@@ -251,8 +251,8 @@ namespace MiteRia.Model
 
         public bool SelectUseDefaultCoordinate()
         {
-            var useDefaultCoordinatate = GetValueForKey(USE_DEFAULT_COORDINATES);
-            return useDefaultCoordinatate != null && useDefaultCoordinatate.Equals("true");
+            var useDefaultCoordinate = GetValueForKey(USE_DEFAULT_COORDINATES);
+            return useDefaultCoordinate != null && useDefaultCoordinate.Equals("true");
         }
 
         public bool SetDefaultCoordinate(ICyvatiaCoordinate coord)
@@ -732,11 +732,11 @@ namespace MiteRia.Model
         }
         public bool GetNAPSGIconsEnabled()
         {
-            string naspgModeString = GetValueForKey(NAPSG_ICONS_ENABLED);
-            if (String.IsNullOrEmpty(naspgModeString))
-                naspgModeString = "n";
+            string napsgModeString = GetValueForKey(NAPSG_ICONS_ENABLED);
+            if (String.IsNullOrEmpty(napsgModeString))
+                napsgModeString = "n";
             
-            return naspgModeString.Equals("y");
+            return napsgModeString.Equals("y");
         }
 
         public bool SetOverrideSilent(int agency_id, bool silentOverride)
