@@ -50,7 +50,7 @@ namespace MiteRia.Model.Interface
         Task<IStatusResponse> DeleteChatMessage(IChatMessage message);
         Task<IStatusResponse<int>> GetUserId();
         Task<bool> SetChatNotificationSound(string sound, int agency);
-        Task<bool> SetChatNotificationMode(ChatNotificationModes sound, int agency);
+        Task<bool> SetChatNotificationMode(ChatNotificationModes mode, int agency);
         Task<bool> UpdateDeviceDutyStatuses();
         void PasswordReset(string email);
         void SetUnitProfile(string deviceCode, string serviceStatus, string icon = null, string lifeSupportLevel = null);

@@ -99,7 +99,7 @@ namespace MiteRia.Model.Interface
 
         bool SetChatNotificationSound(string sound, int agencyId);
         string SelectChatNotificationSound(int agencyId);
-        bool SetChatNotificationMode(ChatNotificationModes sound, int agencyId);
+        bool SetChatNotificationMode(ChatNotificationModes mode, int agencyId);
         ChatNotificationModes SelectChatNotificationMode(int agencyId);
 
         bool SetContinuousRepage(bool continuous_repage);
