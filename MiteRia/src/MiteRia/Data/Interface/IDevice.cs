@@ -34,6 +34,6 @@ namespace MiteRia.Data.Interface
 
         bool Equals(IDevice d);
         IDevice Copy();
-        IMembership GetMembership(int deviceId);
+        IMembership GetMembership(int agencyId);
     }
 }
