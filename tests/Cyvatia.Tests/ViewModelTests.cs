@@ -118,7 +118,7 @@ namespace Cyvatia.Tests
 		public async Task MarkerWithANapsgIconKeepsItWhenEditedWithTheNapsgIconsOff()
 		{
 			Container program = await Models.Program();
-			Assert.False(program.GetInstance<ICyvatiaModel>().GetNAPSGIconsENabled());
+			Assert.False(program.GetInstance<ICyvatiaModel>().GetNAPSGIconsEnabled());
 			using (var vm = program.GetInstance<ICreateMarkerControlViewModel>())
 			{
 				vm.Configure(new MarkerLocation { Id = 203, Agency = 1, Name = "Staging", Latitude = 45.5200f, Longitude = -122.6700f, Icon_Id = 103, Icon_Filename = "napsg-staging", Icon_Color = "green" });

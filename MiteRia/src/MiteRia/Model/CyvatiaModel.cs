@@ -846,7 +846,7 @@ namespace MiteRia.Model
             return true;
         }
 
-        public bool GetNAPSGIconsENabled()
+        public bool GetNAPSGIconsEnabled()
         {
             return deviceSettingsModel.GetNAPSGIconsEnabled();
         }

@@ -67,7 +67,7 @@ namespace Cyvatia.Controls.ViewModels
         // The NAPSG icons are offered when the agency data enables them; allIcons gives every icon (to look one up).
         public static List<Tuple<int, string, string>> getMarkerIcons(ICyvatiaModel cyvatiaModel, bool allIcons)
         {
-            if (allIcons || cyvatiaModel.GetNAPSGIconsENabled())
+            if (allIcons || cyvatiaModel.GetNAPSGIconsEnabled())
             {
                 return _markerIcons.Concat(_napsgIcons).ToList();
             }

@@ -56,6 +56,6 @@ namespace MiteRia.Model.Interface
         void SetUnitProfile(string deviceCode, string serviceStatus, string icon = null, string lifeSupportLevel = null);
         Task<bool> SendGoogleAnalyticsEvent(string category, string action, string label);
         void SendMixpanelEvent(string eventTitle, Dictionary<string, object> eventProperties = null, int agencyId = 0);
-        bool GetNAPSGIconsENabled();
+        bool GetNAPSGIconsEnabled();
     }
 }
