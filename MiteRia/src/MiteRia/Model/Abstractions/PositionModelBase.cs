@@ -81,7 +81,7 @@ namespace MiteRia.Model.Abstractions
             if (!_knownPosition && !_usingDefaultCoordinates)
             {
                 CheckLocationCallback();
-                return new StatusResponse<ICyvatiaCoordinate>(_coordinate, false, "Failed");;
+                return new StatusResponse<ICyvatiaCoordinate>(_coordinate, false, "Failed");
             }
             else
             {
@@ -131,7 +131,7 @@ namespace MiteRia.Model.Abstractions
                     Bearing = _bearing
                 });
                 _lastReportedBearing = _bearing;
-            };
+            }
         }
 
         public void UpdateDefaultCoordinate(bool useDefaultCoordinate, ICyvatiaCoordinate defaultCoordinate)
