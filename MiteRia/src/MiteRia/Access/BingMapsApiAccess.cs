@@ -186,11 +186,11 @@ namespace MiteRia.Access
                         routes = resourceSetToken.Value<JArray>()[0]["resources"][0]["routeLegs"].Value<JArray>();
                         for (int i = 0; i < routes.Count; i++)
                         {
-                            JArray points = routes[i]["itineraryItems"].Value<JArray>();
+                            JArray itineraryItems = routes[i]["itineraryItems"].Value<JArray>();
 
-                            for (int j = 0; j < points.Count; j++)
+                            for (int j = 0; j < itineraryItems.Count; j++)
                             {
-                                directionList.Add((string)points[j]["instruction"]["text"]);
+                                directionList.Add((string)itineraryItems[j]["instruction"]["text"]);
                             }
                         }
                     }
