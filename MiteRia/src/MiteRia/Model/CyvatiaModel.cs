@@ -485,12 +485,12 @@ namespace MiteRia.Model
                 double toRadians = Math.PI / 180;
                 double R = 6372; // Radius of earth in Kilometers
                 double D = 1.414 * radius / 1000;//Distance and root(2) to give boxed edges
-                double maxLatitude = toRadians * center_latitude;
+                double centerLatitudeRadians = toRadians * center_latitude;
                 double brng = Math.PI / 4;
-                double lat_TL = Math.Asin(Math.Sin(maxLatitude) * Math.Cos(D / R) + Math.Cos(maxLatitude) * Math.Sin(D / R) * Math.Cos(brng));
+                double lat_TL = Math.Asin(Math.Sin(centerLatitudeRadians) * Math.Cos(D / R) + Math.Cos(centerLatitudeRadians) * Math.Sin(D / R) * Math.Cos(brng));
                 lat_TL = lat_TL * 180 / Math.PI;
                 brng = 3 * Math.PI / 4;
-                double lat_BL = Math.Asin(Math.Sin(maxLatitude) * Math.Cos(D / R) + Math.Cos(maxLatitude) * Math.Sin(D / R) * Math.Cos(brng));
+                double lat_BL = Math.Asin(Math.Sin(centerLatitudeRadians) * Math.Cos(D / R) + Math.Cos(centerLatitudeRadians) * Math.Sin(D / R) * Math.Cos(brng));
                 lat_BL = lat_BL * 180 / Math.PI;
 
                 double lon_TL = center_longitude - (radius / (111320 * Math.Cos(toRadians * center_latitude)));
