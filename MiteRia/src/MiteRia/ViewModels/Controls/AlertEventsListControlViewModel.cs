@@ -91,7 +91,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				if (this._closeCommand == null)
 				{
-					this._closeCommand = new RelayCommand(new Action<object>(this.CloseCommand_Execute));
+					this._closeCommand = new RelayCommand(this.CloseCommand_Execute);
 				}
 				return this._closeCommand;
 			}
@@ -103,7 +103,7 @@ namespace MiteRia.ViewModels.Controls
 			{
 				if (this._emailReportCommand == null)
 				{
-					this._emailReportCommand = new RelayCommand(new Action<object>(this.EmailReportCommand_Execute));
+					this._emailReportCommand = new RelayCommand(this.EmailReportCommand_Execute);
 				}
 				return this._emailReportCommand;
 			}
